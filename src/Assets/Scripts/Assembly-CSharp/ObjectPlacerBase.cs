@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Object = UnityEngine.Object;
+
+public abstract class ObjectPlacerBase : InteractionMode
+{
+	public GameObject hologramInstance;
+
+	protected int currentPlaceableIndex;
+
+	public PropPrototypeId currentlyPlacing;
+
+	public float maxPlacementDistance = 10f;
+
+	private const float rotateSpeed = 6f;
+
+	protected WorkshopTooltip _workshopTooltip;
+	private List<VisualElement> _overrideTooltips;
+
+	public float rotationAmount = 37f;
+
+	public override void ActivateMode()
+	{
+		Debug.Log(GetEnglishName() + " activated");
+		base.ActivateMode();
+		hologramInstance.GetComponentInChildren<HologramProp>().SpawnHologram(currentlyPlacing);
+		_overrideTooltips = BuildOverrideTooltips();
+	}
+
+	public override void DeactivateMode()
+	{
+		base.DeactivateMode();
+		hologramInstance.GetComponentInChildren<HologramProp>().DestroyHologram();
+		OnDeactivateCleanup();
+		_overrideTooltips = null;
+		enabled = false;
+	}
+
+	public override bool TryOverrideTooltips(out List<VisualElement> tooltips)
+	{
+		UpdateOverrideTooltips();
+		tooltips = _overrideTooltips;
+		return true;
+	}
+
+	protected virtual List<VisualElement> BuildOverrideTooltips()
+	{
+		_workshopTooltip = WorkshopTooltip.Create(currentlyPlacing);
+		return new List<VisualElement> { _workshopTooltip };
+	}
+
+	protected virtual void UpdateOverrideTooltips()
+	{
+		_workshopTooltip?.Update(currentlyPlacing, Constants.GetResearchThatUnlocks(currentlyPlacing));
+	}
+
+	public override bool ModeUpdate()
+	{
+		base.ModeUpdate();
+		gameHud.ChangeRightClickPrompt("", active: true, "", enableTimer: false);
+		gameHud.ChangeLeftClickPrompt("", active: true, "", enableTimer: false);
+		gameHud.ChangeScrollWheelPrompt("", active: true, "");
+		if (cameFromSuperTool)
+		{
+			gameHud.ChangeRightClickPrompt("Cancel", active: true, "", enableTimer: false);
+		}
+		PropPrototype propPrototype = PropPrototypes.instance[currentlyPlacing];
+		bool flag = PiperMain.p.game.world.data.inventory.getCount(propPrototype.craftCostItemId) >= propPrototype.craftCost;
+		Utils.PlacementInfo attachSurfaceAtCursor = Utils.GetAttachSurfaceAtCursor(maxPlacementDistance);
+		OnPlacementUpdate(attachSurfaceAtCursor);
+		bool flag2 = true;
+		string reason = "";
+		if (attachSurfaceAtCursor.valid)
+		{
+			flag2 = IsPlacementAllowed(attachSurfaceAtCursor, out reason);
+			if (flag2 && Utils.CheckPropUnderCursor(Vector3.Distance(Camera.main.transform.position, attachSurfaceAtCursor.position)) != null)
+			{
+				flag2 = false;
+				reason = "Placement blocked";
+			}
+			if (flag2)
+			{
+				Vector3 vector = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
+				Quaternion quaternion = Utils.ComputeHologramRotation(attachSurfaceAtCursor.normal, rotationAmount);
+				List<PlacementBlock> list = PlacementCollision.Check(currentlyPlacing, vector, quaternion);
+				if (list.Count > 0)
+				{
+					flag2 = false;
+					reason = PlacementCollision.DescribeBlock(list);
+				}
+			}
+		}
+		bool flag3 = attachSurfaceAtCursor.valid && flag && flag2;
+		string subtitle = !flag ? "Can't afford" : (!flag2 ? reason : "");
+		gameHud.ChangeLeftClickPrompt("Place", flag3, subtitle);
+		gameHud.SetCrosshairStyle(flag3 ? CrosshairStyle.Interaction : CrosshairStyle.Blocked);
+		hologramInstance.GetComponentInChildren<HologramProp>().SetState(flag && flag2);
+		if (cameFromSuperTool && InputFixed.GetMouseButtonDown(1))
+		{
+			Object.FindObjectOfType<InteractionModeSelector>().SkipToMode(0);
+			return false;
+		}
+		if (!attachSurfaceAtCursor.valid)
+		{
+			gameHud.ChangeLeftClickPrompt("Place", active: false, "Can't place here");
+			hologramInstance.SetActive(value: false);
+			return false;
+		}
+		gameHud.ChangeScrollWheelPrompt("Rotate", active: true, "");
+		rotationAmount += InputFixed.mouseScrollDelta.y * 6f;
+		hologramInstance.SetActive(value: true);
+		hologramInstance.transform.position = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
+		hologramInstance.transform.rotation = Utils.ComputeHologramRotation(attachSurfaceAtCursor.normal, rotationAmount);
+		hologramInstance.transform.localScale = Vector3.one;
+		if (!flag2)
+		{
+			return false;
+		}
+		if (InputFixed.GetMouseButtonDown(0))
+		{
+			DispatchPlacement(attachSurfaceAtCursor);
+			return true;
+		}
+		return false;
+	}
+
+	protected virtual bool IsPlacementAllowed(Utils.PlacementInfo placement, out string reason)
+	{
+		reason = "";
+		return true;
+	}
+
+	protected virtual void OnPlacementUpdate(Utils.PlacementInfo placement) { }
+
+	protected virtual void OnDeactivateCleanup() { }
+
+	protected virtual void DispatchPlacement(Utils.PlacementInfo placement)
+	{
+		PiperMain.p.game.inputActionManager.add(new PlacePropWithCostData
+		{
+			propPrototypeId = currentlyPlacing,
+			position = placement.position,
+			eulerRotation = hologramInstance.transform.eulerAngles
+		});
+	}
+}

@@ -1,0 +1,6 @@
+public class HabPanel6Behaviour : PropBehaviour
+{
+    public HabPanel6Behaviour() : base(PropPrototypeId.HabPanel6)
+    {
+    }
+}

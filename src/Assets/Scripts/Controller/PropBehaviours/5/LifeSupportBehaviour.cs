@@ -1,0 +1,6 @@
+public class LifeSupportBehaviour : PropBehaviour
+{
+    public LifeSupportBehaviour() : base(PropPrototypeId.LifeSupport)
+    {
+    }
+}

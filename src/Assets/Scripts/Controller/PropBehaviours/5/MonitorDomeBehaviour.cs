@@ -1,0 +1,6 @@
+public class MonitorDomeBehaviour : MultiPartCollectable
+{
+    public MonitorDomeBehaviour() : base(PropPrototypeId.MonitorDome)
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class PipeConnectionInteraction : MonoBehaviour {
+    void Start() {
+        
+    }
+
+    void Update() {
+        
+    }
+}

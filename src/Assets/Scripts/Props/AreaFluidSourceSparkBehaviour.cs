@@ -1,0 +1,4 @@
+public class AreaFluidSourceSparkBehaviour : AreaFluidSourceBehaviour
+{
+	public AreaFluidSourceSparkBehaviour () : base (PropPrototypeId.AreaFluidSourceSpark) { }
+}

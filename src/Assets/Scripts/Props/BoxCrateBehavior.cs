@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BoxCrateBehavior : OpenableBehavior
+{
+	public BoxCrateBehavior () : base (PropPrototypeId.BoxCrate) { }
+}

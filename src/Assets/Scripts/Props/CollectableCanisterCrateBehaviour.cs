@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableCanisterCrateBehaviour : MultiPartCollectable
+{
+	public CollectableCanisterCrateBehaviour () : base(PropPrototypeId.CollectableCanisterCrate) { }
+}

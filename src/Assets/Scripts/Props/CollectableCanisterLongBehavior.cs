@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableCanisterLongBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableCanisterLongBehavior () : base(PropPrototypeId.CollectableCanisterLong) { }
+}

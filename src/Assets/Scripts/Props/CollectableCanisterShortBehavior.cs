@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableCanisterShortBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableCanisterShortBehavior () : base(PropPrototypeId.CollectableCanisterShort) { }
+}

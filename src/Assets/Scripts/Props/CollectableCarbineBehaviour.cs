@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableCarbineBehaviour : MultiPartCollectable
+{
+	public CollectableCarbineBehaviour () : base(PropPrototypeId.CollectableCarbine) { }
+}

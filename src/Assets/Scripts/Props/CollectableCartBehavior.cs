@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableCartBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableCartBehavior () : base(PropPrototypeId.CollectableCart) { }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableChairBackedBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableChairBackedBehavior () : base(PropPrototypeId.CollectableChairBacked) { }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableChairControlBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableChairControlBehavior () : base(PropPrototypeId.CollectableChairControl) { }
+}

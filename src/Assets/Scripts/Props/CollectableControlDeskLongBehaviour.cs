@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableControlDeskLongBehaviour : MultiPartCollectable
+{
+	public CollectableControlDeskLongBehaviour () : base(PropPrototypeId.CollectableControlDeskLong) { }
+}

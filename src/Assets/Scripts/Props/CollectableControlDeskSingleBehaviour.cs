@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableControlDeskSingleBehaviour : MultiPartCollectable
+{
+	public CollectableControlDeskSingleBehaviour () : base(PropPrototypeId.CollectableControlDeskSingle) { }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableDroneBehavior : MultiPartCollectable
+{
+	public CollectableDroneBehavior () : base(PropPrototypeId.CollectableDrone) { }
+}

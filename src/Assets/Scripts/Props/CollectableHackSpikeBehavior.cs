@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableHackSpikeBehavior : CollectableItemBehavior
+{
+	public CollectableHackSpikeBehavior () : base(PropPrototypeId.CollectableHackSpike) { }
+}

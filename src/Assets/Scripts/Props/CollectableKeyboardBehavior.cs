@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableKeyboardBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableKeyboardBehavior () : base(PropPrototypeId.CollectableKeyboard) { }
+}

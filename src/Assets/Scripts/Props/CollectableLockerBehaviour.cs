@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableLockerBehaviour : MultiPartCollectable
+{
+	public CollectableLockerBehaviour () : base(PropPrototypeId.CollectableLocker) { }
+}

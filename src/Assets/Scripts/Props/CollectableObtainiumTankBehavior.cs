@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableObtainiumTankBehavior : MultiPartCollectable
+{
+	public CollectableObtainiumTankBehavior () : base(PropPrototypeId.CollectableObtainiumTank) { }
+}

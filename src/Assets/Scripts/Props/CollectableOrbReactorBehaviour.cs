@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableOrbReactorBehaviour : MultiPartCollectable
+{
+	public CollectableOrbReactorBehaviour () : base(PropPrototypeId.CollectableOrbReactor) { }
+}

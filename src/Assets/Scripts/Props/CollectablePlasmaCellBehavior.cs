@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectablePlasmaCellBehavior : CollectableItemBehavior
+{
+	public CollectablePlasmaCellBehavior () : base(PropPrototypeId.CollectablePlasmaCell) { }
+}

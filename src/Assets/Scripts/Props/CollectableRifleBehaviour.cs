@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableRifleBehaviour : MultiPartCollectable
+{
+	public CollectableRifleBehaviour () : base(PropPrototypeId.CollectableRifle) { }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableScreenBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableScreenBehavior () : base(PropPrototypeId.CollectableScreen) { }
+}

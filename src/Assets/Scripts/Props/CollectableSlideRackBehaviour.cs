@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableSlideRackBehaviour : MultiPartCollectable
+{
+	public CollectableSlideRackBehaviour () : base(PropPrototypeId.CollectableSlideRack) { }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CollectableStructBehavior : DeconstructableSingleItemBehavior
+{
+	public CollectableStructBehavior () : base(PropPrototypeId.CollectableStruct) { }
+	public override CrosshairStyle GetCrosshairStyle() => CrosshairStyle.DeconstructHold;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CollectableWorkshopTableBehaviour : MultiPartCollectable
+{
+	public CollectableWorkshopTableBehaviour () : base(PropPrototypeId.CollectableWorkshopTable) { }
+}

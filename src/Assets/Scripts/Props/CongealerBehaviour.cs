@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Utils = PiperFarm.Utils;
+
+public class CongealerBehaviour : AnimatedMachineBehaviour, IAmMovable
+{
+	public CongealerBehaviour () : base(PropPrototypeId.Congealer) { }
+	public override bool IsRefundable => true;
+
+	public PropHandle GetHandle()
+	{
+		return propHandle;
+	}
+
+	public GameObject GetGameObject()
+	{
+		return gameObject;
+	}
+
+	protected override unsafe bool IsConnected() {
+		var node = propHandle.ptr->getNode(0).ptr;
+		return node->satisfied;
+	}
+
+    protected override unsafe bool IsSatisfied() {
+		var node = propHandle.ptr->getNode(0).ptr;
+		for(int i = 0; i < node->connectionPointCount; ++i)
+		{
+			var conn = PiperMain.instance.game.world.get(node->getConnectionPoint(i));
+			if(conn->consuming)
+			{
+				return true;
+			}
+		}
+		return false;
+    }
+
+	public override List<VisualElement> createTooltips(TooltipRequestTags requestedTags) {
+        var list = base.createTooltips(requestedTags);
+        if(!requestedTags.HasFlag(TooltipRequestTags.Normal)) { return list; }
+
+		addActiveStatusTooltip(_propTooltip);
+		addFluidOnlyNeedTooltip(propHandle, _propTooltip, true);
+		return list;
+	}
+
+    public override unsafe void updateTooltips(TooltipRequestTags requestedTags) {
+        base.updateTooltips(requestedTags);
+        if(!requestedTags.HasFlag(TooltipRequestTags.Normal)) { return; }
+
+		updateFluidOnlyNeedTooltip(propHandle, _propTooltip);
+
+		var node = propHandle.ptr->getNode(0).ptr;
+		_propTooltip.Q<StatusElement>("satisfied").status = node->satisfied ? "Active" : "Inactive";
+		_propTooltip.Q<StatusElement>("satisfied").SetCorrectness(node->satisfied);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ToolRackBehavior : RefreshableLootBehavior
+{
+	public ToolRackBehavior()
+		: base(PropPrototypeId.ToolRack)
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SourceFluxBehaviour : PropBehaviour
+{
+    public SourceFluxBehaviour()
+        : base(PropPrototypeId.SourceFlux)
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SourceMatterBehaviour : PropBehaviour
+{
+    public SourceMatterBehaviour()
+         : base(PropPrototypeId.SourceMatter)
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+public class SourceMultiBehaviour : PropBehaviour
+{
+    public ItemSocket upgrade0;
+    public ItemSocket upgrade1;
+
+    [UnityEngine.Serialization.FormerlySerializedAs("fluidType")]
+    public FluidPrototypeId editorOnly_fluidType = FluidPrototypeId.Spark;
+
+    public SourceMultiBehaviour()
+         : base(PropPrototypeId.SourceMulti)
+    {
+    }
+
+    public PropHandle GetHandle()
+    {
+        return propHandle;
+    }
+}

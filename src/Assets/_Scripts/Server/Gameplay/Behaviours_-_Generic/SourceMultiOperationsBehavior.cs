@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SourceMultiOperationsBehavior : MultiSourceBehaviour
+{
+    public SourceMultiOperationsBehavior()
+        : base(PropPrototypeId.SourceMultiOperations)
+    {
+    }
+}

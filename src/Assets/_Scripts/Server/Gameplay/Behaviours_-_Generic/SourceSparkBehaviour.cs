@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SourceSparkBehaviour : MultiSourceBehaviour
+{
+    public SourceSparkBehaviour()
+        : base(PropPrototypeId.SourceSpark)
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public class PrefabSpawner : MonoBehaviour
+{
+    public GameObject[] prefabs;
+    public int quantityOfEach = 20;
+
+    public void Generate()
+    {
+        //Remove old
+        for( int i = transform.childCount -1; i >= 0; i--)
+        {
+            Destroy(transform.GetChild(i).gameObject);
+        }
+
+        foreach(GameObject prefab in prefabs)
+        {
+            for(int i = 0; i < quantityOfEach; i++)
+            {
+                Instantiate(prefab, transform, true);
+            }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DoorGarageItemBehaviour : DoorBehaviour
+{
+    public DoorGarageItemBehaviour() : base(PropPrototypeId.DoorGarageItem)
+    {
+    }
+}

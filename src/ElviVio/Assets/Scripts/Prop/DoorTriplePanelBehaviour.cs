@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DoorTriplePanelBehaviour : DoorBehaviour
+{
+    public DoorTriplePanelBehaviour() : base(PropPrototypeId.DoorTriplePanel)
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DoubleSlideLockerBehaviour : PropBehaviour
+{
+    public DoubleSlideLockerBehaviour() : base(PropPrototypeId.DoubleSlideLocker)
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SoundLoopWhileIndicator : BaseIndicator
+{
+  protected override void SetStateOn(bool skip = false)
+  {
+    base.SetStateOn(false);
+  }
+
+  protected override void SetStateOff(bool skip = false)
+  {
+    base.SetStateOff(false);
+  }
+}

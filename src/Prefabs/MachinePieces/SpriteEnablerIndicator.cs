@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class SpriteEnablerIndicator : BaseIndicator
+{
+  public SpriteRenderer[] renderers;
+
+  protected override void SetStateOn(bool skip = false)
+  {
+    foreach (var r in this.renderers)
+    {
+      r.enabled = true;
+    }
+
+    base.SetStateOn(false);
+  }
+
+  protected override void SetStateOff(bool skip = false)
+  {
+    foreach (var r in this.renderers)
+    {
+      r.enabled = false;
+    }
+
+    base.SetStateOff(false);
+  }
+}

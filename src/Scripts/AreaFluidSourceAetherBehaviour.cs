@@ -1,0 +1,6 @@
+public class AreaFluidSourceAetherBehaviour : AreaFluidSourceBehaviour
+{
+    public AreaFluidSourceAetherBehaviour() : base(PropPrototypeId.AreaFluidSourceAether)
+    {
+    }
+}

@@ -1,0 +1,6 @@
+public class AreaFluidSourceFixFoamSmallBehaviour : AreaFluidSourceBehaviour
+{
+    public AreaFluidSourceFixFoamSmallBehaviour() : base(PropPrototypeId.AreaFluidSourceFixFoamSmall)
+    {
+    }
+}

@@ -1,0 +1,61 @@
+using UnityEngine.UIElements;
+
+public class PropTooltip : TooltipElement
+{
+    private readonly Label _nameLabel;
+    private readonly Label _subtitleLabel;
+    private readonly Label _costLabel;
+    private readonly Label _descriptionLabel;
+
+    public readonly VisualElement extraContent;
+
+    public PropTooltip()
+    {
+        // Heading row: large name on left, small uppercase descriptive type on right.
+        var headingRow = new VisualElement();
+        headingRow.AddToClassList("tooltip-heading-row");
+
+        _nameLabel = new Label {name = "heading"};
+        _nameLabel.AddToClassList("hudtext-large");
+        headingRow.Add(_nameLabel);
+
+        _subtitleLabel = new Label();
+        _subtitleLabel.AddToClassList("tooltip-subtitle");
+        headingRow.Add(_subtitleLabel);
+
+        Add(headingRow);
+
+        _costLabel = new Label();
+        _costLabel.AddToClassList("hudtext");
+        _costLabel.AddToClassList("tooltip-prop-cost");
+        Add(_costLabel);
+
+        _descriptionLabel = new Label {name = "description"};
+        _descriptionLabel.AddToClassList("hudtext");
+        Add(_descriptionLabel);
+
+        extraContent = new VisualElement();
+        extraContent.AddToClassList("tooltip-prop-extra");
+        Add(extraContent);
+    }
+
+    public static unsafe PropTooltip Create(PropHandle propHandle, bool showCost = false, bool showDescription = false)
+    {
+        var tooltip = new PropTooltip();
+        var prototype = PropPrototypes.instance[propHandle.p->prototypeId];
+
+        tooltip._nameLabel.text = prototype.name;
+        tooltip._subtitleLabel.text = prototype.descriptiveType.ToUpper();
+
+        // Cost display
+        var costItemName = InventoryItemPrototypes.instance[prototype.craftCostItemId].name;
+        tooltip._costLabel.text = $"{prototype.craftCost} {costItemName}";
+        tooltip._costLabel.style.display = (showCost && prototype.craftCost > 0) ? DisplayStyle.Flex : DisplayStyle.None;
+
+        tooltip._descriptionLabel.text = prototype.description ?? "";
+        tooltip._descriptionLabel.style.display = (showDescription && !string.IsNullOrEmpty(prototype.description))
+            ? DisplayStyle.Flex : DisplayStyle.None;
+
+        return tooltip;
+    }
+}

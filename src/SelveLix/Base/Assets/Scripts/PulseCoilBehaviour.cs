@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PulseCoilBehaviour : MultiPartCollectable
+{
+    public PulseCoilBehaviour() : base(PropPrototypeId.PulseCoil)
+    {
+    }
+}

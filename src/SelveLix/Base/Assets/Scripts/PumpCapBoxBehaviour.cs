@@ -1,0 +1,5 @@
+public class PumpCapBoxBehaviour : DeconstructableSingleItemBehavior
+{
+    public PumpCapBoxBehaviour() : base(PropPrototypeId.PumpCapBox) {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.UIElements;
+
+public class RefreshableBoxBehavior : PlayerBuiltRefreshableLootBehavior
+{
+    public RefreshableBoxBehavior() : base(PropPrototypeId.RefreshableBox) {
+    }
+}

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+public class ReplicatorBehavior : AnimatedMachineBehaviour
+{
+    public ReplicatorBehavior() : base(PropPrototypeId.Replicator) {
+    }
+
+    public override bool IsRefundable => true;
+    public override List<VisualElement> createTooltips(TooltipRequestTags requestedTags) {
+        var inherited = base.createTooltips(requestedTags);
+        
+        if (!requestedTags.HasFlag(TooltipRequestTags.Normal)) {
+            return inherited;
+        }
+        
+        addActiveStatusTooltip(_propTooltip);
+        addFluidOnlyNeedTooltip(propHandle, _propTooltip);
+        
+        return inherited;
+    }
+
+    public override unsafe void updateTooltips(TooltipRequestTags requestedTags) {
+        base.updateTooltips(requestedTags);
+
+        if (!requestedTags.HasFlag(TooltipRequestTags.Normal)) {
+            return;
+        }
+        
+        updateFluidOnlyNeedTooltip(propHandle, _propTooltip);
+        
+        var node = propHandle.p->getNode(0).p;
+        _propTooltip.Q<StatusElement>("satisfied").status = node->satisfied ? "Active" : "Inactive";
+        _propTooltip.Q<StatusElement>("satisfied").SetCorrectness(node->satisfied);
+    }
+
+    protected override unsafe bool IsConnected() {
+        return propHandle.p->getNode(0).p->satisfied;
+    }
+
+    protected override unsafe bool IsSatisfied() {
+        var node = propHandle.p->getNode(0).p;
+        
+        for (var i = 0; i < node->connectionPointCount; i++) {
+            var point = PiperMain.p.game.world.get(node->getConnectionPoint(i));
+            if (point->consuming) return true;
+        }
+
+        return false;
+    }
+
+    public override unsafe void Update() {
+        base.Update();
+        
+        var node = propHandle.p->getNode(0).p;
+        int inCount = 0;
+        for (var i = 0; i < node->connectionPointCount; i++) {
+            var point = PiperMain.p.game.world.get(node->getConnectionPoint(i));
+            if (point->connectionType == ConnectionPointType.Output && point->consuming) inCount++;
+        }
+
+        GetComponent<Animator>().SetFloat("workspeed", 0.9f + inCount * 0.25f);
+    }
+}

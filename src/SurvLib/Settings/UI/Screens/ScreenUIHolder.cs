@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.UIElements;
+
+public class ScreenUIHolder : MonoBehaviour
+{
+}

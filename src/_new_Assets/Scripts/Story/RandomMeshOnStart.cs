@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class RandomMeshOnStart : MonoBehaviour
+{
+	public Mesh[] meshOptions;
+
+	public void Generate()
+	{
+		GetComponent<MeshFilter>().mesh = meshOptions[Random.Range(0, meshOptions.Length)];
+		Destroy(this);
+	}
+}

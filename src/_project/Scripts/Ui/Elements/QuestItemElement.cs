@@ -1,0 +1,100 @@
+using UnityEngine.UIElements;
+
+public class QuestItemElement : VisualElement
+{
+    public new class UxmlFactory : UxmlFactory<QuestItemElement>
+    {
+    }
+
+    public string title
+    {
+        get { return _title; }
+        set
+        {
+            _title = value;
+            updateTitleDisplay();
+        }
+    }
+
+    private string _title = "";
+
+    public bool isCompleted
+    {
+        get { return _completed; }
+    }
+
+    public string description
+    {
+        get { return _description; }
+        set
+        {
+            _description = value;
+            updateDescriptionDisplay();
+        }
+    }
+
+    private string _description = "";
+
+    private Label titleElement;
+    private bool _completed;
+
+    public QuestItemElement()
+    {
+        titleElement = new Label() { text = "Quest objective" };
+        titleElement.enableRichText = true;
+        titleElement.AddToClassList("quest-item-title");
+        Add(titleElement);
+
+        var descriptionElement = new Label();
+        descriptionElement.AddToClassList("quest-item-description");
+        Add(descriptionElement);
+
+        description = "";
+    }
+
+    public void setCompleted(bool done)
+    {
+        _completed = done;
+        if (done)
+        {
+            titleElement.AddToClassList("quest-item-title-completed");
+        }
+        else
+        {
+            titleElement.RemoveFromClassList("quest-item-title-completed");
+        }
+
+        updateTitleDisplay();
+        updateDescriptionDisplay();
+    }
+
+    private void updateTitleDisplay()
+    {
+        if (_completed)
+            titleElement.text =
+                $"<s>{_title}</s> <b><color=#FFFFFF>[<color=#75B8CB>✓</color>]</color></b>";
+        else
+            titleElement.text =
+                $"{_title} <b><color=#FFFFFF>[\u2002 ]</color></b>";
+    }
+
+    private void updateDescriptionDisplay()
+    {
+        var descriptionElement = this.Query<Label>().AtIndex(1);
+
+        descriptionElement.text = _description;
+        descriptionElement.style.display = new StyleEnum<DisplayStyle>(
+            _description != "" && !_completed ? DisplayStyle.Flex : DisplayStyle.None
+        );
+    }
+
+    public void SetOffScreen()
+    {
+        AddToClassList("offscreen");
+    }
+
+    public void SetOnScreen()
+    {
+        RemoveFromClassList("offscreen");
+    }
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+public class MultiIndicator : BaseIndicator
+{
+
+    protected override void SetStateOn(bool skip = false)
+    {
+        base.SetStateOn(skip);
+        BaseIndicator[] indicatrs = GetComponentsInChildren<BaseIndicator>();
+        foreach (BaseIndicator indicator in indicatrs)
+        {
+            if ( indicator != this)
+                indicator.SetState(true, skip);
+        }
+    }
+
+    protected override void SetStateOff(bool skip = false)
+    {
+        base.SetStateOff(skip);
+        BaseIndicator[] indicatrs = GetComponentsInChildren<BaseIndicator>();
+        foreach (BaseIndicator indicator in indicatrs)
+        {
+            if ( indicator != this)
+                indicator.SetState(false, skip);
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+
+public class MultiMeshAndColliderEnableIndicator : BaseIndicator
+{
+	public GameObject[] targets;
+
+	protected override void Initialize()
+	{
+		Debug.Assert(targets.Length != 0, "MultiMeshAndColliderEnablerIndicator: " + gameObject.name + " on " + transform.parent.gameObject.name + " needs targets", gameObject);
+	}
+
+	protected override void SetStateOn(bool skip = false)
+	{
+		base.SetStateOn(skip);
+		foreach (GameObject target in targets)
+		{
+			Collider col = target.GetComponent<Collider>();
+			MeshRenderer mesh = target.GetComponent<MeshRenderer>();
+			if (col != null)
+			{
+				col.enabled = true;
+			}
+			if (mesh != null)
+			{
+				mesh.enabled = true;
+			}
+		}
+	}
+
+	protected override void SetStateOff(bool skip = false)
+	{
+		base.SetStateOff(skip);
+		foreach (GameObject target in targets)
+		{
+			Collider col = target.GetComponent<Collider>();
+			MeshRenderer mesh = target.GetComponent<MeshRenderer>();
+			if (col != null)
+			{
+				col.enabled = false;
+			}
+			if (mesh != null)
+			{
+				mesh.enabled = false;
+			}
+		}
+	}
+}
