@@ -72,6 +72,8 @@ public struct SlabHandle : IEquatable<SlabHandle>
     }
 }
 
+public abstract class SlabAllocator { }
+
 public abstract class SlabAllocator<T> : SlabAllocator where T : unmanaged
 {
     public UnManagedArray<T> slabs;
