@@ -51,6 +51,121 @@ public class PlatformInteraction : InteractionMode
 		platformHologramEnd.strip.SetActive(false);
 	}
 
+	public override unsafe bool ModeUpdate()
+	{
+		World world = PiperMain.p.game.world;
+
+		//While a segment is in progress the scroll wheel moves its floating end nearer or further
+		if (!startPosition.isInvalid())
+		{
+			gameHud.ChangeScrollWheelPrompt("Adjust range", true, "");
+			_currentInteractionRange = Mathf.Clamp(_currentInteractionRange + InputFixed.mouseScrollDelta.y * interactionRangeStep, minInteractionRange, maxInteractionRange);
+		}
+		else
+		{
+			gameHud.ChangeScrollWheelPrompt("", true, "");
+		}
+
+		PlatformBehaviour targetPlatformBehaviour = getPlatformUnderCursor();
+		Prop* targetPlatform = targetPlatformBehaviour != null ? targetPlatformBehaviour.propHandle.p : null;
+		if (targetPlatform == null)
+		{
+			targetPlatformBehaviour = null;
+		}
+
+		//A platform takes no new segment when both its ends are linked, and a segment can't end where it starts
+		bool targetPlatformIsInvalidConnectionTarget = false;
+		if (targetPlatform != null)
+		{
+			bool fullyLinked = world.tryGet(targetPlatform->data.platform.next) != null && world.tryGet(targetPlatform->data.platform.previous) != null;
+			bool isStart = startPosition.isPlatform && startPosition.u.platform.tryGet(world) == targetPlatform;
+			targetPlatformIsInvalidConnectionTarget = fullyLinked || isStart;
+		}
+
+		Utils.PlacementInfo attachSurfaceAtCursor = Utils.GetAttachSurfaceAtCursor(currentInteractionRange);
+		PlatformBehaviour connectionTarget = targetPlatformIsInvalidConnectionTarget && !startPosition.isInvalid() ? null : targetPlatformBehaviour;
+		FinalPositions finalPositions = calculateFinalPositions(connectionTarget, attachSurfaceAtCursor);
+
+		bool segmentTooLong = false;
+		bool tryingToPlaceSecondFloatingPlatform = false;
+		if (!startPosition.isInvalid() && finalPositions.start != Utils.INVALID_VECTOR3 && finalPositions.end != Utils.INVALID_VECTOR3)
+		{
+			segmentTooLong = (finalPositions.end - finalPositions.start).sqrMagnitude > maxSegmentLength * maxSegmentLength;
+
+			//A floating point must be followed by a grounded one
+			bool startGrounded;
+			if (startPosition.isPlatform)
+			{
+				Prop* startPlatform = startPosition.u.platform.tryGet(world);
+				startGrounded = startPlatform != null && startPlatform->data.platform.grounded;
+			}
+			else
+			{
+				startGrounded = startPosition.grounded;
+			}
+			bool endIsNewFloatingPlatform = !finalPositions.endIdentifier.isPlatform && !finalPositions.endIdentifier.grounded;
+			tryingToPlaceSecondFloatingPlatform = !startGrounded && endIsNewFloatingPlatform;
+		}
+		bool placementError = segmentTooLong || tryingToPlaceSecondFloatingPlatform;
+
+		updateToolLabels(targetPlatform, targetPlatformIsInvalidConnectionTarget, attachSurfaceAtCursor, segmentTooLong, tryingToPlaceSecondFloatingPlatform);
+		updateHolograms(finalPositions.endIdentifier.isPlatform ? connectionTarget : null, finalPositions.start, finalPositions.end, placementError);
+
+		//RMB cancels the segment in progress, or deletes the platform under the cursor
+		if (InputFixed.GetMouseButtonDown(1))
+		{
+			if (!startPosition.isInvalid())
+			{
+				startPosition = PlatformPointNetworkIdentifier.INVALID;
+				PiperMain.p.game.soundEffectManager.playOnce("Back");
+			}
+			else if (targetPlatform != null)
+			{
+				PiperMain.p.game.inputActionManager.add(new DeletePlatformData
+				{
+					platform = new PropNetworkIdentifier(targetPlatform)
+				});
+				PiperMain.p.game.soundEffectManager.playOnce("Delete");
+			}
+			return false;
+		}
+
+		if (!InputFixed.GetMouseButtonDown(0))
+		{
+			return false;
+		}
+
+		if (startPosition.isInvalid())
+		{
+			if (targetPlatform != null)
+			{
+				if (targetPlatformIsInvalidConnectionTarget)
+				{
+					return false;
+				}
+				//Extend the platform under the cursor
+				startPosition = new PlatformPointNetworkIdentifier(targetPlatform);
+				return true;
+			}
+			if (finalPositions.start != Utils.INVALID_VECTOR3)
+			{
+				//Start on the ground; the start is built together with the segment's end
+				startPosition = new PlatformPointNetworkIdentifier((Vec3f)finalPositions.start, true);
+				return true;
+			}
+			return false;
+		}
+
+		if (placementError || finalPositions.start == Utils.INVALID_VECTOR3 || finalPositions.endIdentifier.isInvalid())
+		{
+			return false;
+		}
+
+		//Place the segment and go on from its end (a segment ending on an existing platform finishes the run)
+		startPosition = PiperMain.p.game.inputActionManager.addPlacePlatform(startPosition, finalPositions.endIdentifier);
+		return true;
+	}
+
 	private unsafe void updateToolLabels(Prop* targetPlatform, bool targetPlatformIsInvalidConnectionTarget, Utils.PlacementInfo attachSurfaceAtCursor, bool segmentTooLong, bool tryingToPlaceSecondFloatingPlatform)
 	{
 		if (startPosition.isInvalid())

@@ -44,8 +44,8 @@ public class ResearchNodePlacerInteraction : ObjectPlacerBase
 		PiperMain.p.game.inputActionManager.add(new PlaceResearchNodeData
 		{
 			propPrototypeId = currentlyPlacing,
-			position = placement.position,
-			eulerRotation = hologramInstance.transform.eulerAngles,
+			position = (Vec3f)placement.position,
+			eulerRotation = (Vec3f)hologramInstance.transform.eulerAngles,
 			researchId = researchIdToPlace,
 		});
 	}

@@ -18,6 +18,20 @@ public unsafe partial struct Node
     public bool dependsOnNode0;
     public bool satisfied;
 
+    public ConnectionPointHandle getConnectionPoint(int i)
+    {
+        SUtil.ReleaseAssert(i >= 0 && i < MAX_CONNECTION_POINT_COUNT, "connection point index out of range");
+        return ConnectionPointAllocator.convertHandle(new SlabHandle { v = (int)_connectionPoints[i * 2], _playerIndexAndGeneration = _connectionPoints[i * 2 + 1] });
+    }
+
+    public void addConnectionPoint(ConnectionPointHandle connectionPoint)
+    {
+        SUtil.ReleaseAssert(connectionPointCount < MAX_CONNECTION_POINT_COUNT, "too many connection points");
+        _connectionPoints[connectionPointCount * 2] = (uint)connectionPoint.real.v;
+        _connectionPoints[connectionPointCount * 2 + 1] = connectionPoint.real._playerIndexAndGeneration;
+        connectionPointCount++;
+    }
+
     public unsafe bool isIntermediateNode(World world)
     {
         return world.get(getConnectionPoint(0))->connectionType == ConnectionPointType.IntermediateConnection;

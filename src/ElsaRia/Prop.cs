@@ -34,6 +34,20 @@ public unsafe struct Prop
         Bit.set(ref _lockedFlags, i, val);
     }
 
+    public NodeHandle getNode(int i)
+    {
+        SUtil.ReleaseAssert(i >= 0 && i < MAX_NODE_COUNT, "node index out of range");
+        return NodeAllocator.convertHandle(new SlabHandle { v = (int)_nodeIds[i * 2], _playerIndexAndGeneration = _nodeIds[i * 2 + 1] });
+    }
+
+    public void addNode(NodeHandle node)
+    {
+        SUtil.ReleaseAssert(nodeCount < MAX_NODE_COUNT, "too many nodes");
+        _nodeIds[nodeCount * 2] = (uint)node.real.v;
+        _nodeIds[nodeCount * 2 + 1] = node.real._playerIndexAndGeneration;
+        nodeCount++;
+    }
+
     public PropHandle getHandleToSelf()
     {
         return PropAllocator.convertHandle(ConnectionPointAllocator.fabricateHandleFromHeader(slabHeader));

@@ -23,8 +23,8 @@ public class LightPlacerInteraction : InteractionMode
             PiperMain.p.game.inputActionManager.add(new PlacePropWithCostData
             {
                 propPrototypeId = PropPrototypeId.PlaceableLamp,
-                position = placement.position,
-                eulerRotation = Utils.alignObjectToSurface(placement.normal)
+                position = (Vec3f)placement.position,
+                eulerRotation = (Vec3f)Utils.alignObjectToSurface(placement.normal)
             });
             return true;
         }

@@ -469,8 +469,8 @@ public class MoveObjectInteraction : InteractionMode
                         PiperMain.p.game.inputActionManager.add(new PropFromStackData
                         {
                             sourceStack = _sourceStackIdentifier,
-                            position = placement.position,
-                            eulerRotation = _activeHologram.transform.eulerAngles,
+                            position = (Vec3f)placement.position,
+                            eulerRotation = (Vec3f)_activeHologram.transform.eulerAngles,
                             amount = _stackGrabAmount
                         });
                     }
@@ -479,8 +479,8 @@ public class MoveObjectInteraction : InteractionMode
                         PiperMain.p.game.inputActionManager.add(new MovePropData
                         {
                             prop = currentlyMoving,
-                            position = placement.position,
-                            eulerRotation = _activeHologram.transform.eulerAngles
+                            position = (Vec3f)placement.position,
+                            eulerRotation = (Vec3f)_activeHologram.transform.eulerAngles
                         });
                     }
 

@@ -1,3 +1,6 @@
+using System.Runtime.InteropServices;
+using UnityEngine;
+
 public struct CollectPartData
 {
     public static implicit operator InputAction(CollectPartData data)
@@ -233,4 +236,321 @@ public unsafe struct NodeNetworkIdentifier
 
     public PropNetworkIdentifier propNetworkIdentifier;
     public int nodeIndex;
+}
+
+public struct PlacePipeData
+{
+    public static implicit operator InputAction(PlacePipeData data)
+    {
+        return new InputAction { type = InputActionType.PlacePipe, data = new InputActionData { placePipe = data } };
+    }
+
+    public PipeTargetNetworkIdentifier from;
+    public PipeTargetNetworkIdentifier to;
+}
+
+public struct DisconnectPipeData
+{
+    public static implicit operator InputAction(DisconnectPipeData data)
+    {
+        return new InputAction
+            { type = InputActionType.DisconnectPipe, data = new InputActionData { disconnectPipe = data } };
+    }
+
+    public ConnectionPointNetworkIdentifier point;
+}
+
+public struct DeletePropData
+{
+    public static implicit operator InputAction(DeletePropData data)
+    {
+        return new InputAction { type = InputActionType.DeleteProp, data = new InputActionData { deleteProp = data } };
+    }
+
+    public PropNetworkIdentifier prop;
+}
+
+public struct MovePropData
+{
+    public static implicit operator InputAction(MovePropData data)
+    {
+        return new InputAction { type = InputActionType.MoveProp, data = new InputActionData { moveProp = data } };
+    }
+
+    public PropNetworkIdentifier prop;
+    public Vec3f position;
+    public Vec3f eulerRotation;
+}
+
+public struct PlaceResearchNodeData
+{
+    public static implicit operator InputAction(PlaceResearchNodeData data)
+    {
+        return new InputAction
+            { type = InputActionType.PlaceResearchNode, data = new InputActionData { placeResearchNode = data } };
+    }
+
+    public PropPrototypeId propPrototypeId;
+    public Vec3f position;
+    public Vec3f eulerRotation;
+    public ResearchId researchId;
+}
+
+public struct PlacePlatformData
+{
+    public static implicit operator InputAction(PlacePlatformData data)
+    {
+        return new InputAction
+            { type = InputActionType.PlacePlatform, data = new InputActionData { placePlatform = data } };
+    }
+
+    public PlatformPointNetworkIdentifier source;
+    public PlatformPointNetworkIdentifier destination;
+}
+
+public struct DeletePlatformData
+{
+    public static implicit operator InputAction(DeletePlatformData data)
+    {
+        return new InputAction
+            { type = InputActionType.DeletePlatform, data = new InputActionData { deletePlatform = data } };
+    }
+
+    public PropNetworkIdentifier platform;
+}
+
+public struct SetPropUpgradeSlotData
+{
+    public static implicit operator InputAction(SetPropUpgradeSlotData data)
+    {
+        return new InputAction
+            { type = InputActionType.SetPropUpgradeSlot, data = new InputActionData { setPropUpgradeSlot = data } };
+    }
+
+    public PropNetworkIdentifier prop;
+    public int index;
+    public bool upgraded;
+}
+
+public struct DisintegrateData
+{
+    public static implicit operator InputAction(DisintegrateData data)
+    {
+        return new InputAction
+            { type = InputActionType.Disintegrate, data = new InputActionData { disintegrate = data } };
+    }
+
+    public PropNetworkIdentifier prop;
+}
+
+public struct CollectSubstrateData
+{
+    public static implicit operator InputAction(CollectSubstrateData data)
+    {
+        return new InputAction
+            { type = InputActionType.CollectSubstrate, data = new InputActionData { collectSubstrate = data } };
+    }
+}
+
+public struct CycleGoalSinkInputData
+{
+    public static implicit operator InputAction(CycleGoalSinkInputData data)
+    {
+        return new InputAction
+            { type = InputActionType.CycleGoalSinkInput, data = new InputActionData { cycleGoalSinkInput = data } };
+    }
+
+    public PropNetworkIdentifier goalSink;
+}
+
+public struct OpenDoorData
+{
+    public static implicit operator InputAction(OpenDoorData data)
+    {
+        return new InputAction { type = InputActionType.OpenDoor, data = new InputActionData { openDoor = data } };
+    }
+
+    public PropNetworkIdentifier prop;
+}
+
+public struct PropToStackData
+{
+    public static implicit operator InputAction(PropToStackData data)
+    {
+        return new InputAction
+            { type = InputActionType.PropToStack, data = new InputActionData { propToStack = data } };
+    }
+
+    public PropNetworkIdentifier sourceProp;
+    public PropNetworkIdentifier targetStack;
+}
+
+public struct PropFromStackData
+{
+    public static implicit operator InputAction(PropFromStackData data)
+    {
+        return new InputAction
+            { type = InputActionType.PropFromStack, data = new InputActionData { propFromStack = data } };
+    }
+
+    public PropNetworkIdentifier sourceStack;
+    public byte amount;
+    public Vec3f position;
+    public Vec3f eulerRotation;
+}
+
+public struct StackToStackData
+{
+    public static implicit operator InputAction(StackToStackData data)
+    {
+        return new InputAction
+            { type = InputActionType.StackToStack, data = new InputActionData { stackToStack = data } };
+    }
+
+    public PropNetworkIdentifier sourceStack;
+    public PropNetworkIdentifier targetStack;
+    public byte amount;
+}
+
+public struct CollectUnpackerOutletData
+{
+    public static implicit operator InputAction(CollectUnpackerOutletData data)
+    {
+        return new InputAction
+        {
+            type = InputActionType.CollectUnpackerOutlet,
+            data = new InputActionData { collectUnpackerOutlet = data }
+        };
+    }
+
+    public PropNetworkIdentifier prop;
+}
+
+public struct RespawnData
+{
+    public static implicit operator InputAction(RespawnData data)
+    {
+        return new InputAction { type = InputActionType.Respawn, data = new InputActionData { respawn = data } };
+    }
+
+    public Vec3f respawnPosition;
+    public Vec3f respawnRotation;
+    public bool wasted;
+}
+
+public unsafe struct ConnectionPointNetworkIdentifier
+{
+    public ConnectionPointNetworkIdentifier(World world, ConnectionPoint* connectionPoint)
+    {
+        if (connectionPoint == null)
+        {
+            nodeNetworkIdentifier = new NodeNetworkIdentifier(world, null);
+            connectionIndex = -1;
+            return;
+        }
+
+        nodeNetworkIdentifier = new NodeNetworkIdentifier(world, world.get(connectionPoint->owner));
+        connectionIndex = connectionPoint->indexInOwner;
+    }
+
+    public ConnectionPoint* tryGet(World world)
+    {
+        var node = nodeNetworkIdentifier.tryGet(world);
+        if (node == null || connectionIndex < 0 || connectionIndex >= node->connectionPointCount)
+        {
+            return null;
+        }
+
+        return world.tryGet(node->getConnectionPoint(connectionIndex));
+    }
+
+    public NodeNetworkIdentifier nodeNetworkIdentifier;
+    public int connectionIndex;
+}
+
+[StructLayout(LayoutKind.Explicit)]
+public struct PipeTargetNetworkIdentifierUnion
+{
+    [FieldOffset(0)] public ConnectionPointNetworkIdentifier connectionPoint;
+    [FieldOffset(0)] public Vec3f position;
+}
+
+// A pipe end: an existing connection point, or a free position where an intermediate pipe sphere gets placed.
+public unsafe struct PipeTargetNetworkIdentifier
+{
+    public static implicit operator PipeTargetNetworkIdentifier(ConnectionPoint* connectionPoint)
+    {
+        return new PipeTargetNetworkIdentifier
+        {
+            isExistingPoint = true,
+            u = new PipeTargetNetworkIdentifierUnion
+            {
+                connectionPoint = new ConnectionPointNetworkIdentifier(PiperMain.p.game.world, connectionPoint)
+            }
+        };
+    }
+
+    public static implicit operator PipeTargetNetworkIdentifier(Vec3f position)
+    {
+        return new PipeTargetNetworkIdentifier
+        {
+            isExistingPoint = false,
+            u = new PipeTargetNetworkIdentifierUnion { position = position }
+        };
+    }
+
+    public static implicit operator PipeTargetNetworkIdentifier(Vector3 position)
+    {
+        return (Vec3f)position;
+    }
+
+    public bool isExistingPoint;
+    public PipeTargetNetworkIdentifierUnion u;
+}
+
+[StructLayout(LayoutKind.Explicit)]
+public struct PlatformPointNetworkIdentifierUnion
+{
+    [FieldOffset(0)] public PropNetworkIdentifier platform;
+    [FieldOffset(0)] public Vec3f position;
+}
+
+// A platform end: an existing platform prop, or a free position (on the ground or floating) where one gets placed.
+public unsafe struct PlatformPointNetworkIdentifier
+{
+    public static readonly PlatformPointNetworkIdentifier INVALID = new PlatformPointNetworkIdentifier(Vec3f.INVALID, false);
+
+    public PlatformPointNetworkIdentifier(Prop* platform)
+    {
+        isPlatform = true;
+        grounded = platform != null && platform->data.platform.grounded;
+        u = new PlatformPointNetworkIdentifierUnion { platform = new PropNetworkIdentifier(platform) };
+    }
+
+    public PlatformPointNetworkIdentifier(Vec3f position, bool grounded)
+    {
+        isPlatform = false;
+        this.grounded = grounded;
+        u = new PlatformPointNetworkIdentifierUnion { position = position };
+    }
+
+    public bool isInvalid()
+    {
+        return !isPlatform && u.position.Equals(Vec3f.INVALID);
+    }
+
+    public Vector3 getPosition(World world)
+    {
+        if (isPlatform)
+        {
+            var platform = u.platform.tryGet(world);
+            return platform != null ? (Vector3)platform->position : Utils.INVALID_VECTOR3;
+        }
+
+        return isInvalid() ? Utils.INVALID_VECTOR3 : (Vector3)u.position;
+    }
+
+    public bool isPlatform;
+    public bool grounded;
+    public PlatformPointNetworkIdentifierUnion u;
 }

@@ -117,13 +117,13 @@ public unsafe class InputActionManager
                 }
                 case InputActionType.PlacePropUsingItem:
                 {
-                    var itemId = PropPrototypes.instance[inputAction.data.placePropWithCost.propPrototypeId].itemId;
+                    var itemId = PropPrototypes.instance[inputAction.data.placePropUsingItem.propPrototypeId].itemId;
                     if (world.data.inventory.getCount(itemId) >= 1)
                     {
                         var prop = world.get(world.props.allocate(allocatorContextData));
-                        prop->prototypeId = inputAction.data.placePropWithCost.propPrototypeId;
-                        prop->position = inputAction.data.placePropWithCost.position;
-                        prop->eulerRotation = inputAction.data.placePropWithCost.eulerRotation;
+                        prop->prototypeId = inputAction.data.placePropUsingItem.propPrototypeId;
+                        prop->position = inputAction.data.placePropUsingItem.position;
+                        prop->eulerRotation = inputAction.data.placePropUsingItem.eulerRotation;
                         PropLogic.setupProp(world, prop, allocatorContextData);
                         world.data.inventory.adjustCount(itemId, -1);
                     }
@@ -260,7 +260,7 @@ public unsafe class InputActionManager
                 }
                 case InputActionType.SlotCrafterSuperSlotInteraction:
                 {
-                    var prop = inputAction.data.slotCrafterSlotInteraction.prop.tryGet(world);
+                    var prop = inputAction.data.slotCrafterSuperSlotInteraction.prop.tryGet(world);
                     for (var i = 0; i < prop->data.slotCrafter.slotCount; i++)
                     {
                         if (prop->data.slotCrafter.getOutput(i))

@@ -554,11 +554,10 @@ public class DebugMenu : MonoBehaviour
                 {
                     PiperMain.p.goToLoadGame(
                         file.Name,
-                        isCutscene: true,
+                        cutscene: true,
                         cutsceneStepSeconds: this.cutsceneStepSeconds,
-                        replaySpeed: idx,
-                        recordOnLoad: startRecordingOnLoad,
-                        shouldAutoReplay: false
+                        cameraToUse: idx,
+                        recordCamera: startRecordingOnLoad
                     );
                 });
                 save.Add(btn);

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using tecs;
-using tplanet;
 
 public static unsafe partial class NodeLogic
 {

@@ -78,7 +78,7 @@ public class UnpackerBoosterBehaviour : PropBehaviour, IAmMovable
 		connectionPointStatusElement.direction = "Input";
 		connectionPointStatusElement.fluid = "Boost Fluid";
 		connectionPointStatusElement.msg = "Not Connected";
-		connectionPointStatusElement.SetCorrectness(correct: false);
+		connectionPointStatusElement.SetCorrectness(state: false);
 		_propTooltip.Add(connectionPointStatusElement);
 
 		Label label2 = new Label { name = "effort" };
@@ -137,22 +137,22 @@ public class UnpackerBoosterBehaviour : PropBehaviour, IAmMovable
 			if (!flag)
 			{
 				connectionPointStatusElement.msg = "Not Connected";
-				connectionPointStatusElement.SetCorrectness(correct: false);
+				connectionPointStatusElement.SetCorrectness(state: false);
 			}
 			else if (fluidPrototypeId == FluidPrototypeId.None)
 			{
 				connectionPointStatusElement.msg = "Empty Pipe";
-				connectionPointStatusElement.SetCorrectness(correct: false);
+				connectionPointStatusElement.SetCorrectness(state: false);
 			}
 			else if (!Constants.unpackerBoosterNodeValues.ContainsKey(fluidPrototypeId))
 			{
 				connectionPointStatusElement.msg = "Wrong Fluid";
-				connectionPointStatusElement.SetCorrectness(correct: false);
+				connectionPointStatusElement.SetCorrectness(state: false);
 			}
 			else
 			{
 				connectionPointStatusElement.msg = "Connected";
-				connectionPointStatusElement.SetCorrectness(correct: true);
+				connectionPointStatusElement.SetCorrectness(state: true);
 			}
 
 			Constants.unpackerBoosterNodeValues.TryGetValue(ptr2->staticItemType, out var value);

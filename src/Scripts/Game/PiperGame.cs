@@ -5,6 +5,8 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Steamworks;
+using Piper;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// This is the central class for how the game works.
@@ -248,7 +250,7 @@ public class PiperGame : MonoBehaviour
             if (PiperMain.p.cameraToUse >= 0)
             {
                 float cameraStartTime = Time.realtimeSinceStartup;
-                cameraSwitcher.SetCamera(PiperMain.p.cameraToUse, onAllMovesDone: () =>
+                cameraSwitcher.SetCamera(PiperMain.p.cameraToUse, onComplete: () =>
                 {
                     var cutsceneState = cutsceneBuilder == null
                         ? "n/a"

@@ -112,7 +112,7 @@ public static class Constants
             }
         },
         {
-            ResearchId.Freeze,
+            ResearchId.OverrideModules,
             new ResearchInfo
             {
                 name = "Override Modules",
@@ -121,7 +121,7 @@ public static class Constants
             }
         },
         {
-            ResearchId.Disintegrator,
+            ResearchId.DisintegrationTool,
             new ResearchInfo
             {
                 name = "Disintegration Tool",
@@ -130,7 +130,7 @@ public static class Constants
             }
         },
         {
-            ResearchId.BigPipeSplitter,
+            ResearchId.PipeEnlargement,
             new ResearchInfo
             {
                 name = "Pipe Enlargement",
@@ -141,7 +141,7 @@ public static class Constants
             }
         },
         {
-            ResearchId.HackingBump,
+            ResearchId.LogisticsHacking,
             new ResearchInfo
             {
                 name = "Logistics Hacking",
@@ -151,7 +151,7 @@ public static class Constants
             }
         },
         {
-            ResearchId.PowerCells,
+            ResearchId.PowerCellManufacture,
             new ResearchInfo
             {
                 name = "Power Cell Manufacture",
@@ -181,7 +181,7 @@ public static class Constants
             }
         },
         {
-            ResearchId.LightUnits,
+            ResearchId.Lights,
             new ResearchInfo
             {
                 name = "Light Placement",
@@ -191,7 +191,7 @@ public static class Constants
             }
         },
         {
-            ResearchId.PlatformConstruction,
+            ResearchId.Platforms,
             new ResearchInfo
             {
                 name = "Platform Construction",
@@ -233,7 +233,7 @@ public static class Constants
             }
         },
         {
-            ResearchId.TempratureSplitting,
+            ResearchId.TemperatureSplitting,
             new ResearchInfo
             {
                 name = "Temperature Splitting",

@@ -84,8 +84,8 @@ public class EscapeMenu : MonoBehaviour
                 {
                     PiperMain.p.game.inputActionManager.add(new RespawnData
                     {
-                        respawnPosition = respawn.position,
-                        respawnRotation = respawn.rotation.eulerAngles,
+                        respawnPosition = (Vec3f)respawn.position,
+                        respawnRotation = (Vec3f)respawn.rotation.eulerAngles,
                         wasted = true
                     });
                 });

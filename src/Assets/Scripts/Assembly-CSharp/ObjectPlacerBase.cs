@@ -58,12 +58,12 @@ public abstract class ObjectPlacerBase : InteractionMode
 	public override bool ModeUpdate()
 	{
 		base.ModeUpdate();
-		gameHud.ChangeRightClickPrompt("", active: true, "", enableTimer: false);
-		gameHud.ChangeLeftClickPrompt("", active: true, "", enableTimer: false);
-		gameHud.ChangeScrollWheelPrompt("", active: true, "");
+		gameHud.ChangeRightClickPrompt("", enabled: true, "", isHoldInteraction: false);
+		gameHud.ChangeLeftClickPrompt("", enabled: true, "", isHoldInteraction: false);
+		gameHud.ChangeScrollWheelPrompt("", enabled: true, "");
 		if (cameFromSuperTool)
 		{
-			gameHud.ChangeRightClickPrompt("Cancel", active: true, "", enableTimer: false);
+			gameHud.ChangeRightClickPrompt("Cancel", enabled: true, "", isHoldInteraction: false);
 		}
 		PropPrototype propPrototype = PropPrototypes.instance[currentlyPlacing];
 		bool flag = PiperMain.p.game.world.data.inventory.getCount(propPrototype.craftCostItemId) >= propPrototype.craftCost;
@@ -94,7 +94,7 @@ public abstract class ObjectPlacerBase : InteractionMode
 		bool flag3 = attachSurfaceAtCursor.valid && flag && flag2;
 		string subtitle = !flag ? "Can't afford" : (!flag2 ? reason : "");
 		gameHud.ChangeLeftClickPrompt("Place", flag3, subtitle);
-		gameHud.SetCrosshairStyle(flag3 ? CrosshairStyle.Interaction : CrosshairStyle.Blocked);
+		gameHud.SetCrosshairStyle(flag3 ? CrosshairStyle.PropPlace : CrosshairStyle.PlaceNotAllowed);
 		hologramInstance.GetComponentInChildren<HologramProp>().SetState(flag && flag2);
 		if (cameFromSuperTool && InputFixed.GetMouseButtonDown(1))
 		{
@@ -103,11 +103,11 @@ public abstract class ObjectPlacerBase : InteractionMode
 		}
 		if (!attachSurfaceAtCursor.valid)
 		{
-			gameHud.ChangeLeftClickPrompt("Place", active: false, "Can't place here");
+			gameHud.ChangeLeftClickPrompt("Place", enabled: false, "Can't place here");
 			hologramInstance.SetActive(value: false);
 			return false;
 		}
-		gameHud.ChangeScrollWheelPrompt("Rotate", active: true, "");
+		gameHud.ChangeScrollWheelPrompt("Rotate", enabled: true, "");
 		rotationAmount += InputFixed.mouseScrollDelta.y * 6f;
 		hologramInstance.SetActive(value: true);
 		hologramInstance.transform.position = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
@@ -140,8 +140,8 @@ public abstract class ObjectPlacerBase : InteractionMode
 		PiperMain.p.game.inputActionManager.add(new PlacePropWithCostData
 		{
 			propPrototypeId = currentlyPlacing,
-			position = placement.position,
-			eulerRotation = hologramInstance.transform.eulerAngles
+			position = (Vec3f)placement.position,
+			eulerRotation = (Vec3f)hologramInstance.transform.eulerAngles
 		});
 	}
 }

@@ -30,7 +30,7 @@ public class AccessServerRemovablePart : MachinePart, IInteractable, IGetHighlig
         if (!PiperMain.p.game.world.data.researchData.getUnlocked(partData.requiredResearchId))
             return $"Requires research {partData.requiredResearchId}";
 
-        if (partData.neededItem != ItemPrototypeId.None && PiperMain.p.game.world.data.inventory.getCount(partData.neededItem) == 0)
+        if (partData.neededItem != InventoryItemPrototypeId.None && PiperMain.p.game.world.data.inventory.getCount(partData.neededItem) == 0)
             return $"Need 1x {partData.neededItem}";
 
         return "";

@@ -54,7 +54,7 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
         if (!PiperMain.p.game.world.data.researchData.getUnlocked(partData.requiredResearchId))
             return false;
 
-        if (partData.neededItem != ItemPrototypeId.None
+        if (partData.neededItem != InventoryItemPrototypeId.None
             && PiperMain.p.game.world.data.inventory.getCount(partData.neededItem) == 0) {
             return false;
         }
@@ -69,7 +69,7 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
         if (!PiperMain.p.game.world.data.researchData.getUnlocked(partData.requiredResearchId))
             return $"Requires research {partData.requiredResearchId}";
 
-        if (partData.neededItem != ItemPrototypeId.None
+        if (partData.neededItem != InventoryItemPrototypeId.None
             && PiperMain.p.game.world.data.inventory.getCount(partData.neededItem) == 0) {
             return $"Need 1x {partData.neededItem}";
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Utils = PiperFarm.Utils;
 
 public class BioVatBehaviour : AnimatedMachineBehaviour, IAmMovable
 {
@@ -49,7 +48,7 @@ public class BioVatBehaviour : AnimatedMachineBehaviour, IAmMovable
 		var node = propHandle.ptr->getNode(0).ptr;
 		for(int i = 0; i < node->connectionPointCount; ++i)
 		{
-			var conn = PiperMain.instance.game.world.get(node->getConnectionPoint(i));
+			var conn = PiperMain.p.game.world.get(node->getConnectionPoint(i));
 			if(conn->consuming && conn->staticItemType == FluidPrototypeId.Sludge)
 			{
 				return true;

@@ -10,7 +10,7 @@ public class BrokenPipeBehaviour : PropBehaviour
 	public override unsafe void resetVisualisation(bool isNewlyPlacedByPlayer)
 	{
 		base.resetVisualisation(isNewlyPlacedByPlayer);
-		var prop = PiperMain.instance.game.world.tryGet(propHandle, PropPrototypeId.Junk);
+		var prop = PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.BrokenPipe);
 
 		for(int i = 0; i < pipeObjects.Length; ++i) {
 			pipeObjects[i].SetActive(prop->data.junk.meshIndex == i);

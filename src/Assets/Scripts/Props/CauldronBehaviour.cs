@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Utils = PiperFarm.Utils;
 
 public class CauldronBehaviour : AnimatedMachineBehaviour, IAmMovable
 {
@@ -60,7 +59,7 @@ public class CauldronBehaviour : AnimatedMachineBehaviour, IAmMovable
 			var node = prop->getNode(n).ptr;
 			for(int i = 0; i < node->connectionPointCount; ++i)
 			{
-				var conn = PiperMain.instance.game.world.get(node->getConnectionPoint(i));
+				var conn = PiperMain.p.game.world.get(node->getConnectionPoint(i));
 				if(conn->consuming)
 				{
 					return true;

@@ -25,7 +25,7 @@ public class CollectableItemBehavior : PropBehaviour, IInteractable
 	}
 
 	public unsafe string ErrorMessage() {
-		if(!(PiperMain.instance.game.world.data.researchData.getUnlocked(propHandle.ptr->data.collectable.requiredId)))
+		if(!(PiperMain.p.game.world.data.researchData.getUnlocked(propHandle.ptr->data.collectable.requiredId)))
 		{
 			return $"Requires research {propHandle.ptr->data.collectable.requiredId}";
 		}
@@ -34,11 +34,11 @@ public class CollectableItemBehavior : PropBehaviour, IInteractable
 
 	public unsafe void Interact(InteractionMode interactionMode)
 	{
-		if(!(PiperMain.instance.game.world.data.researchData.getUnlocked(propHandle.ptr->data.collectable.requiredId)))
+		if(!(PiperMain.p.game.world.data.researchData.getUnlocked(propHandle.ptr->data.collectable.requiredId)))
 		{
 			return;
 		}
-		PiperMain.instance.game.inputActionManager.add(new CollectCollectableData {
+		PiperMain.p.game.inputActionManager.add(new CollectCollectableData {
 			prop = new PropNetworkIdentifier(this)
 		});
 	}

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Utils = PiperFarm.Utils;
 
 public class CongealerBehaviour : AnimatedMachineBehaviour, IAmMovable
 {
@@ -27,7 +26,7 @@ public class CongealerBehaviour : AnimatedMachineBehaviour, IAmMovable
 		var node = propHandle.ptr->getNode(0).ptr;
 		for(int i = 0; i < node->connectionPointCount; ++i)
 		{
-			var conn = PiperMain.instance.game.world.get(node->getConnectionPoint(i));
+			var conn = PiperMain.p.game.world.get(node->getConnectionPoint(i));
 			if(conn->consuming)
 			{
 				return true;

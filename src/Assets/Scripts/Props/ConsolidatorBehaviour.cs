@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Utils = PiperFarm.Utils;
 
 public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
 {
@@ -19,17 +18,17 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
     public override unsafe void Update() {
         base.Update();
 		ulong frequency = 12u;
-		if(EntityId.ToULong(gameObject.GetEntityId()) % frequency != PiperMain.instance.game.world.data.currentTick % frequency) {
+		if(EntityId.ToULong(gameObject.GetEntityId()) % frequency != PiperMain.p.game.world.data.currentTick % frequency) {
 			return;
 		}
 
-		var prop = PiperMain.instance.game.world.tryGet(propHandle, PropPrototypeId.ItemMaker);
+		var prop = PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.Consolidator);
 		if(prop == null) { return; }
 
 		int hasInput = 0;
 		for(int i = 0; i < prop->nodeCount; ++i)
 		{
-			if(PiperMain.instance.game.world.get(prop->getNode(i))->satisfied)
+			if(PiperMain.p.game.world.get(prop->getNode(i))->satisfied)
 			{
 				++hasInput;
 			}
@@ -92,7 +91,7 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
         base.updateTooltips(requestedTags);
         if(!requestedTags.HasFlag(TooltipRequestTags.Normal)) { return; }
 
-		var game = PiperMain.instance.game;
+		var game = PiperMain.p.game;
 		var world = game.world;
 		var prop = propHandle.ptr;
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using UnityEngine.UIElements;
+using static Piper.MusicManager;
 
 public class QuestLogElement : VisualElement
 {
@@ -540,7 +541,7 @@ public class QuestLogElement : VisualElement
 
         if (world.getSectorAccessLevel(SectorId.Fabrication) > 2 &&
             world.getSectorAccessLevel(SectorId.Storage) > 2 &&
-            world.getSectorAccessLevel(SectorId.Cryo) > 2)
+            world.getSectorAccessLevel(SectorId.Cryogenics) > 2)
         {
             AdvanceMainQuestStage(7);
             return false;
@@ -551,7 +552,7 @@ public class QuestLogElement : VisualElement
         addQuestItem("Access the Nexus", "Find and hack all Access Servers.",
             world.getSectorAccessLevel(SectorId.Fabrication) > 2 &&
             world.getSectorAccessLevel(SectorId.Storage) > 2 &&
-            world.getSectorAccessLevel(SectorId.Cryo) > 2);
+            world.getSectorAccessLevel(SectorId.Cryogenics) > 2);
 
         return true;
     }

@@ -120,7 +120,7 @@ public partial class Server : NetworkManager
                 {
                     // could be empty at the end if there were fewer actions than the buffer size
                     var action = client.lastReceivedPacket[i];
-                    if ((byte)action.type == (byte)InputAction.InputType.Nil)
+                    if ((byte)action.type == (byte)InputActionType.Nil)
                     {
                         // break at the first empty entry we find
                         break;

@@ -132,7 +132,7 @@ public partial class PipeInteraction : InteractionMode
         {
             if(cameFromSuperTool)
             {
-                UnityEngine.Object.FindObjectOfType<InteractionModeSelector>().SkipToMode(InteractionModePrototypeId.SuperTool);
+                UnityEngine.Object.FindObjectOfType<InteractionModeSelector>().SkipToMode(0);
             }
             var playerObject = PiperMain.p.game.playerObject;
 
@@ -200,19 +200,19 @@ public partial class PipeInteraction : InteractionMode
             }
 
 
-            ConnectionPointBody body = CheckPipeEndUnderCursor();
-            if(body!=null)
+            ConnectionPointBody endBody = CheckPipeEndUnderCursor();
+            if(endBody!=null)
             {
-                var conn=body.getConnectionPoint();
+                var conn=endBody.getConnectionPoint();
                 FluidPrototypeId itemType = conn->staticItemType;
                 conn->connectionType.ToString();
                 string name = FluidPrototypes.instance[itemType].englishName;
                 gameHud.ChangeLeftClickPrompt("Start new pipe", true, "");
                 gameHud.SetCrosshairStyle(CrosshairStyle.PipeStart);
 
-                var conn2 = body.getConnectionPoint();
+                var conn2 = endBody.getConnectionPoint();
 
-                if (InputFixed.GetMouseButtonDown(0) && !body.IsAlreadyConnected())
+                if (InputFixed.GetMouseButtonDown(0) && !endBody.IsAlreadyConnected())
                 {
                     buildingFromHandle = new ConnectionPointNetworkIdentifier(world, conn2);
                     PiperMain.p.game.soundEffectManager.playOnce("Ping");
@@ -236,7 +236,7 @@ public partial class PipeInteraction : InteractionMode
         float pipeBodyRadius = Constants.pipeTypeRadii[buildingFrom->pipeType];
         temporaryPipeBody.pipeScale = pipeBodyRadius * 2;
 
-        var largePipe = buildingFrom->pipeType != PipeType.Big;
+        var largePipe = buildingFrom->pipeType != PipeType.Medium;
         if(!largePipe)
         {
             pipePlacementStep = 0;
@@ -340,7 +340,7 @@ public partial class PipeInteraction : InteractionMode
 
                 UpdatePipeMeshMaterial(res.canPlace);
                 gameHud.ChangeLeftClickPrompt("Connect pipe", res.canPlace, res.errorMessage);
-                gameHud.SetCrosshairStyle(res.canPlace ? CrosshairStyle.PipeAllowed : CrosshairStyle.PipeNotAllowed);
+                gameHud.SetCrosshairStyle(res.canPlace ? CrosshairStyle.PipePlace : CrosshairStyle.PipeNotAllowed);
 
                 if (!res.canPlace) return false;
 
@@ -438,7 +438,7 @@ public partial class PipeInteraction : InteractionMode
 
             UpdatePipeMeshMaterial(placementRes.canPlace);
             gameHud.ChangeLeftClickPrompt("Place pipe", placementRes.canPlace, placementRes.errorMessage);
-            gameHud.SetCrosshairStyle(placementRes.canPlace? CrosshairStyle.PipeAllowed : CrosshairStyle.PipeNotAllowed);
+            gameHud.SetCrosshairStyle(placementRes.canPlace? CrosshairStyle.PipePlace : CrosshairStyle.PipeNotAllowed);
 
             if (!placementRes.canPlace) return false;
 

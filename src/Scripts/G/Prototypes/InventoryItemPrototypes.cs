@@ -201,6 +201,54 @@ public class InventoryItemPrototypes
                 .description("A sealed spherical core of unknown function.")
                 .color(new Color(0.75f, 0.6f, 0.95f)) // mystery purple
                 .build(),
+
+            new Builder(
+                InventoryItemPrototypeId.CarbineMagazine,
+                InventoryItemCategory.Junk,
+                "Carbine Magazine")
+                .description("A spent magazine from a security carbine. Used to build machines.")
+                .color(new Color(0.45f, 0.45f, 0.5f)) // gunmetal
+                .build(),
+
+            new Builder(
+                InventoryItemPrototypeId.LeverUnlit,
+                InventoryItemCategory.Junk,
+                "Unlit Lever")
+                .description("A control lever pulled from a dead panel. Used to build machines.")
+                .color(new Color(0.6f, 0.55f, 0.45f)) // dull brass
+                .build(),
+
+            new Builder(
+                InventoryItemPrototypeId.LogOfLight,
+                InventoryItemCategory.Junk,
+                "Log of Light")
+                .description("A ship's record block about illumination systems. Used to build machines.")
+                .color(new Color(1f, 0.9f, 0.6f)) // pale gold
+                .build(),
+
+            new Builder(
+                InventoryItemPrototypeId.LogOfMagnetism,
+                InventoryItemCategory.Junk,
+                "Log of Magnetism")
+                .description("A ship's record block about magnetic systems. Used to build machines.")
+                .color(new Color(0.45f, 0.55f, 0.95f)) // field blue
+                .build(),
+
+            new Builder(
+                InventoryItemPrototypeId.LogOfMotion,
+                InventoryItemCategory.Junk,
+                "Log of Motion")
+                .description("A ship's record block about propulsion systems. Used to build machines.")
+                .color(new Color(0.95f, 0.55f, 0.35f)) // thrust orange
+                .build(),
+
+            new Builder(
+                InventoryItemPrototypeId.LogOfNature,
+                InventoryItemCategory.Junk,
+                "Log of Nature")
+                .description("A ship's record block about biological systems. Used to build machines.")
+                .color(new Color(0.45f, 0.8f, 0.4f)) // leaf green
+                .build(),
         };
 
         var nextId = 34;

@@ -12,7 +12,7 @@ public class VendingMachineBehaviour : PropBehaviour, IAmMovable
         if ((PiperMain.p.game.world.data.currentTick % refreshPeriod) != jitter)
             return;
 
-        if (PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.VendingManager) == null)
+        if (PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.VendingMachine) == null)
             return;
 
         foreach (RecipeSelector recipeSelector in recipeButtons)

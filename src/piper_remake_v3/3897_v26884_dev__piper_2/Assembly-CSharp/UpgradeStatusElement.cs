@@ -40,7 +40,7 @@ public class UpgradeStatusElement : VisualElement
 
     public void SetItem(InventoryItemPrototypeId itemId)
     {
-        bool hasItem = itemId != InventoryItemPrototypeId.NONE;
+        bool hasItem = itemId != InventoryItemPrototypeId.None;
         _itemIcon.style.display = hasItem ? DisplayStyle.Flex : DisplayStyle.None;
         _itemNameLabel.text = hasItem ? InventoryItemPrototypes.instance[itemId].name : "";
         if (hasItem)

@@ -50,7 +50,7 @@ public class UpgradeTooltip : TooltipElement
         VisualElement visualElement3 = new VisualElement();
         visualElement3.AddToClassList("upgrade-needs-section");
 
-        if (slot.itemType != InventoryItemPrototypeId.NONE)
+        if (slot.itemType != InventoryItemPrototypeId.None)
         {
             Label label4 = new Label();
             label4.text = "Required";
@@ -70,7 +70,7 @@ public class UpgradeTooltip : TooltipElement
         label5.AddToClassList("upgrade-unlocked-display");
         result.Add(label5);
 
-        if (slot.researchId != ResearchId.NONE)
+        if (slot.researchId != ResearchId.None)
         {
             string researchName = (Constants.researchDescriptions.TryGetValue(slot.researchId, out var researchInfo) && researchInfo != null ? researchInfo.name : null) ?? slot.researchId.ToString();
             result._researchPill = new Label { name = "upgradeResearchPill", text = "Requires research: " + researchName };
@@ -106,7 +106,7 @@ public class UpgradeTooltip : TooltipElement
             _researchPill.style.display = ((!num && !unlocked) ? DisplayStyle.Flex : DisplayStyle.None);
         }
 
-        if (_itemNeedStatus != null && upgradeSlotPrototype.itemType != InventoryItemPrototypeId.NONE)
+        if (_itemNeedStatus != null && upgradeSlotPrototype.itemType != InventoryItemPrototypeId.None)
         {
             int count = PiperMain.p.game.world.data.inventory.getCount(upgradeSlotPrototype.itemType);
             bool hasEnough = count >= upgradeSlotPrototype.itemQuantity;

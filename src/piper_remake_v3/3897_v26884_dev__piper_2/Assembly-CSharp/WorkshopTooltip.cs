@@ -115,7 +115,7 @@ public class WorkshopTooltip : TooltipElement
 
         foreach (var cp in fluidPoints)
         {
-            if (FluidPrototypeId.NONE == cp.staticItemType)
+            if (FluidPrototypeId.None == cp.staticItemType)
                 continue;
             if (cp.connectionType != ConnectionPointType.Input && cp.connectionType != ConnectionPointType.NONE)
                 continue;

@@ -5,7 +5,7 @@ public class SlotCrafterRecipe {
     /// <summary>How much it outputs.</summary>
     public int outputAmount;
     /// <summary>Which items are consumed and how much of them per production cycle.</summary>
-    public (InventoryItemPrototypeId, int)[] inputs;
+    public (InventoryItemPrototypeId item, int amount)[] inputs;
     /// <summary>How long a single production cycle takes in ticks.</summary>
     public int craftTime;
     /// <summary>How many crafting items the slot crafter gets per input/output item.</summary>

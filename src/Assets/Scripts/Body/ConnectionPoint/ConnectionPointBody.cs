@@ -30,7 +30,7 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
     public Transform hologramArrow;
     public unsafe ConnectionPoint* getConnectionPoint()
     {
-        return owner.getNode()->getConnectionPoint(indexInOwner)->p;
+        return owner.getNode()->getConnectionPoint(indexInOwner).p;
     }
 
     public unsafe void setup(NodeBody owner, int indexInOwner)
@@ -208,7 +208,7 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
         }
         else if (!extendedTooltip && prop->prototypeId != PropPrototypeId.HabPanel3
             && cpPointer->connectionType == ConnectionPointType.Input
-            && cpPointer->staticItemType != FluidPrototypeId.Nothing)
+            && cpPointer->staticItemType != FluidPrototypeId.None)
         {
             list.Add((VisualElement)FluidInfoTooltip.Create(cpPointer->staticItemType));
         }

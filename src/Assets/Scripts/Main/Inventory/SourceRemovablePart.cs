@@ -34,7 +34,7 @@ public class SourceRemovablePart : MachinePart, IInteractable, IGetHighlighted, 
             return $"Requires research {data.requiredResearchId}";
         }
 
-        if (data.neededItem != InventoryItemPrototypeId.Null)
+        if (data.neededItem != InventoryItemPrototypeId.None)
         {
             if (PiperMain.p.game.world.data.inventory.getCount(data.neededItem) == 0)
             {
@@ -113,7 +113,7 @@ public class SourceRemovablePart : MachinePart, IInteractable, IGetHighlighted, 
 
         var propPrototypeId = owner.GetComponent<PropBehaviour>().PropPrototypeId;
         var data = Constants.multiPartCollectableMap[propPrototypeId][partIndex];
-        _tooltip = PropRefundInfoTooltip.CreateForPart(data.name.FirstCharacterToUpper(), data);
+        _tooltip = PropRefundInfoTooltip.CreateForPart(Utils.FirstCharacterToUpper(data.name), data);
         return new List<VisualElement> { _tooltip };
     }
 

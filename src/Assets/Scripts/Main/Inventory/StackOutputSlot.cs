@@ -4,7 +4,7 @@ public class StackOutputSlot : MachinePart, IInteractable
 {
     public BaseIndicator hasItemIndicator;
     public StackingIndicator itemAmountIndicator;
-    public InventoryItemPrototypeId containedItem = InventoryItemPrototypeId.Null;
+    public InventoryItemPrototypeId containedItem = InventoryItemPrototypeId.None;
     public int amount;
     public int maxAmount;
 

@@ -34,7 +34,7 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
             return "Requires research: " + (info?.name ?? slot.researchId.ToString());
         }
 
-        if (slot.itemType == InventoryItemPrototypeId.Null)
+        if (slot.itemType == InventoryItemPrototypeId.None)
         {
             return "";
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Assets.Src.Util;
 
 public class SystemSync
 {

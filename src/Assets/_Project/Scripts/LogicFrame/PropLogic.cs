@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using SL.BitPackedData;
 using UnityEngine;
 
 public static class PropLogic
@@ -1245,12 +1244,12 @@ public static class PropLogic
                 neededSource = s.anchorId;
                 maxDist = s.anchorMaxDistance;
             }
-            else if (!Constants.areaFluidSourceFixedConsumers.TryGetValue(prop->prototypeId, out var fixedPair))
-                continue;
             else
             {
-                neededSource = fixedPair.sourceId;
-                maxDist = fixedPair.maxDist;
+                // the table is keyed by source, with the consumer it serves (no distance limit)
+                foreach (var fixedPair in Constants.areaFluidSourceFixedConsumers)
+                    if (fixedPair.Value.consumerId == prop->prototypeId) { neededSource = fixedPair.Key; maxDist = float.MaxValue; break; }
+                if (neededSource == PropPrototypeId.None) continue;
             }
 
             double bestDistSq = double.MaxValue;

@@ -37,7 +37,7 @@ public abstract class DoorBehaviour : PropBehaviour, IInteractable, IGetHighligh
         {
             case ResearchId.TemperatureSplitting:    
                 // Door uses: TemperatureSplitting blueprint + TemperatureControl research    
-                return (SectorId.Decklab, 1);    
+                return (SectorId.Cryogenics, 1);    
             default:
                 return (editorSector, editorAccessLevel);    
         }
@@ -49,7 +49,7 @@ public abstract class DoorBehaviour : PropBehaviour, IInteractable, IGetHighligh
 
         // Copy open-ness
         bool open = propHandle.p->data.door.doorOpen;
-        doorAnimIndicator.SetState(open, instant: true);
+        doorAnimIndicator.SetState(open, skip: true);
 
 
         SectorId sector = propHandle.p->data.door.sector;
@@ -57,12 +57,12 @@ public abstract class DoorBehaviour : PropBehaviour, IInteractable, IGetHighligh
         if (directOpenObject != null)
             directOpenObject.SetActive(propHandle.p->data.door.opensDirectly);
 
-        openIndicator?.SetState(false, instant: true);
+        openIndicator?.SetState(false, skip: true);
 
         if (doorAccessPossibleIndicator != null)
         {
             doorAccessPossibleIndicator.SetState(
-                propHandle.p->data.door.hasSufficientAccess(PiperMain.p.game.world), instant: true
+                propHandle.p->data.door.hasSufficientAccess(PiperMain.p.game.world), skip: true
             );
         }
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using Piper_Shared.World;
 using UnityEngine;
 using UnityEngine.UIElements;
 

@@ -1,4 +1,3 @@
-using Math;
 using UnityEngine;
 
 public class PipePassThroughBehaviour : PropBehaviour {

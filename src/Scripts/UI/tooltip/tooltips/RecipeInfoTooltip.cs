@@ -76,7 +76,7 @@ public class RecipeInfoTooltip : TooltipElement
         var element = new ItemNameElement();
         element.AddToClassList("crafter-recipe-stat");
         element.AddToClassList("crafter-recipe-stat-value");
-        element.SetItem(itemId, amount, showCount: false);
+        element.SetItem(itemId, amount, alwaysShowQuantity: false);
         Add(element);
     }
 

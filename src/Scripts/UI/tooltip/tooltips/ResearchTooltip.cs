@@ -70,7 +70,7 @@ public class ResearchTooltip : TooltipElement
         for (int i = 0; i < techNode.p->connectionPointCount; i++)
         {
             var cp = PiperMain.p.game.world.get(techNode.p->getConnectionPoint(i));
-            if (cp->connectionType == ConnectionPointType.Input && cp->staticItemType != InventoryItemPrototypeId.None)
+            if (cp->connectionType == ConnectionPointType.Input && cp->staticItemType != FluidPrototypeId.None)
             {
                 var fluidStatus = new ConnectionPointStatusElement();
                 fluidStatus.AddToClassList("tooltip-input-item");
@@ -158,9 +158,9 @@ public class ResearchTooltip : TooltipElement
         for (int i = 0; i < techNode.p->connectionPointCount; i++)
         {
             var cp = PiperMain.p.game.world.get(techNode.p->getConnectionPoint(i));
-            if (cp->connectionType == ConnectionPointType.Input && cp->staticItemType != InventoryItemPrototypeId.None)
+            if (cp->connectionType == ConnectionPointType.Input && cp->staticItemType != FluidPrototypeId.None)
             {
-                bool connected = cp->connectedTo != ConnectionPointId.Null;
+                bool connected = cp->connectedTo != ConnectionPointHandle.Null;
                 bool fluidCorrect = connected && PiperMain.p.game.world.get(cp->connectedTo)->currentItemType == cp->staticItemType;
                 _fluidInputs[fluidIndex].msg = connected ? (fluidCorrect ? "Connected" : "Wrong Fluid") : "Not Connected";
                 _fluidInputs[fluidIndex].SetCorrectness(connected && fluidCorrect);

@@ -63,7 +63,7 @@ public class FoamGenBehavior : AnimatedMachineBehaviour
         for (int i = 0; i < node->connectionPointCount; i++)
         {
             ConnectionPoint* cp = PiperMain.p.game.world.get(node->getConnectionPoint(i));
-            if (cp->connectionType == ConnectionType.Fluid && cp->consuming)
+            if (cp->connectionType == ConnectionPointType.Input && cp->consuming)
             {
                 connectedPoints++;
             }

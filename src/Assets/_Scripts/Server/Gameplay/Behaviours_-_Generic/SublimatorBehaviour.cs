@@ -26,7 +26,7 @@ public class SublimatorBehaviour : AnimatedMachineBehaviour, IAmMovable
             return;
         }
 
-        var prop = PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.ItemMaker);
+        var prop = PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.Sublimator);
         if (prop == null)
             return;
 

@@ -233,7 +233,7 @@ public class WelcomeScreen : ScreenController
 
     public override void BasicInteraction(InteractionMode mode, SCInputButton button)
     {
-        if (button == SCInputButton.LeftMouse)
+        if (button == SCInputButton.Left)
             ShowTab((currentTab + 1) % TabNames.Length);
     }
 

@@ -1,0 +1,54 @@
+using System;
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+/// <summary>
+/// Plain unmanaged 3-float vector, the storage form of positions and rotations in the world data (and so in saves).
+/// Converts implicitly to Vector3; the other way must be an explicit cast (both implicit would make
+/// <c>Vec3f + Vector3</c> ambiguous).
+/// </summary>
+[StructLayout(LayoutKind.Sequential)]
+public struct Vec3f : IEquatable<Vec3f>
+{
+    public float x;
+    public float y;
+    public float z;
+
+    public static readonly Vec3f INVALID = new Vec3f(float.MaxValue, float.MaxValue, float.MaxValue);
+
+    public Vec3f(float x, float y, float z)
+    {
+        this.x = x;
+        this.y = y;
+        this.z = z;
+    }
+
+    public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
+
+    public static Vec3f operator +(Vec3f a, Vec3f b) => new Vec3f(a.x + b.x, a.y + b.y, a.z + b.z);
+    public static Vec3f operator -(Vec3f a, Vec3f b) => new Vec3f(a.x - b.x, a.y - b.y, a.z - b.z);
+
+    public static implicit operator Vector3(Vec3f v) => new Vector3(v.x, v.y, v.z);
+    public static implicit operator Vector4(Vec3f v) => new Vector4(v.x, v.y, v.z, 0f);
+    public static explicit operator Vec3f(Vector3 v) => new Vec3f(v.x, v.y, v.z);
+
+    public bool Equals(Vec3f other)
+    {
+        return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
+    }
+
+    public override bool Equals(object obj)
+    {
+        return obj is Vec3f other && Equals(other);
+    }
+
+    public override int GetHashCode()
+    {
+        return HashCode.Combine(x, y, z);
+    }
+
+    public override string ToString()
+    {
+        return $"({x}, {y}, {z})";
+    }
+}

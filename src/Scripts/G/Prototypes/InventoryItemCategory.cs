@@ -1,0 +1,7 @@
+public enum InventoryItemCategory
+{
+    Building,
+    Junk,
+    SpecialBuilding,
+    UpgradeSlate,
+}
