@@ -45,6 +45,7 @@ namespace UnityEngine.StandIn
 
         public static void RunFrame()
         {
+            inFrame = true;
             var t = down; down = pendingDown; pendingDown = t; pendingDown.Clear();
             scroll = pendingScroll; pendingScroll = default;
 
@@ -62,6 +63,9 @@ namespace UnityEngine.StandIn
             invokeAll(tweenUpdate);
             invokeAll(uiUpdate);
             endOfFrameDestroy();
+            inFrame = false;
+            // A scene asked for during the frame is loaded once the frame is over, as in Unity.
+            if (sceneToLoad != null) { string s = sceneToLoad; sceneToLoad = null; loadScene(s); }
 
             down.Clear();
             scroll = default;
@@ -281,8 +285,12 @@ namespace UnityEngine.StandIn
             c.destroyed = true;
         }
 
+        static bool inFrame;
+        static string sceneToLoad;
+
         internal static void loadScene(string sceneName)
         {
+            if (inFrame) { sceneToLoad = sceneName; return; }
             foreach (var go in liveObjects.ToArray())
                 if (!go.destroyed && go.transform.parentT == null && !go.dontDestroyOnLoad) destroyNow(go);
             liveObjects.RemoveAll(g => g.destroyed);
@@ -331,7 +339,8 @@ namespace UnityEngine.StandIn
 
         internal static void collectInChildren<T>(GameObject go, bool includeInactive, List<T> into)
         {
-            if (!includeInactive && !go.activeInHierarchy) return;
+            // An object is left out when it is itself deactivated: HologramProp strips a copy it holds under an inactive holder.
+            if (!includeInactive && !go.activeFlag) return;
             foreach (var c in go.components) if (!c.destroyed && c is T t) into.Add(t);
             foreach (var ch in go.transform.children) collectInChildren(ch.go, includeInactive, into);
         }

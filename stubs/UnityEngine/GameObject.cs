@@ -82,11 +82,9 @@ namespace UnityEngine
             return l.ToArray();
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            if (!includeInactive && !activeInHierarchy) return default;
-            return Engine.findInChildren<T>(this, includeInactive);
-        }
+        // The object itself and its active children are searched even when it is inactive: the tools find the hologram
+        // under a hologram holder they have hidden (ObjectPlacerBase/RemovePropInteraction.DeactivateMode).
+        public T GetComponentInChildren<T>(bool includeInactive) => Engine.findInChildren<T>(this, includeInactive);
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {

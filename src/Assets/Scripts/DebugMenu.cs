@@ -153,6 +153,18 @@ public class DebugMenu : MonoBehaviour
         });
         leftContainer.Add(demo_scene);
 
+        Button recordReplay = new Button();
+        recordReplay.name = "recordReplay";
+        recordReplay.text = "Record Replay";
+        recordReplay.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) => callbacks.Add(() =>
+        {
+            if (PiperMain.p.game.isRecordingReplay()) PiperMain.p.game.stopRecordingReplay();
+            else PiperMain.p.game.startRecordingReplay();
+            recordReplay.text = PiperMain.p.game.isRecordingReplay() ? "Stop Recording Replay" : "Record Replay";
+            SetUpReplayList();
+        }));
+        leftContainer.Add(recordReplay);
+
         Label replayheading = new Label();
         replayheading.name = "replayheading";
         replayheading.text = "Load Replay";

@@ -105,7 +105,6 @@ public unsafe class World
 
     /// <summary>
     /// One tick (1/60 s) of the simulation. Run identically by the server and every client.
-    /// Not yet run here: the timed production of item makers, slot crafters, refreshables and the unpacker.
     /// </summary>
     public void update()
     {
@@ -126,6 +125,112 @@ public unsafe class World
                 data.goalData.lifeSupportPointsRemaining - PropLogic.calculateLifeSupportDecayPerSecond(this) / TICKS_PER_SECOND);
 
         updateAccessServers(decrypterWasDirty);
+        updateProduction();
+        data.unpackerDirty = false;
+    }
+
+    /// <summary>
+    /// The timed production of props: item makers, slot crafters, refreshable loot (and its auto-close) and unpacker
+    /// platforms.
+    /// </summary>
+    private void updateProduction()
+    {
+        for (int i = 0; i < props.slabs.size; i++)
+        {
+            Prop* prop = props.slabs.get(i);
+            if (!prop->slabHeader.allocated)
+                continue;
+            switch (prop->prototypeId)
+            {
+                case PropPrototypeId.Consolidator:
+                {
+                    // One Obtainium every 1800 / connections * 0.8 ticks, x0.8 with the upgrade (its tooltip's rule).
+                    ref ItemMakerExtraData maker = ref prop->data.itemMaker;
+                    maker.connectionCount = 0;
+                    for (int n = 0; n < prop->nodeCount; n++)
+                        if (get(prop->getNode(n))->satisfied)
+                            maker.connectionCount++;
+                    int period = maker.connectionCount == 0 ? 0 : (int)(1800 / maker.connectionCount * 0.8f);
+                    if (prop->getUpgraded(0))
+                        period = (int)(period * 0.8f);
+                    if (timerFires(ref maker.nextMakeTick, period > 0 && maker.storedCount < maker.maxStored, period))
+                        maker.storedCount++;
+                    break;
+                }
+                case PropPrototypeId.Sublimator:
+                {
+                    ref ItemMakerExtraData maker = ref prop->data.itemMaker;
+                    bool running = get(prop->getNode(0))->satisfied && maker.storedCount < maker.maxStored;
+                    if (timerFires(ref maker.nextMakeTick, running, Constants.sublimatorTicksPerSlate))
+                        maker.storedCount++;
+                    break;
+                }
+                case PropPrototypeId.Fabricator:
+                case PropPrototypeId.Keysmith:
+                case PropPrototypeId.SocketStation:
+                case PropPrototypeId.Recycler:
+                case PropPrototypeId.TankDrainer:
+                case PropPrototypeId.Compressor:
+                case PropPrototypeId.Splicer:
+                case PropPrototypeId.Crimper:
+                {
+                    // Crafts the filled input slots one after the other while the machine's node is satisfied.
+                    ref SlotCrafterExtraData crafter = ref prop->data.slotCrafter;
+                    bool pending = false;
+                    for (int s = 0; s < crafter.slotCount; s++)
+                        pending |= crafter.getInput(s) && !crafter.getOutput(s);
+                    Constants.slotCrafterRecipes.TryGetValue(prop->prototypeId, out var recipes);
+                    bool running = pending && crafter.recipe >= 0 && PropLogic.slotCrafterNodesSatisfied(this, prop);
+                    int period = running ? PropLogic.getSlotCrafterCraftTime(this, prop, recipes[crafter.recipe]) : 0;
+                    if (timerFires(ref crafter.nextMakeTick, running, period))
+                        crafter.setOutput(PropLogic.getActiveSlotCrafterSlot(prop), true);
+                    break;
+                }
+                case PropPrototypeId.ToolRack:
+                case PropPrototypeId.OverheadLocker:
+                case PropPrototypeId.OxyRack:
+                case PropPrototypeId.LootablePanel:
+                case PropPrototypeId.CanisterRack:
+                case PropPrototypeId.RefreshableBox:
+                case PropPrototypeId.RefreshableTank:
+                {
+                    // A taken item grows back after 1800 ticks per item it gives (its tooltip's rule), one at a time.
+                    ref RefreshableItemExtraData loot = ref prop->data.refreshable;
+                    int missing = -1;
+                    for (int s = loot.maxAmount - 1; s >= 0; s--)
+                        if (!loot.getCollected(s))
+                            missing = s;
+                    if (timerFires(ref loot.nextRefreshTick, missing >= 0, 1800 * loot.amountPerPull))
+                        loot.setCollected(missing, true);
+                    // An opened locker or panel closes by itself (lastOpened holds when).
+                    if (prop->getUpgraded(0) && data.currentTick >= loot.lastOpened)
+                        PropLogic.trySetUpgradeSlot(this, prop, 0, false);
+                    break;
+                }
+                case PropPrototypeId.UnpackerPlatform:
+                    PropLogic.updateUnpackerPlatform(this, prop);
+                    break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A production timer: idle (MaxValue) while not running, otherwise due every period ticks. True on the tick it is
+    /// due, when the next one is scheduled.
+    /// </summary>
+    private bool timerFires(ref ulong nextTick, bool running, int period)
+    {
+        if (!running)
+        {
+            nextTick = ulong.MaxValue;
+            return false;
+        }
+        if (nextTick == ulong.MaxValue)
+            nextTick = data.currentTick + (ulong)period;
+        if (data.currentTick < nextTick)
+            return false;
+        nextTick = data.currentTick + (ulong)period;
+        return true;
     }
 
     private const float TICKS_PER_SECOND = Constants.TICKS_PER_SECOND;

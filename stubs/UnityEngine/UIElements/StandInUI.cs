@@ -75,11 +75,22 @@ namespace UnityEngine.StandIn
         static bool hasClick(VisualElement e) =>
             e is Button b && b.hasClicked || e is BaseBoolField || e.hasCallback(typeof(ClickEvent)) || e.hasCallback(typeof(MouseUpEvent));
 
-        // Shown: display is not None and visible is not false.
+        // Shown: display is not None and visible is not false. Without an inline display the style sheets attached to the
+        // element or above it decide: of the rules whose classes the element all has, the one with the most classes, the
+        // later on a tie.
         static bool displayedSelf(VisualElement e)
         {
             StyleEnum<DisplayStyle> d = e.style.display;
-            return !(d.keyword == StyleKeyword.Undefined && d.value == DisplayStyle.None) && e.visible;
+            DisplayStyle display = d.keyword == StyleKeyword.Undefined ? d.value : DisplayStyle.Flex;
+            if (d.keyword != StyleKeyword.Undefined)
+            {
+                int best = 0;
+                for (VisualElement a = e; a != null; a = a.hierarchyParent)
+                    foreach (StyleSheet s in a.sheets)
+                        foreach (var (classes, value) in s.displayRules)
+                            if (classes.Length >= best && System.Array.TrueForAll(classes, e.hasClass)) { best = classes.Length; display = value; }
+            }
+            return display != DisplayStyle.None && e.visible;
         }
 
         static List<UIDocument> documents()

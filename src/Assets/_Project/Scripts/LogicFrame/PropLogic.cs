@@ -889,7 +889,8 @@ public static class PropLogic
                 var cp = world.get(cph);
                 disconnect(world, cp);
             }
-            NodeLogic.removeNode(world, n);
+            if (world.tryGet(n) != null) // a pipe sphere frees itself, nodes included, when its last pipe goes
+                NodeLogic.removeNode(world, n);
         }
         if (world.tryGet(propHandle) != null)
             world.free(propHandle);
@@ -987,6 +988,59 @@ public static class PropLogic
         // Formula: base + range * p / (effort + p) where base = 7200 s, range = 46800 s, p = 2400
         float align = 46800f;
         return 7200 + (int)(align * 2400f / (effort + 2400));
+    }
+
+    // One tick of an Unpacker Platform (it runs only with its Activation Core, upgrade 3). A cycle starts when a free
+    // outlet is in range and the buffer holds resources, a crate on the platform being unpacked into the empty buffer;
+    // its length follows the boosters' effort. At its end the platform hands 1 resource (+5, +10 with the Distribution
+    // Boosters) to free outlets. An idle platform looks again every UNPACKER_RECHECK_CYCLE_LENGTH ticks or when the
+    // unpacker state changed.
+    public static unsafe void updateUnpackerPlatform(World world, Prop* platform)
+    {
+        ref var unpacker = ref platform->data.unpackerPlatform;
+        ulong now = world.data.currentTick;
+        if (!platform->getUpgraded(3))
+        {
+            unpacker.cycleRunning = false;
+            unpacker.nextUnpackTick = now;
+            return;
+        }
+
+        if (unpacker.cycleRunning && world.data.unpackerDirty)
+        {
+            // The boosters changed: the rest of the cycle goes at the new pace.
+            int cycle = calculateUnpackerCycleLength(unpacker.lastEffort = calculateBoosterEffort(world, platform));
+            ulong left = unpacker.nextUnpackTick > now ? unpacker.nextUnpackTick - now : 0;
+            unpacker.nextUnpackTick = now + left * (ulong)cycle / (ulong)unpacker.lastCycleLength;
+            unpacker.lastCycleLength = cycle;
+        }
+        if (now < unpacker.nextUnpackTick && (unpacker.cycleRunning || !world.data.unpackerDirty))
+            return;
+
+        if (unpacker.cycleRunning)
+        {
+            int amount = 1 + (platform->getUpgraded(1) ? 5 : 0) + (platform->getUpgraded(2) ? 10 : 0);
+            Prop* outlet;
+            for (int i = 0; i < amount && unpacker.resourcesStored > 0 && (outlet = findAvailableOutlet(world, platform)) != null; i++)
+            {
+                outlet->data.unpackerOutlet.currentStored++;
+                unpacker.resourcesStored--;
+            }
+        }
+
+        unpacker.idleNoOutlet = findAvailableOutlet(world, platform) == null;
+        var crate = unpacker.resourcesStored == 0 ? findCrateInBounds(world, platform) : null;
+        unpacker.idleNoCrates = unpacker.resourcesStored == 0 && crate == null;
+        unpacker.cycleRunning = !unpacker.idleNoOutlet && !unpacker.idleNoCrates;
+        if (unpacker.cycleRunning && crate != null)
+        {
+            unpacker.resourcesStored += Constants.RESOURCES_PER_CRATE;
+            if (--crate->data.stackable.stackSize == 0)
+                deleteProp(world, crate);
+        }
+        unpacker.lastEffort = calculateBoosterEffort(world, platform);
+        unpacker.lastCycleLength = calculateUnpackerCycleLength(unpacker.lastEffort);
+        unpacker.nextUnpackTick = now + (ulong)(unpacker.cycleRunning ? unpacker.lastCycleLength : Constants.UNPACKER_RECHECK_CYCLE_LENGTH);
     }
 
     public static int calculateAccessServerCycleLength(AccessServerLevelConfig config, int effort)

@@ -1,0 +1,273 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine.StandIn;
+using Xunit;
+
+/// <summary> The timed rules World.update runs, saves and replays, on a fresh world in the running game. </summary>
+public unsafe class SimulationTests
+{
+    private readonly World w = TestGame.newWorld();
+
+    private Prop* place(PropPrototypeId id, float x = 0, float z = 0)
+    {
+        var context = SystemSync.buildAllocatorContext(w, 0);
+        Prop* prop = w.get(w.props.allocate(context));
+        prop->prototypeId = id;
+        prop->position = new Vec3f(x, 0, z);
+        PropLogic.setupProp(w, prop, context);
+        return prop;
+    }
+
+    /// <summary> A source of the fluid piped into the prop's first connection point. </summary>
+    private void feed(Prop* prop, FluidPrototypeId fluid)
+    {
+        Prop* source = place(PropPrototypeId.SourceSingle, 50);
+        ConnectionPoint* output = w.get(w.get(source->getNode(0))->getConnectionPoint(0));
+        output->setStaticItemType(w, fluid);
+        NodeLogic.connect(w, output, w.get(w.get(prop->getNode(0))->getConnectionPoint(0)));
+    }
+
+    private void run(int ticks)
+    {
+        for (int i = 0; i < ticks; i++)
+            w.update();
+    }
+
+    [Fact]
+    public void itemMakersMakeOneItemPerCycleWhileFedUpToTheirCap()
+    {
+        Prop* consolidator = place(PropPrototypeId.Consolidator);
+        Prop* sublimator = place(PropPrototypeId.Sublimator, 5);
+        Prop* unfed = place(PropPrototypeId.Sublimator, 10);
+        feed(consolidator, FluidPrototypeId.FixFoam);
+        feed(sublimator, FluidPrototypeId.Aether);
+
+        run(1440); // one fed node: 1800 / 1 * 0.8 ticks
+        Assert.Equal(0, consolidator->data.itemMaker.storedCount);
+        run(1);
+        Assert.Equal(1, consolidator->data.itemMaker.storedCount);
+
+        run(Constants.sublimatorTicksPerSlate - 1441);
+        Assert.Equal(0, sublimator->data.itemMaker.storedCount);
+        run(1);
+        Assert.Equal(1, sublimator->data.itemMaker.storedCount);
+        Assert.Equal(0, unfed->data.itemMaker.storedCount);
+
+        consolidator->data.itemMaker.storedCount = consolidator->data.itemMaker.maxStored;
+        run(3000);
+        Assert.Equal(100, consolidator->data.itemMaker.storedCount);
+        Assert.Equal(ulong.MaxValue, consolidator->data.itemMaker.nextMakeTick);
+    }
+
+    [Fact]
+    public void aSlotCrafterFinishesAFilledSlotAfterTheCraftTime()
+    {
+        Prop* keysmith = place(PropPrototypeId.Keysmith);
+        feed(keysmith, FluidPrototypeId.Matter);
+        w.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 10);
+        w.data.inventory.setCount(InventoryItemPrototypeId.Tank, 1);
+        w.data.inventory.setCount(InventoryItemPrototypeId.Lance, 1);
+        PropLogic.trySlotCrafterSlotInteract(w, keysmith, 0);
+        Assert.Equal(0, w.data.inventory.getCount(InventoryItemPrototypeId.Lance));
+
+        int craftTime = Constants.slotCrafterRecipes[PropPrototypeId.Keysmith][0].craftTime;
+        run(craftTime);
+        Assert.False(keysmith->data.slotCrafter.getOutput(0));
+        run(1);
+        Assert.True(keysmith->data.slotCrafter.getOutput(0));
+        run(1);
+        Assert.Equal(ulong.MaxValue, keysmith->data.slotCrafter.nextMakeTick); // nothing left to craft
+
+        PropLogic.trySlotCrafterSlotInteract(w, keysmith, 0);
+        Assert.Equal(2, w.data.inventory.getCount(InventoryItemPrototypeId.Lance));
+    }
+
+    [Fact]
+    public void refreshableLootGrowsBackAndAnOpenedLockerClosesByItself()
+    {
+        Prop* box = place(PropPrototypeId.RefreshableBox);
+        int regrow = 1800 * box->data.refreshable.amountPerPull;
+        run(regrow);
+        Assert.False(box->data.refreshable.getCollected(0));
+        run(1);
+        Assert.True(box->data.refreshable.getCollected(0));
+        PropLogic.tryCollectPart(w, box, 0);
+        Assert.Equal(13, w.data.inventory.getCount(InventoryItemPrototypeId.Obtainium));
+
+        Prop* locker = place(PropPrototypeId.OverheadLocker, 5);
+        PropLogic.trySetUpgradeSlot(w, locker, 0, true);
+        run(Constants.refreshableAutoCloseTime - 1);
+        Assert.True(locker->getUpgraded(0));
+        run(1);
+        Assert.False(locker->getUpgraded(0));
+    }
+
+    [Fact]
+    public void anActivatedUnpackerUnpacksACrateIntoOutletsUntilTheyAreFull()
+    {
+        Prop* platform = place(PropPrototypeId.UnpackerPlatform);
+        Prop* crate = place(PropPrototypeId.StackableCrate, 1, 1);
+        crate->data.stackable.stackSize = 2;
+        Prop* outlet = place(PropPrototypeId.UnpackerOutlet, 5);
+        run(10);
+        Assert.Equal(2, crate->data.stackable.stackSize); // no Activation Core yet
+
+        w.data.inventory.setCount(InventoryItemPrototypeId.Kit, 1);
+        w.data.inventory.setCount(InventoryItemPrototypeId.PowerCell, 1);
+        PropLogic.trySetUpgradeSlot(w, platform, 3, true);
+        PropLogic.trySetUpgradeSlot(w, platform, 1, true); // +5 a cycle
+        run(1);
+        ref var unpacker = ref platform->data.unpackerPlatform;
+        Assert.True(unpacker.cycleRunning);
+        Assert.Equal(1, crate->data.stackable.stackSize);
+        Assert.Equal(Constants.RESOURCES_PER_CRATE, unpacker.resourcesStored);
+        Assert.Equal(Constants.UNPACKER_CYCLE_LENGTH_MAX, unpacker.lastCycleLength); // no boosters
+
+        run(Constants.UNPACKER_CYCLE_LENGTH_MAX);
+        Assert.Equal(2, outlet->data.unpackerOutlet.currentStored); // 6 handed out, the outlet holds 2
+        Assert.Equal(98, unpacker.resourcesStored);
+        Assert.False(unpacker.cycleRunning);
+        Assert.True(unpacker.idleNoOutlet);
+    }
+
+    [Fact]
+    public void aFedResearchNodeWithASubstrateUnlocksItsResearch()
+    {
+        var research = ResearchId.OverrideModules; // needs Spark
+        var context = SystemSync.buildAllocatorContext(w, 0);
+        Prop* node = w.get(w.props.allocate(context));
+        node->prototypeId = PropPrototypeId.ResearchNode;
+        node->data.researchNode.researchId = research;
+        PropLogic.setupProp(w, node, context);
+        feed(node, FluidPrototypeId.Spark);
+        run(5);
+        Assert.False(w.data.researchData.getUnlocked(research));
+
+        w.data.inventory.setCount(InventoryItemPrototypeId.Substrate, 1);
+        PropLogic.trySetUpgradeSlot(w, node, 0, true);
+        run(1);
+        Assert.True(w.data.researchData.getUnlocked(research));
+    }
+
+    [Fact]
+    public void goalSinksBuildTheSubstrateAndLifeSupportRunsDown()
+    {
+        w.data.goalData.substratesClaimed = 1;
+        place(PropPrototypeId.SubstrateMaker);
+        place(PropPrototypeId.LifeSupport, 500);
+        run(60);
+        Assert.Equal(0f, w.data.goalData.researchPointsProduced); // halted below the minimum effort
+        Assert.Equal(Constants.lifeSupportInitialTimeRemaining - 1, w.data.goalData.lifeSupportPointsRemaining, 3); // one point a second
+
+        feed(place(PropPrototypeId.EndGoalSink, 5), FluidPrototypeId.Matter);
+        run(1);
+        float perSecond = PropLogic.calculateResearchPointsProducedPerSecond(w);
+        Assert.True(perSecond > 0);
+        run(599);
+        Assert.Equal(perSecond * 10, w.data.goalData.researchPointsProduced, 2);
+
+        w.data.goalData.researchPointsProduced = 999.99f;
+        run(60);
+        Assert.Equal(1000f, w.data.goalData.researchPointsProduced);
+    }
+
+    [Fact]
+    public void aCrackedAccessServerLevelsUpWithEnoughDecrypterEffort()
+    {
+        Prop* server = place(PropPrototypeId.AccessServer);
+        PropLogic.trySetUpgradeSlot(w, server, 0, true); // crack the firewall
+        feed(place(PropPrototypeId.Decrypter, 3), FluidPrototypeId.Matter);
+        run(200);
+        Assert.True(PropLogic.IsAccessServerHalted(w, server)); // 3 effort, 5 needed
+        Assert.Equal(ulong.MaxValue, server->data.accessServer.nextLevelUpTick);
+
+        feed(place(PropPrototypeId.Decrypter, -3), FluidPrototypeId.Matter);
+        run(1);
+        var level0 = Constants.accessServerLevelConfigs[(int)SectorId.Maintenance][0];
+        Assert.Equal(PropLogic.calculateAccessServerCycleLength(level0, 6), server->data.accessServer.lastCycleLength);
+        run((int)(server->data.accessServer.nextLevelUpTick - w.data.currentTick) - 1);
+        Assert.Equal(0, w.getSectorAccessLevel(SectorId.Maintenance));
+        run(1);
+        Assert.Equal(1, w.getSectorAccessLevel(SectorId.Maintenance));
+    }
+
+    [Fact]
+    public void aLoadedSaveCarriesOnExactlyAsTheWorldItCameFrom()
+    {
+        Prop* consolidator = place(PropPrototypeId.Consolidator);
+        feed(consolidator, FluidPrototypeId.FixFoam);
+        w.data.inventory.setCount(InventoryItemPrototypeId.Cluster, 7);
+        run(1000);
+        byte[] saved = w.save();
+        run(2000);
+        byte[] expected = w.save();
+
+        World loaded = PiperMain.p.game.world = new World();
+        loaded.load(saved);
+        for (int i = 0; i < 2000; i++)
+            loaded.update();
+        Assert.Equal(expected, loaded.save());
+        Assert.Equal(2, loaded.get(consolidator->getHandleToSelf())->data.itemMaker.storedCount);
+    }
+
+    [Fact]
+    public void aVersion4SaveLoadsOnlyWithMigrationWhichRebuildsItsPipes()
+    {
+        Prop* fabricator = place(PropPrototypeId.Fabricator); // fed by a source's own (prototype) fluid, Spark
+        PropHandle handle = fabricator->getHandleToSelf();
+        Prop* source = place(PropPrototypeId.SourceSingle, 50);
+        ConnectionPoint* input = w.get(w.get(fabricator->getNode(0))->getConnectionPoint(0));
+        NodeLogic.connect(w, w.get(source->getNode(0))->getConnectionPoint(0), input);
+        input->pipeType = PipeType.Small; // an older shape of the prop
+        byte[] bytes = w.save();
+        BitConverter.TryWriteBytes(bytes.AsSpan(0, 4), Constants.migratableSaveVersion);
+
+        World loaded = PiperMain.p.game.world = new World();
+        Assert.ThrowsAny<Exception>(() => loaded.load(bytes));
+        loaded = PiperMain.p.game.world = new World();
+        loaded.load(bytes, allowMigratoin: true);
+        loaded.update();
+        Assert.Equal(PipeType.Large, loaded.get(loaded.get(loaded.get(handle)->getNode(0))->getConnectionPoint(0))->pipeType);
+        Assert.True(PropLogic.slotCrafterNodesSatisfied(loaded, loaded.get(handle)));
+    }
+
+    [Fact]
+    public void aRecordedReplayPlaysBackTheSameActions()
+    {
+        var game = TestGame.start();
+        w.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 3);
+        w.data.goalData.researchPointsProduced = 1000f;
+        game.startRecordingReplay();
+        game.inputActionManager.add(new PlacePropData { propPrototypeId = PropPrototypeId.Consolidator, position = new Vec3f(3, 0, 0) });
+        Engine.RunFrame();
+        game.inputActionManager.add(new CollectSubstrateData());
+        Engine.RunFrame();
+        Engine.RunFrame();
+        game.stopRecordingReplay();
+        ulong endTick = w.data.currentTick;
+
+        World played = TestGame.newWorld();
+        var manager = (SingleplayerNetworkManager)game.networkManager;
+        manager.startPlayingReplay(new DirectoryInfo(Constants.replaysFolder).GetFiles().Single().FullName);
+        while (manager.isPlayingReplay())
+            Engine.RunFrame();
+        Assert.Equal(endTick + 1, played.data.currentTick); // and the tick that found the end
+        Assert.Equal(3, played.data.inventory.getCount(InventoryItemPrototypeId.Obtainium)); // the recorded start
+        Assert.Equal(1, played.data.inventory.getCount(InventoryItemPrototypeId.Substrate));
+        Assert.Equal(PropPrototypeId.Consolidator, played.props.slabs.get(0)->prototypeId);
+    }
+
+    [Fact]
+    public void aReplayRecordedFromTheDebugMenuPlaysBackFromItsList()
+    {
+        const string debugMenu = "frames 5\nclick New Game\nframes 30\nkey Space\nframes 30\nkey F1\nframes 2\n";
+        var record = PlayerRun.run(debugMenu + "click Record Replay\nframes 60\nclick Stop Recording Replay\nframes 2\n");
+        Assert.Single(Directory.GetFiles(Path.Combine(record.home, "Documents/PipeGame/Replays")));
+
+        var play = PlayerRun.runIn(record.home, debugMenu + "click 0\nframes 200\n");
+        Assert.Contains("Loading save from replay file", play.output);
+        Assert.Contains("stopping replay", play.output);
+        Assert.Equal(0, play.exitCode);
+    }
+}
