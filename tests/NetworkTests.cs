@@ -183,12 +183,12 @@ public unsafe class NetworkTests
     public void hostJoinPlayTogetherAndStopHosting()
     {
         using var host = new LivePlayer("{\"playerName\":\"Hoster\",\"debugHudPanelOpen\":true}");
-        using var client = new LivePlayer("{\"playerName\":\"Joiner\",\"debugHudPanelOpen\":true,\"lastServerAddress\":\"127.0.0.1\"}");
+        using var client = new LivePlayer("{\"playerName\":\"Joiner\",\"debugHudPanelOpen\":true}");
 
         Assert.Contains("GNS listening on port 1337",
             host.step("frames 5", "click New Game", "frames 2", "key Space", "frames 5", "key Escape", "click Begin Hosting", "frames 2"));
 
-        Assert.Contains("TextField = 127.0.0.1", client.step("frames 5", "click Join Game"));
+        Assert.Contains("TextField \"Direct Connect\" = 127.0.0.1", client.step("frames 5", "click Join Game", "set Direct Connect 127.0.0.1"));
         client.step("click Join", "frames 5");
         until(host, client, "joined");
         Assert.Contains(" behind (", until(host, client, "Joiner: "));   // the host's debug HUD lists the client

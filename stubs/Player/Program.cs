@@ -29,7 +29,9 @@ public static class Program
                         Engine.RunFrame();
                     break;
                 case "key":
-                    Engine.PressKey(parseKey(rest));
+                    KeyCode pressed = parseKey(rest);
+                    Engine.PressKey(pressed);
+                    UI.Navigate(pressed);
                     Engine.RunFrame();
                     break;
                 case "hold":
@@ -43,7 +45,7 @@ public static class Program
                         Console.WriteLine("player: nothing displayed to click: " + rest);
                     break;
                 case "set":
-                    int nameEnd = rest.IndexOf(' ');
+                    int nameEnd = rest.LastIndexOf(' ');   // the name may have spaces, the value is the last word
                     string name = nameEnd < 0 ? rest : rest.Substring(0, nameEnd);
                     string value = nameEnd < 0 ? "" : rest.Substring(nameEnd + 1);
                     if (!UI.Set(name, value))

@@ -73,7 +73,7 @@ namespace UnityEngine.UIElements
         internal readonly List<VisualElement> children = new List<VisualElement>();
         internal VisualElement hierarchyParent;
         internal IPanel rootPanel;   // set on a UIDocument's root while the document is enabled
-        readonly List<string> classes = new List<string>();
+        internal readonly List<string> classes = new List<string>();
         internal readonly List<StyleSheet> sheets = new List<StyleSheet>();
         readonly InlineStyle inlineStyle = new InlineStyle();
         ResolvedStyle resolved;
