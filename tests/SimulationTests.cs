@@ -262,12 +262,18 @@ public unsafe class SimulationTests
     public void aReplayRecordedFromTheDebugMenuPlaysBackFromItsList()
     {
         const string debugMenu = "frames 5\nclick New Game\nframes 30\nkey Space\nframes 30\nkey F1\nframes 2\n";
-        var record = PlayerRun.run(debugMenu + "click Record Replay\nframes 60\nclick Stop Recording Replay\nframes 2\n");
+        var record = PlayerRun.run(debugMenu + "click Record Replay\nhold W\nframes 240\nrelease W\nclick Stop Recording Replay\nframes 2\n");
         Assert.Single(Directory.GetFiles(Path.Combine(record.home, "Documents/PipeGame/Replays")));
 
-        var play = PlayerRun.runIn(record.home, debugMenu + "click 0\nframes 200\n");
+        // Camera 0 at speed 2: the replay ends in about half the frames, and the camera's path (5 s) runs on after it.
+        var play = PlayerRun.runIn(record.home, debugMenu + "set speed 2\nclick 0\nframes 100\nscreen\nframes 40\nscreen\nframes 200\n");
         Assert.Contains("Loading save from replay file", play.output);
-        Assert.Contains("stopping replay", play.output);
+        Assert.Contains("Setting Camera", play.output);
+        var s = play.output.Split("--- screen ---"); // before frame 100, 100 to 140, after 140
+        Assert.DoesNotContain("stopping replay", s[0]);
+        Assert.Contains("stopping replay", s[1]);
+        Assert.DoesNotContain("#full-left", s[1]);   // the HUD is hidden
+        Assert.Contains("Camera path complete after 5.0s", s[2]);
         Assert.Equal(0, play.exitCode);
     }
 }

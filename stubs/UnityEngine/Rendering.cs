@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine): rendering components (Camera, Renderer, LineRenderer, MeshFilter, Light, Animator, TextMesh) as plain holders.
+// Stand-in for UnityEngine (Unity engine): rendering components (Camera, Renderer, LineRenderer, MeshFilter, Light, Animator, TextMesh) as plain holders; an AudioSource plays its clip for the clip's length.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 using UnityEngine.StandIn;
@@ -120,11 +120,18 @@ namespace UnityEngine
         public float volume = 1f;
         public bool loop;
         public float spatialBlend;
-        public float time;
         internal bool playing;
-        public bool isPlaying => playing;
-        public void Play() => playing = true;
-        public void Stop() => playing = false;
+        float position, playedFrom;
+        /// <summary> The play position: it runs on with simulated time while playing. </summary>
+        public float time
+        {
+            get => playing ? position + Time.time - playedFrom : position;
+            set { position = value; playedFrom = Time.time; }
+        }
+        /// <summary> A clip that isn't looped plays for its length (blank clips are 0 long). </summary>
+        public bool isPlaying => playing && clip != null && (loop || time < clip.length);
+        public void Play() { time = 0; playing = true; }
+        public void Stop() { time = 0; playing = false; }
     }
 
     public sealed class AudioListener : Behaviour

@@ -223,10 +223,7 @@ public class PiperGame : MonoBehaviour
         SUtil.ReleaseAssert(escapeMenu != null);
         escapeMenu.Setup();
         
-        if (mainMenuMode)
-        {
-            mainMenu.SetMenuState(true);
-        }
+        mainMenu.SetMenuState(mainMenuMode);
         
         if (PiperMain.p.gameState == GameState.Join && PiperMain.p.serverAddress != "")
         {
