@@ -150,31 +150,31 @@ public unsafe class ActionTests
     [Fact]
     public void slotCrafterSlotsTakeTheRecipeInputsAndRecipeChanges()
     {
-        var keysmith = place(PropPrototypeId.Keysmith, 0);
-        var ks = id(PropPrototypeId.Keysmith, 0);
-        Assert.Equal(3, keysmith->data.slotCrafter.slotCount);
+        var crimper = place(PropPrototypeId.Crimper, 0);
+        var cr = id(PropPrototypeId.Crimper, 0);
+        Assert.Equal(3, crimper->data.slotCrafter.slotCount);
         give(InventoryItemPrototypeId.Obtainium, 30);
         give(InventoryItemPrototypeId.Tank, 3);
         give(InventoryItemPrototypeId.Lance, 2);
-        act(new SlotCrafterSlotInteractionData { prop = ks, slotIndex = 0 });
-        Assert.True(keysmith->data.slotCrafter.getInput(0));
+        act(new SlotCrafterSlotInteractionData { prop = cr, slotIndex = 0 });
+        Assert.True(crimper->data.slotCrafter.getInput(0));
         Assert.Equal(20, count(InventoryItemPrototypeId.Obtainium));
 
-        act(new SlotCrafterSuperSlotInteractionData { prop = ks });
-        Assert.True(keysmith->data.slotCrafter.getInput(1));
-        Assert.False(keysmith->data.slotCrafter.getInput(2));
+        act(new SlotCrafterSuperSlotInteractionData { prop = cr });
+        Assert.True(crimper->data.slotCrafter.getInput(1));
+        Assert.False(crimper->data.slotCrafter.getInput(2));
         Assert.Equal(0, count(InventoryItemPrototypeId.Lance));
 
-        act(new SlotCrafterSlotInteractionData { prop = ks, slotIndex = 0 });
-        Assert.False(keysmith->data.slotCrafter.getInput(0));
+        act(new SlotCrafterSlotInteractionData { prop = cr, slotIndex = 0 });
+        Assert.False(crimper->data.slotCrafter.getInput(0));
         Assert.Equal(20, count(InventoryItemPrototypeId.Obtainium));
         Assert.Equal(1, count(InventoryItemPrototypeId.Lance));
 
-        keysmith->data.slotCrafter.recipe = -1;
-        act(new SlotCrafterChangeRecipeData { prop = ks, recipe = 0 });
-        Assert.Equal(0, keysmith->data.slotCrafter.recipe);
-        act(new SlotCrafterChangeRecipeData { prop = ks, recipe = 1 });
-        Assert.Equal(0, keysmith->data.slotCrafter.recipe);
+        crimper->data.slotCrafter.recipe = -1;
+        act(new SlotCrafterChangeRecipeData { prop = cr, recipe = 0 });
+        Assert.Equal(0, crimper->data.slotCrafter.recipe);
+        act(new SlotCrafterChangeRecipeData { prop = cr, recipe = 1 });
+        Assert.Equal(0, crimper->data.slotCrafter.recipe);
     }
 
     [Fact]
@@ -217,9 +217,9 @@ public unsafe class ActionTests
         Assert.True(find(PropPrototypeId.CollectableGreenSlate, 0) == null);
         Assert.Equal(2 * InventoryItemPrototypes.instance[InventoryItemPrototypeId.GreenSlate].stackMod, count(InventoryItemPrototypeId.GreenSlate));
 
-        var locker = place(PropPrototypeId.Locker, 1);
-        act(new CollectPartData { prop = id(PropPrototypeId.Locker, 1), partIndex = 1 });
-        Assert.True(locker->data.multiPart.getCollected(1));
+        var panel = place(PropPrototypeId.HabPanel1, 1);
+        act(new CollectPartData { prop = id(PropPrototypeId.HabPanel1, 1), partIndex = 1 });
+        Assert.True(panel->data.multiPart.getCollected(1));
         Assert.Equal(15, count(InventoryItemPrototypeId.Obtainium));
 
         world.data.goalData.researchPointsProduced = 999;
@@ -245,6 +245,12 @@ public unsafe class ActionTests
         Assert.True(find(PropPrototypeId.JunkObject, 0) == null);
         Assert.Equal(0, count(InventoryItemPrototypeId.Lance));
         Assert.Equal(1, count(InventoryItemPrototypeId.Cluster));
+
+        // A placed lamp needs nothing and gives its Light Unit back
+        place(PropPrototypeId.PlaceableLamp, 1);
+        act(new DisintegrateData { prop = id(PropPrototypeId.PlaceableLamp, 1) });
+        Assert.True(find(PropPrototypeId.PlaceableLamp, 1) == null);
+        Assert.Equal(1, count(InventoryItemPrototypeId.LightUnit));
     }
 
     [Fact]

@@ -61,26 +61,42 @@ public unsafe class SimulationTests
     }
 
     [Fact]
-    public void aSlotCrafterFinishesAFilledSlotAfterTheCraftTime()
+    public void eachSlotCrafterCraftsItsOwnRecipeAfterItsCraftTime()
     {
-        Prop* keysmith = place(PropPrototypeId.Keysmith);
-        feed(keysmith, FluidPrototypeId.Matter);
-        w.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 10);
-        w.data.inventory.setCount(InventoryItemPrototypeId.Tank, 1);
-        w.data.inventory.setCount(InventoryItemPrototypeId.Lance, 1);
-        PropLogic.trySlotCrafterSlotInteract(w, keysmith, 0);
-        Assert.Equal(0, w.data.inventory.getCount(InventoryItemPrototypeId.Lance));
+        // setupProp's eight crafters, and what each makes (its description, the items' "Made in the ..." texts)
+        var products = new (PropPrototypeId crafter, InventoryItemPrototypeId product)[]
+        {
+            (PropPrototypeId.Fabricator, InventoryItemPrototypeId.Kit), (PropPrototypeId.Keysmith, InventoryItemPrototypeId.HackSpike),
+            (PropPrototypeId.SocketStation, InventoryItemPrototypeId.Socket), (PropPrototypeId.Recycler, InventoryItemPrototypeId.Obtainium),
+            (PropPrototypeId.TankDrainer, InventoryItemPrototypeId.Cluster), (PropPrototypeId.Compressor, InventoryItemPrototypeId.Lattice),
+            (PropPrototypeId.Splicer, InventoryItemPrototypeId.Substrate), (PropPrototypeId.Crimper, InventoryItemPrototypeId.Lance),
+        };
+        for (int k = 0; k < products.Length; k++)
+        {
+            Prop* crafter = place(products[k].crafter, k * 10);
+            Node* node = w.get(crafter->getNode(0));
+            for (int c = 0; c < node->connectionPointCount; c++) // each input fed its own fluid
+            {
+                Prop* source = place(PropPrototypeId.SourceSingle, k * 10, 50 + c);
+                ConnectionPoint* output = w.get(w.get(source->getNode(0))->getConnectionPoint(0));
+                output->setStaticItemType(w, w.get(node->getConnectionPoint(c))->staticItemType);
+                NodeLogic.connect(w, output, w.get(node->getConnectionPoint(c)));
+            }
+            var recipe = Constants.slotCrafterRecipes[products[k].crafter][crafter->data.slotCrafter.recipe];
+            Assert.Equal(products[k].product, recipe.outputId);
+            foreach (var input in recipe.inputs)
+                w.data.inventory.setCount(input.item, input.amount);
+            PropLogic.trySlotCrafterSlotInteract(w, crafter, 0);
+            Assert.True(crafter->data.slotCrafter.getInput(0));
 
-        int craftTime = Constants.slotCrafterRecipes[PropPrototypeId.Keysmith][0].craftTime;
-        run(craftTime);
-        Assert.False(keysmith->data.slotCrafter.getOutput(0));
-        run(1);
-        Assert.True(keysmith->data.slotCrafter.getOutput(0));
-        run(1);
-        Assert.Equal(ulong.MaxValue, keysmith->data.slotCrafter.nextMakeTick); // nothing left to craft
-
-        PropLogic.trySlotCrafterSlotInteract(w, keysmith, 0);
-        Assert.Equal(2, w.data.inventory.getCount(InventoryItemPrototypeId.Lance));
+            run(recipe.craftTime);
+            Assert.False(crafter->data.slotCrafter.getOutput(0));
+            run(1);
+            Assert.True(crafter->data.slotCrafter.getOutput(0));
+            w.data.inventory.setCount(recipe.outputId, 0);
+            PropLogic.trySlotCrafterSlotInteract(w, crafter, 0);
+            Assert.Equal(recipe.outputAmount, w.data.inventory.getCount(recipe.outputId));
+        }
     }
 
     [Fact]
@@ -230,6 +246,27 @@ public unsafe class SimulationTests
         loaded.update();
         Assert.Equal(PipeType.Large, loaded.get(loaded.get(loaded.get(handle)->getNode(0))->getConnectionPoint(0))->pipeType);
         Assert.True(PropLogic.slotCrafterNodesSatisfied(loaded, loaded.get(handle)));
+    }
+
+    [Fact]
+    public void aCutsceneFromASaveRebuildsThePipedProps()
+    {
+        Prop* fabricator = place(PropPrototypeId.Fabricator);
+        Prop* source = place(PropPrototypeId.SourceSingle, 50);
+        NodeLogic.connect(w, w.get(source->getNode(0))->getConnectionPoint(0), w.get(fabricator->getNode(0))->getConnectionPoint(0));
+        byte[] saved = w.save();
+
+        var game = TestGame.start();
+        World loaded = game.world = new World();
+        loaded.load(saved);
+        game.cutsceneBuilder = new CutsceneBuilder(1 / 60f);
+        for (int i = 0; i < 10; i++)
+            Engine.RunFrame();
+        Prop* rebuilt = new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.Fabricator, position = new Vec3f(0, 0, 0) }.tryGet(loaded);
+        Assert.True(rebuilt != null);
+        Assert.True(PropLogic.slotCrafterNodesSatisfied(loaded, rebuilt));
+        Assert.False(game.cutsceneBuilder.isRunning);
+        game.cutsceneBuilder = null;
     }
 
     [Fact]

@@ -191,7 +191,7 @@ public class ToolTests
     public void propPlacerPlacesOnASurfaceInReach()
     {
         var placer = mode<ObjectPlacerInteraction>();
-        placer.currentlyPlacing = PropPrototypeId.Compressor;
+        placer.currentlyPlacing = PropPrototypeId.Crimper; // (the Compressor needs a Fridge Zone)
         var world = fresh(placer);
         world.data.inventory.setCount(InventoryItemPrototypeId.LogOfMagnetism, 1);
         var floor = surface(near(0, -1.5f, 3));
@@ -200,10 +200,10 @@ public class ToolTests
         Assert.Contains("Can't place here", screen());
 
         var placed = Assert.Single(tick(floor, 3, KeyCode.Mouse0));
-        Assert.Equal(PropPrototypeId.Compressor, placed.data.placePropWithCost.propPrototypeId);
+        Assert.Equal(PropPrototypeId.Crimper, placed.data.placePropWithCost.propPrototypeId);
         apply(new List<InputAction> { placed });
         Assert.Equal(0, world.data.inventory.getCount(InventoryItemPrototypeId.LogOfMagnetism));
-        Assert.Single(Object.FindObjectsByType<CompressorBehavior>(FindObjectsSortMode.None), c => c.transform.position == floor.transform.position);
+        Assert.Single(Object.FindObjectsByType<CrimperBehaviour>(FindObjectsSortMode.None), c => c.transform.position == floor.transform.position);
     }
 
     [Fact]
@@ -244,7 +244,7 @@ public class ToolTests
     public void moveToolPicksAMachineAndPlacesItInReach()
     {
         fresh(mode<MoveObjectInteraction>());
-        var machine = prop<CompressorBehavior>(PropPrototypeId.Compressor, near(0, -1.5f, 2));
+        var machine = prop<CrimperBehaviour>(PropPrototypeId.Crimper, near(0, -1.5f, 2));
         var floor = surface(near(2, -1.5f, 3));
 
         Assert.Empty(tick(machine.gameObject, 2, KeyCode.Mouse0));

@@ -13,5 +13,4 @@ public enum ConnectionPointType : byte
     HiddenIntermediateInner,
     Reserved0,
     Reserved1,
-    EffectConnection,
 }

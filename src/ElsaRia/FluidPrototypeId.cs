@@ -24,7 +24,7 @@ public enum FluidPrototypeId : byte
     Spark,
     Vessel,
     Void,
-    Matter,
     Quark,
     Gluon,
+    Matter = MatterStock, // one fluid under both names
 }

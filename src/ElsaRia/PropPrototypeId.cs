@@ -1,6 +1,7 @@
 /// <summary>
 /// Every kind of prop. Stored as a byte in Prop and the network identifiers; <c>PropPrototypes</c> is indexed by it.
 /// The ids after "Data keys only" have no prototype or prefab: they are only keys of the tables in Constants.
+/// Other names Constants gives a prop are aliases (PropPrototypeIdAliases, below).
 /// </summary>
 public enum PropPrototypeId : byte
 {
@@ -127,18 +128,15 @@ public enum PropPrototypeId : byte
     Workshop,
     WorkshopDouble,
 
-    // Data keys only (no prototype):
-    AetherTap,
+    // Data keys only (no prototype); PropPrototypes checks every id before the first of them:
     AreaFluidSourceFixFoamLarge,
     AreaFluidSourceGlimmer,
     AreaFluidSourceSludge,
     AreaFluidSourceSocketStation,
     AutoclavePanel,
     BigVat,
-    BoosterPipe,
     CanisterRecycler,
     CauldronComplex,
-    ChamberComplex,
     ClosedCircuit,
     CollectableEdgeWasherTank,
     CollectableVoreBrain,
@@ -146,35 +144,54 @@ public enum PropPrototypeId : byte
     CollectableWorkshopCabinet,
     CollectableXenobiologySmall,
     CollectableXenobiologyUnknown,
-    CrateRecycler,
     CriticalDataPanel,
-    DecayRing,
-    ExpansionTerminal,
     FabricationFortuneCircuits,
     FabricationSocketConsole,
     FabricatorModuleCircuits,
     FilingComputer,
-    FixFoamTap,
     FridgeCryo,
     FridgeDifferential,
     FridgeKnob,
-    FridgeLarge,
-    FridgeMedium,
     GoalSink,
     Lever,
-    LightUnit,
-    LockerFull,
-    MachineKit,
     MorselContainer,
-    NanitePump,
-    OrbLoader,
-    OutletPipe,
     PipeIntake,
     PowerConduit,
     PressurePlate,
     RepairPlatformConsole,
     RepairPlatformUpgradeBay,
     SparkRelay,
-    SparkTap,
     SuitRepairStation,
+}
+
+/// <summary>
+/// The names Constants uses for props that have a prototype under another name. Not enum members: an enum name for an
+/// existing value would make ToString ambiguous, and ToString gives the PropPrefabs path.
+/// </summary>
+public static class PropPrototypeIdAliases
+{
+    extension(PropPrototypeId)
+    {
+        // slot crafters, in setupProp's order
+        public static PropPrototypeId ExpansionTerminal => PropPrototypeId.Fabricator;
+        public static PropPrototypeId LockerFull => PropPrototypeId.Keysmith;
+        public static PropPrototypeId FridgeMedium => PropPrototypeId.SocketStation;
+        public static PropPrototypeId FridgeLarge => PropPrototypeId.Recycler;
+        public static PropPrototypeId ChamberComplex => PropPrototypeId.Compressor;
+        // research unlocks, by the research's text
+        public static PropPrototypeId MachineKit => PropPrototypeId.Keysmith;
+        public static PropPrototypeId DecayRing => PropPrototypeId.Replicator;
+        public static PropPrototypeId LightUnit => PropPrototypeId.PlaceableLamp;
+        public static PropPrototypeId NanitePump => PropPrototypeId.NanitePress;
+        // area fluid sockets
+        public static PropPrototypeId AetherTap => PropPrototypeId.AreaFluidSocketAether;
+        public static PropPrototypeId SparkTap => PropPrototypeId.AreaFluidSocketSpark;
+        public static PropPrototypeId FixFoamTap => PropPrototypeId.AreaFluidSocketFixFoamSmall;
+        // unpacker machines
+        public static PropPrototypeId OutletPipe => PropPrototypeId.UnpackerOutlet;
+        public static PropPrototypeId BoosterPipe => PropPrototypeId.UnpackerBooster;
+        // multi-part props, by their parts
+        public static PropPrototypeId CrateRecycler => PropPrototypeId.CollectableCanisterCrate;
+        public static PropPrototypeId OrbLoader => PropPrototypeId.CollectableOrbReactor;
+    }
 }

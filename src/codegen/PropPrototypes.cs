@@ -704,7 +704,7 @@ public class PropPrototypes
 
         for (byte b = 0; b <= n; b++)
         {
-            if (Enum.IsDefined(typeof(PropPrototypeId), b) && b != 0 && Resources.Load<GameObject>("PropPrefabs/" + (PropPrototypeId)b) != null)
+            if (Enum.IsDefined(typeof(PropPrototypeId), b) && b != 0 && b < (byte)PropPrototypeId.AreaFluidSourceFixFoamLarge) // the data keys come after
             {
                 SUtil.ReleaseAssert(prototypes[b] != null, "");
             }

@@ -159,7 +159,7 @@ public class DebugMenu : MonoBehaviour
         recordReplay.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) => callbacks.Add(() =>
         {
             if (PiperMain.p.game.isRecordingReplay()) PiperMain.p.game.stopRecordingReplay();
-            else PiperMain.p.game.startRecordingReplay();
+            else if (!PiperMain.p.game.IsClientInMP()) PiperMain.p.game.startRecordingReplay(); // a client records no replay
             recordReplay.text = PiperMain.p.game.isRecordingReplay() ? "Stop Recording Replay" : "Record Replay";
             SetUpReplayList();
         }));

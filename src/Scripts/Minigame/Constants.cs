@@ -415,7 +415,7 @@ public static class Constants
                 }
             },
             {
-                PropPrototypeId.Locker,
+                PropPrototypeId.TankDrainer,
                 new List<SlotCrafterRecipe>
                 {
                     new SlotCrafterRecipe
@@ -448,7 +448,7 @@ public static class Constants
                 }
             },
             {
-                PropPrototypeId.AccessServer,
+                PropPrototypeId.Splicer,
                 new List<SlotCrafterRecipe>
                 {
                     new SlotCrafterRecipe
@@ -467,7 +467,7 @@ public static class Constants
                 }
             },
             {
-                PropPrototypeId.Keysmith,
+                PropPrototypeId.Crimper,
                 new List<SlotCrafterRecipe>
                 {
                     new SlotCrafterRecipe
@@ -740,7 +740,7 @@ public static class Constants
             }
           }
         },
-        { PropPrototypeId.Locker, new CollectablePartData[] { //99
+        { PropPrototypeId.HabPanel1, new CollectablePartData[] { //99
             new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData { name = "terminal", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.Base },
             new CollectablePartData { name = "pipe cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }} },
@@ -806,7 +806,7 @@ public static class Constants
             new CollectablePartData { name = "cables", obtainedItem = InventoryItemPrototypeId.Cluster, obtainedAmount = 15, requiredResearchId = ResearchId.ConsoleDeconstruction},
             new CollectablePartData { name = "tank1", obtainedItem = InventoryItemPrototypeId.Tank, obtainedAmount = 1, requiredResearchId = ResearchId.Base},
             new CollectablePartData { name = "tank2", obtainedItem = InventoryItemPrototypeId.Tank, obtainedAmount = 1, requiredResearchId = ResearchId.Base}} },
-        { PropPrototypeId.Keysmith, new CollectablePartData[] { //86
+        { PropPrototypeId.CollectableWorkshopTable, new CollectablePartData[] { //86
             new CollectablePartData { name = "table", obtainedItem = InventoryItemPrototypeId.Cluster, obtainedAmount = 1, requiredResearchId = ResearchId.Base},
             new CollectablePartData { name = "drill", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base},
             new CollectablePartData { name = "drill", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base},

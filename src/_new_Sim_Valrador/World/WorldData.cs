@@ -112,8 +112,8 @@ public unsafe struct Inventory
 }
 
 /// <summary>
-/// Which research is unlocked, as a bitset. Base is always unlocked; with the tech cheat on (copied from
-/// GoalData by World.update) everything is.
+/// Which research is unlocked, as a bitset. Base and None (no research needed) are always unlocked; with the tech
+/// cheat on (copied from GoalData by World.update) everything is.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
 public struct ResearchData
@@ -123,8 +123,8 @@ public struct ResearchData
 
     public bool getUnlocked(ResearchId id)
     {
-        if (id == ResearchId.Base) return true;
-        if (id == ResearchId.None || id >= ResearchId.MAX_VALUE) return false;
+        if (id == ResearchId.Base || id == ResearchId.None) return true; // None: no research needed
+        if (id >= ResearchId.MAX_VALUE) return false;
         return _allUnlockedCheat || (_unlocked & (1ul << (int)id)) != 0;
     }
 

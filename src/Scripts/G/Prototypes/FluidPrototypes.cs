@@ -141,13 +141,6 @@ public class FluidPrototypes
                 englishName = "FixFoam",
                 hudColor = new Color(0.95f, 0.95f, 0.85f), // off-white
             },
-            new FluidPrototype(FluidPrototypeId.Matter, new Vec3f(0.827f, 0.973f, 0f), null, 0.05f)
-            {
-                englishName = "Matter",
-                glassWidth = 0.04f,
-                fluidTexture = Resources.Load<Texture>("FluidTextures/matter"),
-                hudColor = new Color(0.827f, 0.973f, 0f),
-            },
             new FluidPrototype(FluidPrototypeId.Quark, new Vec3f(0.4f, 0.9f, 0.9f), null, 0.05f)
             {
                 englishName = "Quark",

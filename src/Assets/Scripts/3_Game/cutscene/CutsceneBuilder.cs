@@ -97,6 +97,11 @@ public class CutsceneBuilder {
             || id == PropPrototypeId.SourceMultiOperations;
     }
 
+    /// <summary>A prop's own points (not the pass-through points of pipe spheres).</summary>
+    private static bool isOwnPoint(ConnectionPointType type) {
+        return type == ConnectionPointType.Input || type == ConnectionPointType.Output;
+    }
+
     private static void grantItems(World world) {
         foreach (InventoryItemPrototypeId id in Enum.GetValues(typeof(InventoryItemPrototypeId))) {
             switch (id) {
@@ -201,7 +206,7 @@ public class CutsceneBuilder {
         for (int i = 0; i < props.Length; i++) {
             if (props[i].willDelete) continue;
             foreach (int c in propConnectionPoints[i]) {
-                if (connectionPoints[c].connectionType == ConnectionPointType.EffectConnection
+                if (isOwnPoint(connectionPoints[c].connectionType)
                     && connectionPoints[c].segmentIndex >= 0) {
                     queue.Add(c);
                 }
@@ -325,7 +330,7 @@ public class CutsceneBuilder {
         }
 
         foreach (int c in propConnectionPoints[propIndex]) {
-            if (connectionPoints[c].connectionType == ConnectionPointType.EffectConnection) {
+            if (isOwnPoint(connectionPoints[c].connectionType)) {
                 queue.Add(c);
             }
         }

@@ -788,6 +788,7 @@ public static class PropLogic
         switch (prop->prototypeId)
         {
             case PropPrototypeId.JunkObject:
+            case PropPrototypeId.PlaceableLamp:
                 // Free disintegration if neededItem is None (e.g., lamp)
                 if (prop->data.junk.neededItem == InventoryItemPrototypeId.None)
                 {

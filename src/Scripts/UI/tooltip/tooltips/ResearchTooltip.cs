@@ -105,7 +105,7 @@ public class ResearchTooltip : TooltipElement
         {
             foreach (var prop in info.unlockedProps)
             {
-                var label = new Label { text = PropPrototypes.instance[prop].name };
+                var label = new Label { text = PropPrototypes.instance[prop]?.name ?? prop.ToString() };
                 label.AddToClassList("research-unlock-pill");
                 rightColumn.Add(label);
                 hasUnlocks = true;

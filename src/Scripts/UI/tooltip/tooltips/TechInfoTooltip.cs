@@ -41,7 +41,7 @@ public class TechInfoTooltip : TooltipElement
 
             foreach (var prop in info.unlockedProps)
             {
-                var label = new Label { text = PropPrototypes.instance[prop].name };
+                var label = new Label { text = PropPrototypes.instance[prop]?.name ?? prop.ToString() };
                 label.AddToClassList("research-unlock-pill");
                 tooltip.Add(label);
             }
