@@ -222,6 +222,12 @@ public unsafe class ActionTests
         Assert.True(panel->data.multiPart.getCollected(1));
         Assert.Equal(15, count(InventoryItemPrototypeId.Obtainium));
 
+        // A workshop table goes once every part (its drills, canister, carbine, ...) is taken
+        place(PropPrototypeId.CollectableWorkshopTable, 2);
+        for (int i = 0; i < Constants.multiPartCollectableMap[PropPrototypeId.CollectableWorkshopTable].Length; i++)
+            act(new CollectPartData { prop = id(PropPrototypeId.CollectableWorkshopTable, 2), partIndex = i });
+        Assert.True(find(PropPrototypeId.CollectableWorkshopTable, 2) == null);
+
         world.data.goalData.researchPointsProduced = 999;
         act(new CollectSubstrateData());
         Assert.Equal(0, count(InventoryItemPrototypeId.Substrate));

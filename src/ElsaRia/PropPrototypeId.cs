@@ -134,7 +134,6 @@ public enum PropPrototypeId : byte
     AreaFluidSourceSludge,
     AreaFluidSourceSocketStation,
     AutoclavePanel,
-    BigVat,
     CanisterRecycler,
     CauldronComplex,
     ClosedCircuit,
@@ -154,14 +153,12 @@ public enum PropPrototypeId : byte
     FridgeKnob,
     GoalSink,
     Lever,
-    MorselContainer,
     PipeIntake,
     PowerConduit,
     PressurePlate,
     RepairPlatformConsole,
     RepairPlatformUpgradeBay,
     SparkRelay,
-    SuitRepairStation,
 }
 
 /// <summary>
@@ -193,5 +190,8 @@ public static class PropPrototypeIdAliases
         // multi-part props, by their parts
         public static PropPrototypeId CrateRecycler => PropPrototypeId.CollectableCanisterCrate;
         public static PropPrototypeId OrbLoader => PropPrototypeId.CollectableOrbReactor;
+        public static PropPrototypeId BigVat => PropPrototypeId.CollectableObtainiumTank;
+        public static PropPrototypeId MorselContainer => PropPrototypeId.CollectableLocker;
+        public static PropPrototypeId SuitRepairStation => PropPrototypeId.CollectableDrone;
     }
 }
