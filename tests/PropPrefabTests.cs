@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Props shown by the game's own syncer (SystemSync → PropSyncer → the behaviour's setup, Start and Update) from their
+/// PropPrefabs placeholders, the player beside them, with the ErrorHandler on. A prop that throws ends the test host;
+/// the lines written before it name the prop and the error.
+/// </summary>
+public unsafe class PropPrefabTests : IDisposable
+{
+    // TEMP until merge: the placeholders of branch p11props2 (AreaFluidSource*, BioVat, Cauldron, EndGoalSink, FoamGen
+    // and the props from M to Z) still lack what their behaviours read when shown.
+    private static readonly PropPrototypeId[] excluded =
+    {
+        PropPrototypeId.AreaFluidSourceAether, PropPrototypeId.AreaFluidSourceFixFoamSmall, PropPrototypeId.AreaFluidSourceSpark,
+        PropPrototypeId.BioVat, PropPrototypeId.Cauldron, PropPrototypeId.EndGoalSink, PropPrototypeId.FoamGen,
+        PropPrototypeId.Replicator, PropPrototypeId.SocketStation, PropPrototypeId.Sublimator, PropPrototypeId.SubstrateMaker,
+    };
+
+    private static PiperGame game;
+    private static World world;
+
+    /// <summary> A new world shown by a new syncer, as after a load, with the player in the game. </summary>
+    public PropPrefabTests()
+    {
+        game = TestGame.start();
+        world = TestGame.newWorld();
+        showWorld();
+        Engine.PressKey(KeyCode.Space);
+        for (int i = 0; i < 600 && !game.interactionModeSelector.interactionActive; i++)
+            Engine.RunFrame();
+        Assert.True(game.interactionModeSelector.interactionActive);
+    }
+
+    /// <summary> The props' and pipes' objects follow the game's world, as after a load. </summary>
+    private static void showWorld()
+    {
+        foreach (var old in Object.FindObjectsByType<PropBehaviour>(FindObjectsSortMode.None)
+                     .Concat<MonoBehaviour>(Object.FindObjectsByType<PipeBody>(FindObjectsSortMode.None))
+                     .Concat(Object.FindObjectsByType<PipeSplineBehaviour>(FindObjectsSortMode.None)))
+            Object.DestroyImmediate(old.gameObject);
+        game.syncer = new SystemSync(game.world);
+    }
+
+    public void Dispose()
+    {
+        TestGame.newWorld(); // the next test starts without these props
+        showWorld();
+    }
+
+    private static Vec3f besidePlayer(float x, float z) => (Vec3f)(game.playerObject.transform.position + new Vector3(x, 0, z));
+
+    private static Prop* place(PropPrototypeId id, Vec3f at)
+    {
+        game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = at });
+        for (int i = 0; i < 15; i++) // Platform, Consolidator and the points refresh every 6th or 12th tick
+            Engine.RunFrame();
+        return new PropNetworkIdentifier { propPrototypeId = id, position = at }.tryGet(world);
+    }
+
+    private static ConnectionPoint* point(Prop* prop, int index) => world.get(world.get(prop->getNode(0))->getConnectionPoint(index));
+
+    [Fact]
+    public void everyPropIsShownAndRunsItsFramesWithoutThrowing()
+    {
+        // The ErrorHandler ends the host before the stand-in prints an exception: print it first
+        Application.LogCallback print = (message, stack, type) => Console.Error.WriteLine(type + ": " + message + "\n" + stack);
+        Application.logMessageReceived += print;
+        var ids = PropPrototypes.instance.prototypes.Where(p => p != null && !excluded.Contains(p.id)).Select(p => p.id).ToArray();
+        for (int i = 0; i < ids.Length; i++)
+        {
+            Console.Error.WriteLine("PropPrefabTests: showing " + ids[i]);
+            var prop = place(ids[i], besidePlayer(2 + i % 12 * 3, (i / 12 - 5) * 3));
+            Assert.True(game.syncer.propSyncer.tryGet(prop->getHandleToSelf()) != null, ids[i] + " is not shown");
+        }
+        Application.logMessageReceived -= print;
+    }
+
+    [Fact]
+    public void aPipeFromASourceThroughAFreePointFeedsAMachineWhileShown()
+    {
+        var source = place(PropPrototypeId.SourceSingle, besidePlayer(2, 0));
+        var machine = place(PropPrototypeId.Fabricator, besidePlayer(6, 0));
+        world.data.inventory.setCount(InventoryItemPrototypeId.Obtainium, 100);
+        var sphereEnd = game.inputActionManager.addPipe(point(source, 0), besidePlayer(4, 1));
+        game.inputActionManager.addPipe(new PipeTargetNetworkIdentifier { isExistingPoint = true, u = { connectionPoint = sphereEnd } }, point(machine, 0));
+        for (int i = 0; i < 15; i++)
+            Engine.RunFrame();
+
+        var sphere = new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.IntermediatePipeSphere, position = besidePlayer(4, 1) }.tryGet(world);
+        var shown = game.syncer.propSyncer.tryGet(sphere->getHandleToSelf());
+        Assert.Equal(Constants.pipeTypeRadii[point(sphere, 0)->pipeType], shown.GetComponent<SphereCollider>().radius);
+        Assert.True(world.tryGet(point(machine, 0)->connectedTo) == point(sphere, 1));
+        Assert.True(world.get(machine->getNode(0))->satisfied);
+    }
+}
