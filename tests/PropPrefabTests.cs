@@ -12,8 +12,9 @@ using Object = UnityEngine.Object;
 /// </summary>
 public unsafe class PropPrefabTests : IDisposable
 {
-    // TEMP until merge: the placeholders of branch p11props2 (AreaFluidSource*, BioVat, Cauldron, EndGoalSink, FoamGen
-    // and the props from M to Z) still lack what their behaviours read when shown.
+    // TEMP until merge: these placeholders are branch p11props2's and still end the game when shown here
+    // (AreaFluidSourceBehaviour.cs:39, BioVat :17, Cauldron :27, EndGoalSink :52, FoamGen :72, Replicator :63,
+    // SocketStation :29, Sublimator :43, SubstrateMaker :182).
     private static readonly PropPrototypeId[] excluded =
     {
         PropPrototypeId.AreaFluidSourceAether, PropPrototypeId.AreaFluidSourceFixFoamSmall, PropPrototypeId.AreaFluidSourceSpark,
@@ -71,13 +72,16 @@ public unsafe class PropPrefabTests : IDisposable
         Application.LogCallback print = (message, stack, type) => Console.Error.WriteLine(type + ": " + message + "\n" + stack);
         Application.logMessageReceived += print;
         var ids = PropPrototypes.instance.prototypes.Where(p => p != null && !excluded.Contains(p.id)).Select(p => p.id).ToArray();
-        for (int i = 0; i < ids.Length; i++)
+        try
         {
-            Console.Error.WriteLine("PropPrefabTests: showing " + ids[i]);
-            var prop = place(ids[i], besidePlayer(2 + i % 12 * 3, (i / 12 - 5) * 3));
-            Assert.True(game.syncer.propSyncer.tryGet(prop->getHandleToSelf()) != null, ids[i] + " is not shown");
+            for (int i = 0; i < ids.Length; i++)
+            {
+                Console.Error.WriteLine("PropPrefabTests: showing " + ids[i]);
+                var prop = place(ids[i], besidePlayer(2 + i % 12 * 3, (i / 12 - 5) * 3));
+                Assert.True(game.syncer.propSyncer.tryGet(prop->getHandleToSelf()) != null, ids[i] + " is not shown");
+            }
         }
-        Application.logMessageReceived -= print;
+        finally { Application.logMessageReceived -= print; }
     }
 
     [Fact]
