@@ -200,6 +200,9 @@ public unsafe class NetworkTests
             host.step("frames 10");
             client.step("frames 10");
         }
+        // A client records no replay: the debug menu's button leaves the game running.
+        Assert.Contains("\"Record Replay\"", client.step("key F1", "frames 2", "click Record Replay", "frames 2"));
+        client.step("key F1", "frames 2");
         host.step("click Save Game", "frames 2");
         client.step("key Escape", "click Save Game", "frames 2");
 

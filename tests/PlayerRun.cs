@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
+using Object = UnityEngine.Object;
 
 /// <summary> Runs the built player as a child process with a fresh HOME, a command script and the game's arguments. </summary>
 public class PlayerRun
@@ -63,9 +66,16 @@ public static class TestGame
         return game;
     }
 
-    /// <summary> A fresh, empty world in the running game. </summary>
+    /// <summary> A fresh, empty world in the running game; the props' and pipes' objects follow it, as after a load. </summary>
     public static World newWorld()
     {
-        return start().world = new World();
+        var game = start();
+        foreach (var old in Object.FindObjectsByType<PropBehaviour>(FindObjectsSortMode.None)
+                     .Concat<MonoBehaviour>(Object.FindObjectsByType<PipeBody>(FindObjectsSortMode.None))
+                     .Concat(Object.FindObjectsByType<PipeSplineBehaviour>(FindObjectsSortMode.None)))
+            Object.DestroyImmediate(old.gameObject);
+        game.world = new World();
+        game.syncer = new SystemSync(game.world);
+        return game.world;
     }
 }

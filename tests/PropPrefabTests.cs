@@ -12,45 +12,23 @@ using Object = UnityEngine.Object;
 /// </summary>
 public unsafe class PropPrefabTests : IDisposable
 {
-    // TEMP until merge: these placeholders are branch p11props2's and still end the game when shown here
-    // (AreaFluidSourceBehaviour.cs:39, BioVat :17, Cauldron :27, EndGoalSink :52, FoamGen :72, Replicator :63,
-    // SocketStation :29, Sublimator :43, SubstrateMaker :182).
-    private static readonly PropPrototypeId[] excluded =
-    {
-        PropPrototypeId.AreaFluidSourceAether, PropPrototypeId.AreaFluidSourceFixFoamSmall, PropPrototypeId.AreaFluidSourceSpark,
-        PropPrototypeId.BioVat, PropPrototypeId.Cauldron, PropPrototypeId.EndGoalSink, PropPrototypeId.FoamGen,
-        PropPrototypeId.Replicator, PropPrototypeId.SocketStation, PropPrototypeId.Sublimator, PropPrototypeId.SubstrateMaker,
-    };
-
     private static PiperGame game;
     private static World world;
 
-    /// <summary> A new world shown by a new syncer, as after a load, with the player in the game. </summary>
+    /// <summary> A new world, shown as after a load, with the player in the game. </summary>
     public PropPrefabTests()
     {
         game = TestGame.start();
         world = TestGame.newWorld();
-        showWorld();
         Engine.PressKey(KeyCode.Space);
         for (int i = 0; i < 600 && !game.interactionModeSelector.interactionActive; i++)
             Engine.RunFrame();
         Assert.True(game.interactionModeSelector.interactionActive);
     }
 
-    /// <summary> The props' and pipes' objects follow the game's world, as after a load. </summary>
-    private static void showWorld()
-    {
-        foreach (var old in Object.FindObjectsByType<PropBehaviour>(FindObjectsSortMode.None)
-                     .Concat<MonoBehaviour>(Object.FindObjectsByType<PipeBody>(FindObjectsSortMode.None))
-                     .Concat(Object.FindObjectsByType<PipeSplineBehaviour>(FindObjectsSortMode.None)))
-            Object.DestroyImmediate(old.gameObject);
-        game.syncer = new SystemSync(game.world);
-    }
-
     public void Dispose()
     {
         TestGame.newWorld(); // the next test starts without these props
-        showWorld();
     }
 
     private static Vec3f besidePlayer(float x, float z) => (Vec3f)(game.playerObject.transform.position + new Vector3(x, 0, z));
@@ -66,19 +44,29 @@ public unsafe class PropPrefabTests : IDisposable
     private static ConnectionPoint* point(Prop* prop, int index) => world.get(world.get(prop->getNode(0))->getConnectionPoint(index));
 
     [Fact]
-    public void everyPropIsShownAndRunsItsFramesWithoutThrowing()
+    public void everyPropIsShownRunsItsFramesAndIsAimedAtWithoutThrowing()
     {
         // The ErrorHandler ends the host before the stand-in prints an exception: print it first
         Application.LogCallback print = (message, stack, type) => Console.Error.WriteLine(type + ": " + message + "\n" + stack);
         Application.logMessageReceived += print;
-        var ids = PropPrototypes.instance.prototypes.Where(p => p != null && !excluded.Contains(p.id)).Select(p => p.id).ToArray();
+        var ids = PropPrototypes.instance.prototypes.Where(p => p != null).Select(p => p.id).ToArray();
         try
         {
             for (int i = 0; i < ids.Length; i++)
             {
                 Console.Error.WriteLine("PropPrefabTests: showing " + ids[i]);
                 var prop = place(ids[i], besidePlayer(2 + i % 12 * 3, (i / 12 - 5) * 3));
-                Assert.True(game.syncer.propSyncer.tryGet(prop->getHandleToSelf()) != null, ids[i] + " is not shown");
+                var shown = game.syncer.propSyncer.tryGet(prop->getHandleToSelf());
+                Assert.True(shown != null, ids[i] + " is not shown");
+                if (shown is CollectableItemBehavior collectable) // the item a level's collectable gives, as SystemSync copies it
+                    prop->data.collectable.givenItem = collectable.editorOnly_givenItem;
+                // What aiming at it and its parts shows: highlight, verb and tooltip
+                foreach (var aimed in shown.GetComponentsInChildren<Component>()) // only what is active can be aimed at
+                {
+                    if (aimed is IGetHighlighted h) { h.HighlightOn(); h.HighlightOff(); }
+                    if (aimed is IInteractable interactable) interactable.GetPrimaryVerb(out _, out _, out _);
+                    if (aimed is TooltipProvider tooltips) tooltips.createTooltips(TooltipRequestTags.Normal);
+                }
             }
         }
         finally { Application.logMessageReceived -= print; }

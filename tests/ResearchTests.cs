@@ -12,9 +12,6 @@ public unsafe class ResearchTests
     {
         var game = TestGame.start();
         var world = TestGame.newWorld();
-        foreach (var old in Object.FindObjectsByType<PropBehaviour>(FindObjectsSortMode.None))
-            Object.DestroyImmediate(old.gameObject);
-        game.syncer = new SystemSync(world);
         var at = game.playerObject.transform.position + new Vector3(0, 0, 2);
         game.inputActionManager.add(new PlacePropData { propPrototypeId = PropPrototypeId.SourceSpark, position = (Vec3f)at });
         Engine.RunFrame();

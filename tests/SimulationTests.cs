@@ -219,7 +219,7 @@ public unsafe class SimulationTests
         run(2000);
         byte[] expected = w.save();
 
-        World loaded = PiperMain.p.game.world = new World();
+        World loaded = TestGame.newWorld();
         loaded.load(saved);
         for (int i = 0; i < 2000; i++)
             loaded.update();
@@ -239,9 +239,9 @@ public unsafe class SimulationTests
         byte[] bytes = w.save();
         BitConverter.TryWriteBytes(bytes.AsSpan(0, 4), Constants.migratableSaveVersion);
 
-        World loaded = PiperMain.p.game.world = new World();
+        World loaded = TestGame.newWorld();
         Assert.ThrowsAny<Exception>(() => loaded.load(bytes));
-        loaded = PiperMain.p.game.world = new World();
+        loaded = TestGame.newWorld();
         loaded.load(bytes, allowMigratoin: true);
         loaded.update();
         Assert.Equal(PipeType.Large, loaded.get(loaded.get(loaded.get(handle)->getNode(0))->getConnectionPoint(0))->pipeType);
@@ -257,7 +257,7 @@ public unsafe class SimulationTests
         byte[] saved = w.save();
 
         var game = TestGame.start();
-        World loaded = game.world = new World();
+        World loaded = TestGame.newWorld();
         loaded.load(saved);
         game.cutsceneBuilder = new CutsceneBuilder(1 / 60f);
         for (int i = 0; i < 10; i++)

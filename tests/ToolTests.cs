@@ -35,10 +35,6 @@ public class ToolTests
         game = TestGame.start();
         hook ??= new GameObject("ToolTestHook").AddComponent<Hook>();
         var world = TestGame.newWorld();
-        // The props' objects follow the new world, as after a load
-        foreach (var old in Object.FindObjectsByType<PropBehaviour>(FindObjectsSortMode.None))
-            Object.DestroyImmediate(old.gameObject);
-        game.syncer = new SystemSync(world);
         Engine.PressKey(KeyCode.Space);
         for (int i = 0; i < 600 && !selector.interactionActive; i++)
             Engine.RunFrame();

@@ -147,13 +147,9 @@ public enum PropPrototypeId : byte
     FabricationFortuneCircuits,
     FabricationSocketConsole,
     FabricatorModuleCircuits,
-    FilingComputer,
     FridgeCryo,
-    FridgeDifferential,
-    FridgeKnob,
     GoalSink,
     Lever,
-    PipeIntake,
     PowerConduit,
     PressurePlate,
     RepairPlatformConsole,
@@ -193,5 +189,10 @@ public static class PropPrototypeIdAliases
         public static PropPrototypeId BigVat => PropPrototypeId.CollectableObtainiumTank;
         public static PropPrototypeId MorselContainer => PropPrototypeId.CollectableLocker;
         public static PropPrototypeId SuitRepairStation => PropPrototypeId.CollectableDrone;
+        // the hab panels, by the parts their code reads (the terminal, the panel, the cell the upgrade replaces)
+        public static PropPrototypeId PipeIntake => PropPrototypeId.HabPanel2;
+        public static PropPrototypeId FilingComputer => PropPrototypeId.HabPanel4;
+        public static PropPrototypeId FridgeKnob => PropPrototypeId.HabPanel5;
+        public static PropPrototypeId FridgeDifferential => PropPrototypeId.HabPanel7;
     }
 }

@@ -45,11 +45,12 @@ public static class Program
                         Console.WriteLine("player: nothing displayed to click: " + rest);
                     break;
                 case "set":
-                    int nameEnd = rest.LastIndexOf(' ');   // the name may have spaces, the value is the last word
-                    string name = nameEnd < 0 ? rest : rest.Substring(0, nameEnd);
-                    string value = nameEnd < 0 ? "" : rest.Substring(nameEnd + 1);
-                    if (!UI.Set(name, value))
-                        Console.WriteLine("player: no displayed field named " + name);
+                    // The name and the value may both have spaces: the first split whose name sets a field is taken.
+                    bool done = false;
+                    for (int nameEnd = rest.IndexOf(' '); nameEnd >= 0 && !done; nameEnd = rest.IndexOf(' ', nameEnd + 1))
+                        done = UI.Set(rest.Substring(0, nameEnd), rest.Substring(nameEnd + 1));
+                    if (!done && !UI.Set(rest, ""))
+                        Console.WriteLine("player: no displayed field to set: " + rest);
                     break;
                 case "screen":
                     Console.WriteLine("--- screen ---");

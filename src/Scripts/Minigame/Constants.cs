@@ -747,7 +747,7 @@ public static class Constants
         { PropPrototypeId.PipeIntake, new CollectablePartData[] { //100
             new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData { name = "pipe cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }} },
-        { PropPrototypeId.BigPipeSplitter, new CollectablePartData[] { //101
+        { PropPrototypeId.HabPanel3, new CollectablePartData[] { //101
             new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData { name = "pipe cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
             new CollectablePartData { name = "pipe cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },

@@ -9,7 +9,7 @@ public class PropPrototype
     public PropPrototypeId id;
     public InventoryItemPrototypeId itemId;
     public int craftCost;
-    public InventoryItemPrototypeId craftCostItemId;
+    public InventoryItemPrototypeId craftCostItemId = InventoryItemPrototypeId.Obtainium;
     public string name;
     public string description;
     public string descriptiveType = "";
