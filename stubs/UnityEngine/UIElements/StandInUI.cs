@@ -95,14 +95,14 @@ namespace UnityEngine.StandIn
             _ => null,
         };
 
-        // A field without a label of its own is labelled by the nearest Label before it in its row, else before its row.
+        // A field without a label of its own is labelled by the Label just before it in its row, else just before its row.
         static string rowLabel(VisualElement e)
         {
             for (int up = 0; up < 2 && e.hierarchyParent != null; up++, e = e.hierarchyParent)
             {
                 List<VisualElement> row = e.hierarchyParent.children;
-                for (int i = row.IndexOf(e) - 1; i >= 0; i--)
-                    if (row[i] is Label l && !string.IsNullOrEmpty(l.text)) return l.text;
+                int i = row.IndexOf(e) - 1;
+                if (i >= 0 && row[i] is Label l && !string.IsNullOrEmpty(l.text)) return l.text;
             }
             return null;
         }
