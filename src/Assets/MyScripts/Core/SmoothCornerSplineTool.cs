@@ -42,6 +42,10 @@ public static class SmoothCornerSplineTool
             return state.knots;
         }
 
+        if(closed && points.Count > 2 && Vector3.SqrMagnitude(points[points.Count-1] - points[0]) < 0.0002f)
+        {
+            points.RemoveAt(points.Count-1);
+        }
         if(closed && points.Count >= 3)
         {
             int l = points.Count;
