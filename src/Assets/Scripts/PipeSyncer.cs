@@ -210,7 +210,8 @@ public class PipeSyncer {
 				livePipeSplines[plCopy] = alreadyExisting;
 				alreadyExisting.transform.SetParent(PiperMain.p.game.liveListObject.transform);
 
-				PipeSplineBehaviour.NewPointRange? newPointRange = isInitialSync ? null : ComputeNewPointRange(pl, recentlyLiveEdges);
+				bool isNewPlacement = !isInitialSync && isWithinDistanceLimit(pl, 50f);
+				PipeSplineBehaviour.NewPointRange? newPointRange = !isNewPlacement ? null : ComputeNewPointRange(pl, recentlyLiveEdges);
 
 				alreadyExisting.setup(pl, newPointRange);
 			}
