@@ -55,7 +55,7 @@ public class ConnectionPointStatusElement : VisualElement
         this.Q<Label>("status").RemoveFromClassList("incorrect");
         this.Q<Label>("status").RemoveFromClassList("correct");
         correctness = false;
-        initialized = true;
+        initialized = false;
     }
 
     public void SetHighlighted(bool highlighted)
