@@ -155,7 +155,7 @@ public class UnpackerBoosterBehaviour : PropBehaviour, IAmMovable
 				connectionPointStatusElement.SetCorrectness(state: true);
 			}
 
-			Constants.unpackerBoosterNodeValues.TryGetValue(ptr2->staticItemType, out var value);
+			Constants.unpackerBoosterNodeValues.TryGetValue(fluidPrototypeId2, out var value);
 			num = value.value;
 			if (ptr->getUpgraded(0))
 			{

@@ -959,7 +959,8 @@ public static class PropLogic
                 var cp = world.get(node->getConnectionPoint(j));
                 if (cp->connectionType != ConnectionPointType.Input) continue;
 
-                if (!Constants.unpackerBoosterNodeValues.TryGetValue(cp->staticItemType, out var nodeVal))
+                var boostFluid = cp->staticItemType == FluidPrototypeId.None && cp->connectedTo != null ? world.get(cp->connectedTo)->currentItemType : cp->staticItemType;
+                if (!Constants.unpackerBoosterNodeValues.TryGetValue(boostFluid, out var nodeVal))
                     break; // unknown fluid type on booster — skip
 
                 int port0val = nodeVal.value;  // base contribution
