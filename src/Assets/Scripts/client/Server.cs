@@ -237,16 +237,19 @@ public partial class Server : NetworkManager
         }
         else if (data.newState == ConnectionState.ClosedByPeer || data.newState == ConnectionState.ProblemDetectedLocally)
         {
-            var client = getClientByConnectionId(data.connection);
-            if (client == null)
+            lock (clients)
             {
-                Debug.Log($"Connection not found!");
-                return;
-            }
+                var client = getClientByConnectionId(data.connection);
+                if (client == null)
+                {
+                    Debug.Log($"Connection not found!");
+                    return;
+                }
 
-            Debug.Log($"Client disconnected! {data.newState}");
-            NetworkingBackend.closeConnection(data.connection, "client disconnected");
-            clients.Remove(client);
+                Debug.Log($"Client disconnected! {data.newState}");
+                NetworkingBackend.closeConnection(data.connection, "client disconnected");
+                clients.Remove(client);
+            }
         }
     }
 
