@@ -63,5 +63,24 @@ public class OtherPlayerSyncer
             headRotation.eulerAngles = playerData.rotation;  // only rotate head
             artifact.head.transform.rotation = headRotation;
         }
+
+        // remove artifacts of players whose slot is no longer occupied
+        for (int j = livePlayers.Count - 1; j >= 0; j--)
+        {
+            bool stillPresent = false;
+            for (int i = 0; i < 32; i++)
+            {
+                if (world.data.players.get(i).id.Equals(livePlayers[j].playerId))
+                {
+                    stillPresent = true;
+                    break;
+                }
+            }
+            if (!stillPresent)
+            {
+                GameObject.Destroy(livePlayers[j].playerGameObject.gameObject);
+                livePlayers.RemoveAt(j);
+            }
+        }
     }
 }
