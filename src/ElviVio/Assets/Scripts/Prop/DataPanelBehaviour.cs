@@ -34,32 +34,35 @@ public class DataPanelBehaviour : PropBehaviour
         base.resetVisualisation(isNewlyPlacedByPlayer);
 
         var researchTriggers = dataRack.GetComponentsInChildren<ResearchNodePlacementTrigger>(true);
-        if (researchTriggers[0].researchId == ResearchId.None)
+        if (propHandle.p->data.dataPanel.researchId1 == ResearchId.None)
         {
             researchTriggers[0].gameObject.SetActive(false);
         }
         else
         {
+            researchTriggers[0].gameObject.SetActive(true);
             researchTriggers[0].researchId = propHandle.p->data.dataPanel.researchId1;
             researchTriggers[0].enablingResearch = LookupEnablingResearch(researchTriggers[0].researchId);
         }
 
-        if (researchTriggers[1].researchId == ResearchId.None)
+        if (propHandle.p->data.dataPanel.researchId2 == ResearchId.None)
         {
             researchTriggers[1].gameObject.SetActive(false);
         }
         else
         {
+            researchTriggers[1].gameObject.SetActive(true);
             researchTriggers[1].researchId = propHandle.p->data.dataPanel.researchId2;
             researchTriggers[1].enablingResearch = LookupEnablingResearch(researchTriggers[1].researchId);
         }
 
-        if (researchTriggers[2].researchId == ResearchId.None)
+        if (propHandle.p->data.dataPanel.researchId3 == ResearchId.None)
         {
             researchTriggers[2].gameObject.SetActive(false);
         }
         else
         {
+            researchTriggers[2].gameObject.SetActive(true);
             researchTriggers[2].researchId = propHandle.p->data.dataPanel.researchId3;
             researchTriggers[2].enablingResearch = LookupEnablingResearch(researchTriggers[2].researchId);
         }
