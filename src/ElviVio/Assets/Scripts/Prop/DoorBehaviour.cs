@@ -109,8 +109,10 @@ public abstract class DoorBehaviour : PropBehaviour, IInteractable, IGetHighligh
             if (sector != SectorId.None && sectorMaterials.Length > (int)sector)
             {
                 Material sectorMat = sectorMaterials[(int)sector];
-                panelObjects[0].GetComponent<DoorControlPanel>().SetSectorMaterial(sectorMat);
-                panelObjects[1].GetComponent<DoorControlPanel>().SetSectorMaterial(sectorMat);
+                if (panelObjects.Length > 0 && panelObjects[0] != null)
+                    panelObjects[0].GetComponent<DoorControlPanel>().SetSectorMaterial(sectorMat);
+                if (panelObjects.Length > 1 && panelObjects[1] != null)
+                    panelObjects[1].GetComponent<DoorControlPanel>().SetSectorMaterial(sectorMat);
             }
         }
 
