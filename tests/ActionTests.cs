@@ -50,6 +50,9 @@ public unsafe class ActionTests
         act(new RemovePropWithCraftCostRefundData { prop = id(PropPrototypeId.Fabricator, 1) });
         Assert.True(find(PropPrototypeId.Fabricator, 1) == null);
         Assert.Equal(50, count(InventoryItemPrototypeId.Obtainium));
+        // A second player's removal of the same machine, applied after the first: nothing left to refund
+        act(new RemovePropWithCraftCostRefundData { prop = id(PropPrototypeId.Fabricator, 1) });
+        Assert.Equal(50, count(InventoryItemPrototypeId.Obtainium));
 
         place(PropPrototypeId.BrokenPipe, 3);
         act(new DeletePropData { prop = id(PropPrototypeId.BrokenPipe, 3) });
@@ -175,6 +178,13 @@ public unsafe class ActionTests
         Assert.Equal(0, crimper->data.slotCrafter.recipe);
         act(new SlotCrafterChangeRecipeData { prop = cr, recipe = 1 });
         Assert.Equal(0, crimper->data.slotCrafter.recipe);
+
+        // Another player's slot clicks on the crimper after it was removed do nothing
+        act(new DeletePropData { prop = cr });
+        act(new SlotCrafterSuperSlotInteractionData { prop = cr });
+        act(new SlotCrafterSlotInteractionData { prop = cr, slotIndex = 0 });
+        act(new SlotCrafterChangeRecipeData { prop = cr, recipe = 0 });
+        Assert.Equal(1, count(InventoryItemPrototypeId.Lance));
     }
 
     [Fact]

@@ -172,6 +172,10 @@ public unsafe class InputActionManager
                 case InputActionType.RemovePropWithCraftCostRefund:
                 {
                     var prop = inputAction.data.removePropWithCraftCostRefund.prop.tryGet(world);
+                    if (prop == null)
+                    {
+                        break;
+                    }
 
                     var propPrototypeId = inputAction.data.removePropWithCraftCostRefund.prop.propPrototypeId;
                     var upgradeSlots = PropPrototypes.instance[prop->prototypeId].upgradeSlots;
@@ -261,6 +265,10 @@ public unsafe class InputActionManager
                 case InputActionType.SlotCrafterSuperSlotInteraction:
                 {
                     var prop = inputAction.data.slotCrafterSuperSlotInteraction.prop.tryGet(world);
+                    if (prop == null)
+                    {
+                        break;
+                    }
                     for (var i = 0; i < prop->data.slotCrafter.slotCount; i++)
                     {
                         if (prop->data.slotCrafter.getOutput(i))

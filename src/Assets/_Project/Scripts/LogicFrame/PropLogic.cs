@@ -414,6 +414,7 @@ public static class PropLogic
 
     public static unsafe void tryCollectPart(World world, Prop* prop, int index)
     {
+        if (prop == null) return;
         switch (prop->prototypeId)
         {
             case PropPrototypeId.ToolRack:
@@ -639,6 +640,7 @@ public static class PropLogic
 
     public static unsafe void trySlotCrafterSlotInteract(World world, Prop* prop, int slotIndex)
     {
+        if (prop == null) return;
         if (slotIndex >= prop->data.slotCrafter.slotCount) return;
 
         var recipe = getCurrentSlotCrafterRecipe(prop);
@@ -662,6 +664,7 @@ public static class PropLogic
 
     public static unsafe void trySetSlotCrafterRecipe(World world, Prop* prop, int recipeIndex)
     {
+        if (prop == null) return;
         if (recipeIndex == prop->data.slotCrafter.recipe) return;
         var recipe = getSlotCrafterRecipe(prop, recipeIndex);
         if (recipe == null) return;
