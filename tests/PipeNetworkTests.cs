@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -49,6 +50,13 @@ public unsafe class PipeNetworkTests
     {
         w.update();
         return w.get(w.get(prop)->getNode(0))->satisfied;
+    }
+
+    [Fact]
+    public void everyFluidIsShownByItsOwnName()
+    {
+        var names = Enum.GetValues<FluidPrototypeId>().Distinct().Select(id => FluidPrototypes.instance[id].englishName).ToArray();
+        Assert.Equal(names.Length, names.Distinct().Count());
     }
 
     [Fact]

@@ -118,17 +118,17 @@ public class FluidPrototypes
             },
             new FluidPrototype(FluidPrototypeId.Cascade, new Vec3f(1f, 0.5f, 0.9f), null, 0.05f)
             {
-                englishName = "Data",
+                englishName = "Cascade",
                 hudColor = new Color(1f, 0.5f, 0.9f),
             },
             new FluidPrototype(FluidPrototypeId.Rife, new Vec3f(1f, 0.9f, 0.5f), null, 0.05f)
             {
-                englishName = "Data",
+                englishName = "Rife",
                 hudColor = new Color(1f, 0.9f, 0.5f),
             },
             new FluidPrototype(FluidPrototypeId.Vessel, new Vec3f(1f, 1f, 1f), null, 0.05f)
             {
-                englishName = "Data",
+                englishName = "Vessel",
                 hudColor = new Color(0.6f, 0.6f, 1),
             },
             new FluidPrototype(FluidPrototypeId.Boost, new Vec3f(1f, 0.35f, 0.35f), null, 0.05f)
