@@ -24,8 +24,9 @@ public unsafe class LevelGeneratorSystem
         void run(int x, int y)
         {
             map.get(x, y)->visited = true;
-            SUtil.shuffle(directions, random);
-            foreach (var direction in directions)
+            var localDirections = (Direction[])directions.Clone();
+            SUtil.shuffle(localDirections, random);
+            foreach (var direction in localDirections)
             {
                 var newX = x;
                 var newY = y;
