@@ -421,10 +421,12 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
                             }
                         }
                         
-                        inputs[idx].direction =  hasPassthrough ? "Passthrough" : conType.ToString();
-                        inputs[idx].SetFluid(type);
-                        inputs[idx].SetCorrectness(inputConnected && correctType);
-                        inputs[idx].msg = msgText;
+                        if (idx < inputs.Count) {
+                            inputs[idx].direction =  hasPassthrough ? "Passthrough" : conType.ToString();
+                            inputs[idx].SetFluid(type);
+                            inputs[idx].SetCorrectness(inputConnected && correctType);
+                            inputs[idx].msg = msgText;
+                        }
                         idx += 1;
                     }
                 }
@@ -448,8 +450,10 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
                     if (conType == ConnectionPointType.Output && point->staticItemType != FluidPrototypeId.None && !PropLogic.nodeHasPassthroughPair(World, node, point->staticItemType))
                     {
                         var satisfied = PropLogic.outputPointSatisfied(World, point);
-                        outputs[idx].msg = satisfied ? "Active" : "Inactive";
-                        outputs[idx].SetCorrectness(satisfied);
+                        if (idx < outputs.Count) {
+                            outputs[idx].msg = satisfied ? "Active" : "Inactive";
+                            outputs[idx].SetCorrectness(satisfied);
+                        }
                         idx += 1;
                     }
                 }
