@@ -73,6 +73,19 @@ public unsafe class PropPrefabTests : IDisposable
     }
 
     [Fact]
+    public void aMachineTurnedWhereItStandsIsShownOnceTurned()
+    {
+        var at = besidePlayer(2, 0);
+        place(PropPrototypeId.Fabricator, at);
+        game.inputActionManager.add(new MovePropData { prop = new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.Fabricator, position = at }, position = at, eulerRotation = new Vec3f(0, 90, 0) });
+        for (int i = 0; i < 15; i++)
+            Engine.RunFrame();
+
+        var shown = Assert.Single(Object.FindObjectsByType<FabricatorBehavior>(FindObjectsSortMode.None), b => b.isActiveAndEnabled);
+        Assert.Equal(90, shown.transform.eulerAngles.y, 3);
+    }
+
+    [Fact]
     public void aPipeFromASourceThroughAFreePointFeedsAMachineWhileShown()
     {
         var source = place(PropPrototypeId.SourceSingle, besidePlayer(2, 0));

@@ -70,6 +70,8 @@ public unsafe class PropSyncer
             return false;
         if (prop->position != liveObject.transform.position)
             return false;
+        if (Quaternion.Euler((Vector3)prop->eulerRotation) != liveObject.transform.rotation)
+            return false;
         if (((Vector3)prop->position - PiperMain.p.game.playerObject.transform.position).sqrMagnitude > 10000f)
             return false;
 
