@@ -18,6 +18,7 @@ public class MaterialPropertyContinuousIndicator : BaseContinuousIndicator
 		if (hardRewind && progress > state)
 		{
 			progress = state;
+			lastProgress = state;
 		}
 	}
 
