@@ -73,6 +73,8 @@ public class TooltipManagerElement : VisualElement
 
     private void tagRequestUpdate(InteractionMode currentMode)
     {
+        if (previousOverrideTooltips != null)
+            ClearAll();
         previousOverrideTooltips = null;
         TooltipProvider tipProvider = getTooltipProviderUnderCrosshair();
         TooltipRequestTags tags = currentMode == null ? TooltipRequestTags.CurrentState : (TooltipRequestTags)currentMode.RequestedTooltipTags;
