@@ -541,11 +541,11 @@ public unsafe class InputActionManager
                 case InputActionType.CollectSubstrate:
                 {
                     var substratesGranted = PropLogic.getAvailableSubstrates(world);
-                    if (world.data.goalData.substratesClaimed >= 7)
+                    if (world.data.goalData.substratesClaimed >= Constants.FINAL_SUBSTRATE)
                     {
                         world.data.inventory.adjustCount(InventoryItemPrototypeId.Shard,
                             substratesGranted *
-                            20);
+                            Constants.shardsPerFinalSubstrate);
                     }
                     else
                     {
@@ -701,7 +701,7 @@ public unsafe class InputActionManager
                 case InputActionType.Respawn:
                 {
                     var playerIndex = allocatorContextData.data.playerIndex;
-                    if (playerIndex >= 0 && playerIndex < 32)
+                    if (playerIndex >= 0 && playerIndex < Constants.MAX_PLAYER_COUNT)
                     {
                         var player = world.data.players.get(playerIndex);
                         player.basicData.position = inputAction.data.respawn.respawnPosition;

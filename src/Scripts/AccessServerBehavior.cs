@@ -175,7 +175,7 @@ public class AccessServerBehavior : PropBehaviour
                 ? prop->data.accessServer.nextLevelUpTick - world.data.currentTick
                 : 0;
 
-            double secondsLeftUntilDecrypted = ticksLeftUntilDecrypted / 60f;
+            double secondsLeftUntilDecrypted = ticksLeftUntilDecrypted / Constants.TICKS_PER_SECOND;
             ((Label)_propTooltip.Q("countdown")).text = "Next Level: " + Utils.formatSecondsAsTime(secondsLeftUntilDecrypted);
         }
 

@@ -335,7 +335,7 @@ public class MainMenu : MonoBehaviour
         try
         {
             World.TryReadSaveVersion(File.ReadAllBytes(path), out int version, out _);
-            return version == 5;
+            return version == Constants.saveVersion;
         }
         catch (System.Exception)
         {

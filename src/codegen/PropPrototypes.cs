@@ -86,7 +86,7 @@ public class PropPrototypes
             SUtil.ReleaseAssert(Quaternion.Angle(tempInstance.transform.localRotation, Quaternion.identity) < 0.1f,
                 $"PropPrefabs/{prototype.id} root is not at identity rotation (localRotation euler = {tempInstance.transform.localRotation.eulerAngles}). Re-center the prefab root before committing.");
 
-            SUtil.ReleaseAssert(tempInstance.myNodeBodies.Count <= 6,
+            SUtil.ReleaseAssert(tempInstance.myNodeBodies.Count <= Prop.MAX_NODE_COUNT,
                 string.Format("{0} has too many nodes!", prototype.id));
 
             for (int nodeIdx = 0; nodeIdx < tempInstance.myNodeBodies.Count; nodeIdx++)

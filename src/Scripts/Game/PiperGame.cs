@@ -529,7 +529,7 @@ public class PiperGame : MonoBehaviour
             LevelStatsLogger.LogStats(world);
             
             var playerDataExists = false;
-            for (int i = 0; i < 32; ++i)
+            for (int i = 0; i < Constants.MAX_PLAYER_COUNT; ++i)
             {
                 var pData = world.data.players.get(i);
                 if (pData.id == playerId)
@@ -550,7 +550,7 @@ public class PiperGame : MonoBehaviour
             }
 
             lastAutosaveTimeMs = autosaveStopwatch.ElapsedMilliseconds;
-            Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / 60UL));
+            Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / Constants.TICKS_PER_SECOND));
             
             if (PiperMain.p.cutsceneOnLoad)
             {
@@ -582,7 +582,7 @@ public class PiperGame : MonoBehaviour
             world.resetSyncerOnNextLoad = true;
             world.data.dirty = true;
             lastAutosaveTimeMs = autosaveStopwatch.ElapsedMilliseconds;
-            Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / 60UL));
+            Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / Constants.TICKS_PER_SECOND));
         }
         else
         {
@@ -631,7 +631,7 @@ public class PiperGame : MonoBehaviour
     public int ActivePlayerCount()
     {
         var count = 0;
-        for (int i = 0; i < 32; ++i)
+        for (int i = 0; i < Constants.MAX_PLAYER_COUNT; ++i)
         {
             var pData = world.data.players.get(i);
             if (pData.id.Equals(NetUid.Empty))

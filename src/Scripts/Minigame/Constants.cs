@@ -17,7 +17,7 @@ public static class Constants
     public const double maxSpeed = 0.8f;
     public static Dictionary<FluidPrototypeId, FluidNodeValue> goalSinkNodeValues = new Dictionary<FluidPrototypeId, FluidNodeValue>
     {
-        { FluidPrototypeId.Boost, new FluidNodeValue(Constants.shardsPerFinalSubstrate, 0) },
+        { FluidPrototypeId.Boost, new FluidNodeValue(20, 0) },
         { FluidPrototypeId.Matter, new FluidNodeValue(0x0F, 1) }, // 0x0F = 15
         { FluidPrototypeId.Quark,  new FluidNodeValue(0x1E, 2) }, // 0x1E = 30
         { FluidPrototypeId.Aether,   new FluidNodeValue(0x96, 3) }, // 0x96 = 150
@@ -59,7 +59,7 @@ public static class Constants
     public const float UNPACKER_BOOSTER_MAX_DISTANCE = 20.0f;
     public const float UNPACKER_OUTLET_MAX_DISTANCE = 20.0f;
     public const int RESOURCES_PER_CRATE = 100;       // 0x64
-    public static Vector3 UNPACKER_PLATFORM_BOUNDING_BOX = new Vector3(10.0f, substrateIncrementalIncreaseFactor, 10.0f); // x = 10, y = 2.5, z = 10
+    public static Vector3 UNPACKER_PLATFORM_BOUNDING_BOX = new Vector3(10.0f, 2.5f, 10.0f); // x = 10, y = 2.5, z = 10
 
     /// <summary>juice contributed to the substrate until the next level</summary>
     public const int juicePerSubstrate = 1000;
@@ -561,8 +561,8 @@ public static class Constants
             {
                 configs[constellation][level] = new AccessServerLevelConfig(
                     0,
-                    Constants.UNPACKER_CYCLE_LENGTH_MIN,
-                    Constants.UNPACKER_CYCLE_LENGTH_MAX,
+                    7200,
+                    54000,
                     864000 // 4 hours
                 );
             }
@@ -583,7 +583,7 @@ public static class Constants
 
     public static SubstrateBuildData[] substrateBuildData = new SubstrateBuildData[]
     {
-        new SubstrateBuildData(0, Constants.shardsPerFinalSubstrate, 1, 2),
+        new SubstrateBuildData(0, 20, 1, 2),
         new SubstrateBuildData(10, 45, 120, 10 * 3600),
         new SubstrateBuildData(50, 80, 20 * 60, 10 * 3600),
         new SubstrateBuildData(50, 150, 60 * 60, 15 * 3600),
@@ -592,11 +592,11 @@ public static class Constants
         new SubstrateBuildData(210, 600, 240 * 60, 40 * 3600),
         new SubstrateBuildData(210, 1200, 240 * 60, 40 * 3600),
         new SubstrateBuildData(210, 1500, 300 * 60, 120 * 3600),
-        new SubstrateBuildData(600, Constants.respawnTicksPerScrap, 300 * 60, 120 * 3600),
+        new SubstrateBuildData(600, 1800, 300 * 60, 120 * 3600),
         new SubstrateBuildData(600, 2100, 300 * 60, 120 * 3600),
-        new SubstrateBuildData(1200, Constants.UNPACKER_EFFORT_TO_REACH_50_PERCENT, Constants.UNPACKER_CYCLE_LENGTH_MAX, 120 * 3600),
-        new SubstrateBuildData(1200, Constants.fabricatorCycleTime, Constants.UNPACKER_CYCLE_LENGTH_MAX, 120 * 3600),
-        new SubstrateBuildData(1200, 3000, Constants.UNPACKER_CYCLE_LENGTH_MAX, 120 * 3600),
+        new SubstrateBuildData(1200, 2400, 900 * 60, 120 * 3600),
+        new SubstrateBuildData(1200, 2700, 900 * 60, 120 * 3600),
+        new SubstrateBuildData(1200, 3000, 900 * 60, 120 * 3600),
         new SubstrateBuildData(3000, 6000, 3600 * 60, 600 * 3600),
     };
 
@@ -697,10 +697,10 @@ public static class Constants
     /// </summary>
     public static Dictionary<PropPrototypeId, (PropPrototypeId consumerId, float capacity)> areaFluidSourceFixedConsumers = new Dictionary<PropPrototypeId, (PropPrototypeId, float)>
     {
-        { PropPrototypeId.AreaFluidSourceFixFoamSmall, (PropPrototypeId.Locker, Constants.shardsPerFinalSubstrate * 0.2f) },
-        { PropPrototypeId.AreaFluidSourceFixFoamLarge, (PropPrototypeId.Locker, Constants.shardsPerFinalSubstrate * 0.2f) },
-        { PropPrototypeId.AreaFluidSourceSludge, (PropPrototypeId.Locker, Constants.shardsPerFinalSubstrate * 0.2f) },
-        { PropPrototypeId.AreaFluidSourceGlimmer, (PropPrototypeId.Locker, Constants.shardsPerFinalSubstrate * 0.2f) },
+        { PropPrototypeId.AreaFluidSourceFixFoamSmall, (PropPrototypeId.Locker, 4) },
+        { PropPrototypeId.AreaFluidSourceFixFoamLarge, (PropPrototypeId.Locker, 4) },
+        { PropPrototypeId.AreaFluidSourceSludge, (PropPrototypeId.Locker, 4) },
+        { PropPrototypeId.AreaFluidSourceGlimmer, (PropPrototypeId.Locker, 4) },
         { PropPrototypeId.AreaFluidSourceSocketStation, (PropPrototypeId.Locker, 4) }
     };
 
@@ -860,7 +860,7 @@ public static class Constants
         {PropPrototypeId.CauldronComplex, new CollectablePartData[] { //134
             new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, neededItem = InventoryItemPrototypeId.Lance, requiredResearchId = ResearchId.Base},
             new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.Base},
-            new CollectablePartData { name = "stock", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = shardsPerFinalSubstrate, requiredResearchId = ResearchId.Base},
+            new CollectablePartData { name = "stock", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 20, requiredResearchId = ResearchId.Base},
             new CollectablePartData { name = "cluster", obtainedItem = InventoryItemPrototypeId.Cluster, obtainedAmount = 1, requiredResearchId = ResearchId.Base},
             new CollectablePartData { name = "board", obtainedItem = InventoryItemPrototypeId.Board, obtainedAmount = 1, requiredResearchId = ResearchId.Base},
             new CollectablePartData { name = "kit", obtainedItem = InventoryItemPrototypeId.Kit, obtainedAmount = 1, requiredResearchId = ResearchId.Base},

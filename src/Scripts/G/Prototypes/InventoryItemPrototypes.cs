@@ -251,15 +251,15 @@ public class InventoryItemPrototypes
                 .build(),
         };
 
-        var nextId = 34;
-        itemPrototypes = new InventoryItemPrototype[nextId];
+        var itemCount = (int)InventoryItemPrototypeId.MAX_VALUE;
+        itemPrototypes = new InventoryItemPrototype[itemCount];
         foreach (var proto in protos)
         {
             SUtil.ReleaseAssert(itemPrototypes[(int)proto.id] == null, $"{proto.id} has a missing item prototype");
             itemPrototypes[(int)proto.id] = proto;
         }
 
-        for (var i = 0; i < nextId; i++)
+        for (var i = 0; i < itemCount; i++)
             if (Enum.IsDefined(typeof(InventoryItemPrototypeId), (byte)i) && i != 0)
                 SUtil.ReleaseAssert(itemPrototypes[i] != null, "");
     }

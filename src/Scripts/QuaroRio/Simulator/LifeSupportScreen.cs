@@ -53,11 +53,11 @@ public class LifeSupportScreen : ScreenController
 		visualElement2.Add(ele2);
 		visualElement2.Add(ele3);
 		visualElement2.Add(ele4);
-		startDistance = RelativisticVoyage.MetresToLightYears(RelativisticVoyage.GetDistanceAtTime(RelativisticVoyage.LightYearsToMetres(163.0), 0.0, RelativisticVoyage.GravityToMs2(0.005), 149896229.0, 3405997728.0));
-		startSpeed = RelativisticVoyage.GetSpeedAtTime(RelativisticVoyage.LightYearsToMetres(163.0), 0.0, RelativisticVoyage.GravityToMs2(0.005), 149896229.0, 3405997728.0).SpeedFraction;
-		RelativisticVoyage.VoyageResult voyageResult = RelativisticVoyage.Calculate(RelativisticVoyage.LightYearsToMetres(163.0 - startDistance), 299792458.0 * startSpeed, RelativisticVoyage.GravityToMs2(0.005), 149896229.0);
-		double num = voyageResult.TimeUntilArrival + 3405997728.0;
-		double num2 = 3405997728.0 / num * 100.0;
+		startDistance = RelativisticVoyage.MetresToLightYears(RelativisticVoyage.GetDistanceAtTime(RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance), 0.0, RelativisticVoyage.GravityToMs2(Constants.minAcceleration), 149896229.0, Constants.timeAlreadyUnderway));
+		startSpeed = RelativisticVoyage.GetSpeedAtTime(RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance), 0.0, RelativisticVoyage.GravityToMs2(Constants.minAcceleration), 149896229.0, Constants.timeAlreadyUnderway).SpeedFraction;
+		RelativisticVoyage.VoyageResult voyageResult = RelativisticVoyage.Calculate(RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance), 299792458.0 * startSpeed, RelativisticVoyage.GravityToMs2(Constants.minAcceleration), 149896229.0);
+		double num = voyageResult.TimeUntilArrival + Constants.timeAlreadyUnderway;
+		double num2 = Constants.timeAlreadyUnderway / num * 100.0;
 		double num3 = voyageResult.AccelDuration / num * 100.0;
 		double num4 = voyageResult.CruiseDuration / num * 100.0;
 		double num5 = voyageResult.DecelDuration / num * 100.0;
@@ -75,12 +75,12 @@ public class LifeSupportScreen : ScreenController
 	protected override void UpdateScreen()
 	{
 		base.UpdateScreen();
-		double num = 0.04 * (double)accelBonus + 0.005;
-		double num2 = 0.30000001192092896 * (double)maxSpeedBonus + 0.5;
-		RelativisticVoyage.VoyageResult voyageResult = RelativisticVoyage.Calculate(RelativisticVoyage.LightYearsToMetres(163.0 - startDistance), 299792458.0 * startSpeed, RelativisticVoyage.GravityToMs2(num), 299792458.0 * num2);
-		arrivalTimeStamp = shipLaunchTime + 3405997728.0 + voyageResult.TimeUntilArrival;
-		double num3 = voyageResult.TimeUntilArrival + 3405997728.0;
-		double num4 = 3405997728.0 / num3 * 100.0;
+		double num = 0.04 * accelBonus + Constants.minAcceleration;
+		double num2 = 0.30000001192092896 * maxSpeedBonus + Constants.minSpeed;
+		RelativisticVoyage.VoyageResult voyageResult = RelativisticVoyage.Calculate(RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance), 299792458.0 * startSpeed, RelativisticVoyage.GravityToMs2(num), 299792458.0 * num2);
+		arrivalTimeStamp = shipLaunchTime + Constants.timeAlreadyUnderway + voyageResult.TimeUntilArrival;
+		double num3 = voyageResult.TimeUntilArrival + Constants.timeAlreadyUnderway;
+		double num4 = Constants.timeAlreadyUnderway / num3 * 100.0;
 		double num5 = voyageResult.AccelDuration / num3 * 100.0;
 		double num6 = voyageResult.CruiseDuration / num3 * 100.0;
 		double width = voyageResult.DecelDuration / num3 * 100.0;
@@ -88,7 +88,7 @@ public class LifeSupportScreen : ScreenController
 		doc.rootVisualElement.Q<VisualElement>("accel").style.width = new StyleLength(new Length((float)num5, LengthUnit.Percent));
 		doc.rootVisualElement.Q<VisualElement>("cruise").style.width = new StyleLength(new Length((float)num6, LengthUnit.Percent));
 		doc.rootVisualElement.Q<VisualElement>("decel").style.width = new StyleLength(new Length((float)width, LengthUnit.Percent));
-		arrivalTimeReadout.Value = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime - 3405997728.0);
-		shipTimeReadout.Value = Utils.formatSecondsAsTime(voyageResult.ShipElapsedTime - 3405997728.0 - PiperMain.p.game.world.data.currentTick / 60UL);
+		arrivalTimeReadout.Value = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime - Constants.timeAlreadyUnderway);
+		shipTimeReadout.Value = Utils.formatSecondsAsTime(voyageResult.ShipElapsedTime - Constants.timeAlreadyUnderway - PiperMain.p.game.world.data.currentTick / Constants.TICKS_PER_SECOND);
 	}
 }

@@ -37,7 +37,7 @@ public class LoadGamePanel : MenuViewPanel
         versionRow.AddToClassList("load-game-version-info");
         actionBar.Add(versionRow);
 
-        var versionLabel = new Label($"Current version: v{5}");
+        var versionLabel = new Label($"Current version: v{Constants.saveVersion}");
         versionLabel.AddToClassList("load-game-version-label");
         versionRow.Add(versionLabel);
 
@@ -90,7 +90,7 @@ public class LoadGamePanel : MenuViewPanel
         try
         {
             ulong ticks;
-            if (version == 5)
+            if (version == Constants.saveVersion)
             {
                 if (bytes.Length < dataOffset + sizeof(WorldData)) return "—";
                 fixed (byte* ptr = bytes)
@@ -111,7 +111,7 @@ public class LoadGamePanel : MenuViewPanel
 
     static unsafe int ReadPipeMetres(byte[] bytes, int dataOffset, int version)
     {
-        if (version != 5) return 0;
+        if (version != Constants.saveVersion) return 0;
         if (bytes.Length < dataOffset + sizeof(WorldData)) return 0;
         fixed (byte* ptr = bytes)
         {
@@ -126,7 +126,7 @@ public class LoadGamePanel : MenuViewPanel
     {
         byte[] bytes = File.ReadAllBytes(file.FullName);
         World.TryReadSaveVersion(bytes, out int version, out int dataOffset);
-        bool compatible = version == 5;
+        bool compatible = version == Constants.saveVersion;
 
         var item = new VisualElement();
         item.AddToClassList("load-game-item");
@@ -179,7 +179,7 @@ public class LoadGamePanel : MenuViewPanel
         selectedFile = fileName;
         selectedFileCompatible = compatible;
         loadButton.SetEnabled(compatible);
-        errorLabel.text = compatible ? "" : $"This save is version {version}, current version is {5} — cannot load.";
+        errorLabel.text = compatible ? "" : $"This save is version {version}, current version is {Constants.saveVersion} — cannot load.";
     }
 
     void OnLoad()
