@@ -5,12 +5,12 @@ public struct ConnectionPoint
     public SlabHeader slabHeader;
     public ConnectionPointType connectionType;
     public PipeType pipeType;
-    private FluidPrototypeId im;
+    private FluidPrototypeId _staticItemType;
 
     public FluidPrototypeId staticItemType
     {
-        readonly get => im;
-        private set => im = value;
+        readonly get => _staticItemType;
+        private set => _staticItemType = value;
     }
 
     public void setStaticItemType(World world, FluidPrototypeId type)
@@ -60,8 +60,7 @@ public struct ConnectionPoint
         NodePrototype ownerNodeProto = ownerPropProto.nodes[ownerNodePtr->indexInOwner];
         ConnectionPointPrototype proto = ownerNodeProto.connections[indexInOwner];
         Quaternion rotation = Quaternion.Euler((Vector3)ownerPropPtr->eulerRotation);
-        Vector3 position = (Vector3)(ownerPropPtr->position + rotation * (Vector3)proto.positionRelativeToProp);
-        return position;
+        return (Vector3)(ownerPropPtr->position + rotation * (Vector3)proto.positionRelativeToProp);
     }
 
     public unsafe Vector3 getForwardsDirection(World world)
@@ -73,8 +72,7 @@ public struct ConnectionPoint
         PropPrototype ownerPropProto = PropPrototypes.instance[ownerPropPtr->prototypeId];
         NodePrototype ownerNodeProto = ownerPropProto.nodes[ownerNodePtr->indexInOwner];
         ConnectionPointPrototype proto = ownerNodeProto.connections[indexInOwner];
-        Vector3 forward = Quaternion.Euler((Vector3)ownerPropPtr->eulerRotation) * (Vector3)proto.directionRelativeToProp;
-        return forward;
+        return Quaternion.Euler((Vector3)ownerPropPtr->eulerRotation) * (Vector3)proto.directionRelativeToProp;
     }
 
     public ConnectionPointBody body()

@@ -53,8 +53,7 @@ public unsafe class InputActionManager
             };
         }
 
-        result = addPipe(at, finalTarget);
-        return result;
+        return addPipe(at, finalTarget);
     }
 
     public void addDisconnectPipe(World world, ConnectionPoint* point)
@@ -92,15 +91,15 @@ public unsafe class InputActionManager
         foreach (var boxedInputAction in inputActions)
         {
             ref var inputAction = ref boxedInputAction.v;
-            var allocatorContextData = new AllocatorContext
+            var allocatorContext = new AllocatorContext
             {
                 data = inputAction.allocatorData
             };
 
-            var isLocal = allocatorContextData.data.playerIndex == 0;
+            var isLocal = allocatorContext.data.playerIndex == 0;
             if (isLocal)
             {
-                allocatorContextData.data = PiperMain.p.game.networkManager.allocatorContextData;
+                allocatorContext.data = PiperMain.p.game.networkManager.allocatorContextData;
                 inputAction.allocatorData = PiperMain.p.game.networkManager.allocatorContextData;
             }
 
@@ -108,11 +107,11 @@ public unsafe class InputActionManager
             {
                 case InputActionType.PlaceProp:
                 {
-                    var prop = world.get(world.props.allocate(allocatorContextData));
+                    var prop = world.get(world.props.allocate(allocatorContext));
                     prop->prototypeId = inputAction.data.placeProp.propPrototypeId;
                     prop->position = inputAction.data.placeProp.position;
                     prop->eulerRotation = inputAction.data.placeProp.eulerRotation;
-                    PropLogic.setupProp(world, prop, allocatorContextData);
+                    PropLogic.setupProp(world, prop, allocatorContext);
                     break;
                 }
                 case InputActionType.PlacePropUsingItem:
@@ -120,11 +119,11 @@ public unsafe class InputActionManager
                     var itemId = PropPrototypes.instance[inputAction.data.placePropUsingItem.propPrototypeId].itemId;
                     if (world.data.inventory.getCount(itemId) >= 1)
                     {
-                        var prop = world.get(world.props.allocate(allocatorContextData));
+                        var prop = world.get(world.props.allocate(allocatorContext));
                         prop->prototypeId = inputAction.data.placePropUsingItem.propPrototypeId;
                         prop->position = inputAction.data.placePropUsingItem.position;
                         prop->eulerRotation = inputAction.data.placePropUsingItem.eulerRotation;
-                        PropLogic.setupProp(world, prop, allocatorContextData);
+                        PropLogic.setupProp(world, prop, allocatorContext);
                         world.data.inventory.adjustCount(itemId, -1);
                     }
 
@@ -135,11 +134,11 @@ public unsafe class InputActionManager
                     var propPrototype = PropPrototypes.instance[inputAction.data.placePropWithCost.propPrototypeId];
                     if (world.data.inventory.getCount(propPrototype.craftCostItemId) >= propPrototype.craftCost)
                     {
-                        var prop = world.get(world.props.allocate(allocatorContextData));
+                        var prop = world.get(world.props.allocate(allocatorContext));
                         prop->prototypeId = inputAction.data.placePropWithCost.propPrototypeId;
                         prop->position = inputAction.data.placePropWithCost.position;
                         prop->eulerRotation = inputAction.data.placePropWithCost.eulerRotation;
-                        PropLogic.setupProp(world, prop, allocatorContextData);
+                        PropLogic.setupProp(world, prop, allocatorContext);
                         world.data.inventory.adjustCount(propPrototype.craftCostItemId,
                             -propPrototype.craftCost);
                     }
@@ -156,12 +155,12 @@ public unsafe class InputActionManager
                         if (world.data.inventory.getCount(propPrototype.craftCostItemId) >=
                             propPrototype.craftCost)
                         {
-                            var prop = world.get(world.props.allocate(allocatorContextData));
+                            var prop = world.get(world.props.allocate(allocatorContext));
                             prop->prototypeId = inputAction.data.placeResearchNode.propPrototypeId;
                             prop->position = inputAction.data.placeResearchNode.position;
                             prop->eulerRotation = inputAction.data.placeResearchNode.eulerRotation;
                             prop->data.researchNode.researchId = researchId;
-                            PropLogic.setupProp(world, prop, allocatorContextData);
+                            PropLogic.setupProp(world, prop, allocatorContext);
                             world.data.inventory.adjustCount(propPrototype.craftCostItemId,
                                 -propPrototype.craftCost);
                         }
@@ -320,25 +319,25 @@ public unsafe class InputActionManager
 
                     if (!inputAction.data.placePipe.from.isExistingPoint)
                     {
-                        var prop = world.get(world.props.allocate(allocatorContextData));
+                        var prop = world.get(world.props.allocate(allocatorContext));
                         prop->prototypeId = PropPrototypeId.IntermediatePipeSphere;
                         prop->position = inputAction.data.placePipe.from.u.position;
-                        PropLogic.setupProp(world, prop, allocatorContextData);
+                        PropLogic.setupProp(world, prop, allocatorContext);
                         connectionFrom = prop->getNode(0).p->getConnectionPoint(0); //node starts in from 0
                     }
 
                     if (!inputAction.data.placePipe.to.isExistingPoint)
                     {
                         SUtil.ReleaseAssert(inputAction.data.placePipe.from.isExistingPoint);
-                        var prop = world.get(world.props.allocate(allocatorContextData));
+                        var prop = world.get(world.props.allocate(allocatorContext));
                         prop->prototypeId = PropPrototypeId.IntermediatePipeSphere;
                         prop->position = inputAction.data.placePipe.to.u.position;
-                        PropLogic.setupProp(world, prop, allocatorContextData);
+                        PropLogic.setupProp(world, prop, allocatorContext);
                         var node = world.get(prop->getNode(0));
-                        var nodeFrom = world.get(node->getConnectionPoint(0));
-                        var nodeTo = world.get(node->getConnectionPoint(1));
-                        nodeFrom->pipeType = world.get(connectionFrom)->pipeType;
-                        nodeTo->pipeType = world.get(connectionFrom)->pipeType;
+                        var pointFrom = world.get(node->getConnectionPoint(0));
+                        var pointTo = world.get(node->getConnectionPoint(1));
+                        pointFrom->pipeType = world.get(connectionFrom)->pipeType;
+                        pointTo->pipeType = world.get(connectionFrom)->pipeType;
                         connectionTo = prop->getNode(0).p->getConnectionPoint(0); //node starts in from 0
                     }
 
@@ -387,25 +386,25 @@ public unsafe class InputActionManager
 
                     if (!inputAction.data.placePlatform.source.isPlatform)
                     {
-                        sourceHandle = world.props.allocate(allocatorContextData);
+                        sourceHandle = world.props.allocate(allocatorContext);
                         var newSource = world.get(sourceHandle);
                         newSource->prototypeId = PropPrototypeId.Platform;
                         newSource->position =
                             inputAction.data.placePlatform.source.u.position;
                         newSource->data.platform.grounded = inputAction.data.placePlatform.source.grounded;
-                        PropLogic.setupProp(world, newSource, allocatorContextData);
+                        PropLogic.setupProp(world, newSource, allocatorContext);
                     }
 
                     if (!inputAction.data.placePlatform.destination.isPlatform)
                     {
-                        destinationHandle = world.props.allocate(allocatorContextData);
+                        destinationHandle = world.props.allocate(allocatorContext);
                         var newDestination = world.get(destinationHandle);
                         newDestination->prototypeId = PropPrototypeId.Platform;
                         newDestination->position =
                             inputAction.data.placePlatform.destination.u.position;
                         newDestination->data.platform.grounded =
                             inputAction.data.placePlatform.destination.grounded;
-                        PropLogic.setupProp(world, newDestination, allocatorContextData);
+                        PropLogic.setupProp(world, newDestination, allocatorContext);
                     }
 
                     var source = world.get(sourceHandle);
@@ -531,7 +530,7 @@ public unsafe class InputActionManager
                 case InputActionType.Disintegrate:
                 {
                     var prop = inputAction.data.disintegrate.prop.tryGet(world);
-                    if (prop != null && PropLogic.tryDisintegrateJunk(world, prop, allocatorContextData))
+                    if (prop != null && PropLogic.tryDisintegrateJunk(world, prop, allocatorContext))
                     {
                         PropLogic.deleteProp(world, prop);
                     }
@@ -639,11 +638,11 @@ public unsafe class InputActionManager
                                 PropLogic.deleteProp(world, sourceStack);
                             }
 
-                            var prop = world.get(world.props.allocate(allocatorContextData));
+                            var prop = world.get(world.props.allocate(allocatorContext));
                             prop->prototypeId = sourcePrototypeId;
                             prop->position = inputAction.data.propFromStack.position;
                             prop->eulerRotation = inputAction.data.propFromStack.eulerRotation;
-                            PropLogic.setupProp(world, prop, allocatorContextData);
+                            PropLogic.setupProp(world, prop, allocatorContext);
                             prop->data.stackable.stackSize = amount;
 
                             world.data.unpackerDirty = true;
@@ -700,7 +699,7 @@ public unsafe class InputActionManager
                 }
                 case InputActionType.Respawn:
                 {
-                    var playerIndex = allocatorContextData.data.playerIndex;
+                    var playerIndex = allocatorContext.data.playerIndex;
                     if (playerIndex >= 0 && playerIndex < Constants.MAX_PLAYER_COUNT)
                     {
                         var player = world.data.players.get(playerIndex);
@@ -726,7 +725,7 @@ public unsafe class InputActionManager
 
             if (isLocal)
                 PiperMain.p.game.networkManager.allocatorContextData =
-                    allocatorContextData.data;
+                    allocatorContext.data;
         }
     }
 

@@ -56,7 +56,7 @@ public class AccessServerBehavior : PropBehaviour
         SectorId sector = propHandle.p->data.accessServer.sector;
         if (sector != SectorId.None && sectorMaterials != null && sectorMaterials.Length > (sbyte)sector)
         {
-            Material material = sectorMaterials[(int)(sbyte)sector];
+            Material material = sectorMaterials[(sbyte)sector];
             foreach (DoorSectorMaterialChanger changer in GetComponentsInChildren<DoorSectorMaterialChanger>())
                 changer.SetMaterial(material);
         }

@@ -8,7 +8,7 @@ public class TweenLightIntensity : MonoBehaviour
     public float falloffTime = .5f;
     public Ease ease = Ease.OutQuad;
     private Tween tween;
-    private float progress = 1f;
+    private float intensity = 1f;
     private float startingIntensity;
     List<int> triggers;
 
@@ -18,7 +18,7 @@ public class TweenLightIntensity : MonoBehaviour
         flasher = GetComponent<Light>();
         startingIntensity = flasher.intensity;
         flasher.intensity = 0f;
-        tween = DOTween.To(x => progress = x, startingIntensity, 0f, falloffTime);
+        tween = DOTween.To(x => intensity = x, startingIntensity, 0f, falloffTime);
         tween.SetEase(ease);
         tween.SetAutoKill(false);
         tween.Play();
@@ -41,6 +41,6 @@ public class TweenLightIntensity : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        flasher.intensity = progress;
+        flasher.intensity = intensity;
     }
 }

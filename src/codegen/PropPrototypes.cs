@@ -98,15 +98,15 @@ public class PropPrototypes
                 nodeProto.dependsOnNode0 = nodeBody.editorOnly_dependsOnNode0;
                 foreach (var cpb in nodeBody.myConnectionPointBodies)
                 {
-                    Vector3 cpbposition = tempInstance.transform.InverseTransformPoint(cpb.transform.position);
-                    Vector3 cpbrotation = tempInstance.transform.InverseTransformDirection(cpb.transform.forward);
+                    Vector3 cpbPosition = tempInstance.transform.InverseTransformPoint(cpb.transform.position);
+                    Vector3 cpbDirection = tempInstance.transform.InverseTransformDirection(cpb.transform.forward);
                     nodeProto.connections.Add(new ConnectionPointPrototype
                     {
                         pipeType = cpb.editorOnly_pipeType,
                         connectionType = cpb.editorOnly_connectionPointType,
                         staticItemType = cpb.editorOnly_fluidType,
-                        positionRelativeToProp = cpbposition,
-                        directionRelativeToProp = cpbrotation,
+                        positionRelativeToProp = cpbPosition,
+                        directionRelativeToProp = cpbDirection,
                     });
                 }
                 prototype.nodes.Add(nodeProto);

@@ -51,17 +51,17 @@ public unsafe class LevelGeneratorSystem
         
         // Knock down a share of the remaining walls
         
-        var holes = 0;
+        var closedWalls = 0;
 
         for (var y = 0; y < map.height - 1; y++)
         for (var x = 0; x < map.width - 1; x++)
         {
             var cell = map.get(x, y);
-            if (!cell->openBottom) holes++;
-            if (!cell->openRight) holes++;
+            if (!cell->openBottom) closedWalls++;
+            if (!cell->openRight) closedWalls++;
         }
 
-        var wallsToKnockDown = (int)(holes * 0.3f);
+        var wallsToKnockDown = (int)(closedWalls * 0.3f);
         
         var i = 0;
         while (i < wallsToKnockDown)

@@ -15,13 +15,13 @@ public class HabLockdownScreen : ScreenController
 	protected override void BuildScreen(string screenName = "")
 	{
 		base.BuildScreen("hab.lockdown");
-		VisualElement visualElement = doc.rootVisualElement.Q<VisualElement>("content");
-		visualElement.Add(new Label
+		VisualElement content = doc.rootVisualElement.Q<VisualElement>("content");
+		content.Add(new Label
 		{
 			name = "lockdownWarning",
 			text = "Lockdown in effect"
 		}.AddClass("blink"));
-		visualElement.Add(new Label
+		content.Add(new Label
 		{
 			text = "Repair crews may only leave the emergency habitation module in the event of ship malfunction. No malfunctions have been detected. If you are unable to return to your cryopod, then please live out the rest of your life in the emergency habitation."
 		}.AddClass("notice-box"));
@@ -35,8 +35,8 @@ public class HabLockdownScreen : ScreenController
 	protected override void UpdateScreen()
 	{
 		base.UpdateScreen();
-		Color value = new Color(1f, 0.647f, 0f);
+		Color orange = new Color(1f, 0.647f, 0f);
 		Color darkOrange = new Color(0.5f, 0.32f, 0f);
-		doc.rootVisualElement.Q<Label>("lockdownWarning").style.color = new StyleColor((alpha < 125f) ? value : darkOrange);
+		doc.rootVisualElement.Q<Label>("lockdownWarning").style.color = new StyleColor((alpha < 125f) ? orange : darkOrange);
 	}
 }

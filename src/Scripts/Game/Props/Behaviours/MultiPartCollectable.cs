@@ -12,12 +12,12 @@ public class MultiPartCollectable : PropBehaviour {
             collectablePart.gameObject.SetActive(true);
         }
 
-        foreach (CollectablePart collectablePart2 in this.parts.OfType<CollectablePart>()) {
-            collectablePart2.Init();
+        foreach (CollectablePart collectablePart in this.parts.OfType<CollectablePart>()) {
+            collectablePart.Init();
         }
 
-        foreach (CollectablePart collectablePart3 in this.parts.OfType<CollectablePart>()) {
-            collectablePart3.gameObject.SetActive(!(*this.propHandle.p).data.multiPart.getCollected(collectablePart3.partIndex));
+        foreach (CollectablePart collectablePart in this.parts.OfType<CollectablePart>()) {
+            collectablePart.gameObject.SetActive(!(*this.propHandle.p).data.multiPart.getCollected(collectablePart.partIndex));
         }
     }
 
@@ -27,10 +27,10 @@ public class MultiPartCollectable : PropBehaviour {
 
     public void CollectPart(CollectablePart part) {
         if (this.CanCollectPart(part) == "") {
-            foreach (int num in part.GetCollectedIndexes()) {
+            foreach (int partIndex in part.GetCollectedIndexes()) {
                 PiperMain.p.game.inputActionManager.add(new CollectPartData {
                     prop = new PropNetworkIdentifier(this),
-                    partIndex = num
+                    partIndex = partIndex
                 });
             }
         }
@@ -46,31 +46,30 @@ public class MultiPartCollectable : PropBehaviour {
     }
 
     protected unsafe void placePartsInRandomSlots(Transform[] slotPool, int groupSize = 1, int partCount = -1) {
-        CollectablePart[] array = (from p in this.parts.OfType<CollectablePart>()
+        CollectablePart[] orderedParts = (from p in this.parts.OfType<CollectablePart>()
         orderby p.partIndex
         select p).ToArray<CollectablePart>();
-        if (partCount >= 0 && partCount < array.Length) {
-            array = array.Take(partCount).ToArray<CollectablePart>();
+        if (partCount >= 0 && partCount < orderedParts.Length) {
+            orderedParts = orderedParts.Take(partCount).ToArray<CollectablePart>();
         }
 
-        int[] array2 = Enumerable.Range(0, slotPool.Length).ToArray<int>();
-        int num = array.Length / groupSize;
-        for (int i = slotPool.Length - 1; i >= slotPool.Length - num; i--) {
+        int[] slotOrder = Enumerable.Range(0, slotPool.Length).ToArray<int>();
+        int groupCount = orderedParts.Length / groupSize;
+        for (int i = slotPool.Length - 1; i >= slotPool.Length - groupCount; i--) {
             int stableRange = StableRandom.GetStableRange((*this.propHandle.p).position, 0, i, true, (uint)i);
-            int num2 = array2[i];
-            int num3 = array2[stableRange];
-            array2[i] = num3;
-            array2[stableRange] = num2;
+            int swapped = slotOrder[i];
+            slotOrder[i] = slotOrder[stableRange];
+            slotOrder[stableRange] = swapped;
         }
 
-        for (int j = 0; j < num; j++) {
-            Transform transform = slotPool[array2[slotPool.Length - num + j]];
-            if (!(transform == null)) {
+        for (int j = 0; j < groupCount; j++) {
+            Transform slot = slotPool[slotOrder[slotPool.Length - groupCount + j]];
+            if (!(slot == null)) {
                 for (int k = 0; k < groupSize; k++) {
-                    CollectablePart collectablePart = array[j * groupSize + k];
+                    CollectablePart collectablePart = orderedParts[j * groupSize + k];
                     if (!(collectablePart == null)) {
-                        collectablePart.transform.position = transform.position;
-                        collectablePart.transform.rotation = transform.rotation;
+                        collectablePart.transform.position = slot.position;
+                        collectablePart.transform.rotation = slot.rotation;
                     }
                 }
             }

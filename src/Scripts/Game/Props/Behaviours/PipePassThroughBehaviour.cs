@@ -41,30 +41,30 @@ public class PipePassThroughBehaviour : PropBehaviour {
 
     private unsafe void updatePortVisuals(World world, ConnectionPointBody body, MeshRenderer hull, GameObject inputCover, MeshRenderer inputCoverRenderer) {
         ConnectionPoint* connectionPoint = body.getConnectionPoint();
-        ConnectionPoint* ptr = NodeLogic.passThroughOtherSide(world, connectionPoint);
-        ConnectionPoint* ptr2 = world.tryGet(connectionPoint->connectedTo);
-        bool flag = ptr2 != null;
-        bool flag2 = connectionPoint->satisfied && ptr->satisfied && connectionPoint->distanceFromProducer == ptr->distanceFromProducer + 1;
-        bool flag3 = !flag2 && connectionPoint->satisfied && flag && ptr2->satisfied && connectionPoint->distanceFromProducer == ptr2->distanceFromProducer + 1;
-        bool flag4 = !flag2 && !flag3 && !flag;
-        bool flag5 = flag3 || flag4;
-        inputCover.SetActive(flag5);
+        ConnectionPoint* otherSide = NodeLogic.passThroughOtherSide(world, connectionPoint);
+        ConnectionPoint* connected = world.tryGet(connectionPoint->connectedTo);
+        bool isConnected = connected != null;
+        bool isOutput = connectionPoint->satisfied && otherSide->satisfied && connectionPoint->distanceFromProducer == otherSide->distanceFromProducer + 1;
+        bool isFedInput = !isOutput && connectionPoint->satisfied && isConnected && connected->satisfied && connectionPoint->distanceFromProducer == connected->distanceFromProducer + 1;
+        bool isEmptyInput = !isOutput && !isFedInput && !isConnected;
+        bool isInput = isFedInput || isEmptyInput;
+        inputCover.SetActive(isInput);
         if (body.hologramArrow != null) {
-            body.hologramArrow.localRotation = (flag2 ? PipePassThroughBehaviour.outputArrowRotation : PipePassThroughBehaviour.inputArrowRotation);
+            body.hologramArrow.localRotation = (isOutput ? PipePassThroughBehaviour.outputArrowRotation : PipePassThroughBehaviour.inputArrowRotation);
         }
-        if (flag3) {
+        if (isFedInput) {
             this.setFluidColor(inputCoverRenderer, 0, connectionPoint->currentItemType);
-        } else if (flag4) {
+        } else if (isEmptyInput) {
             this.setFluidColor(inputCoverRenderer, 0, FluidPrototypeId.None);
         }
-        this.setFluidColor(hull, 1, flag2 ? connectionPoint->currentItemType : FluidPrototypeId.None);
-        if (flag2) {
+        this.setFluidColor(hull, 1, isOutput ? connectionPoint->currentItemType : FluidPrototypeId.None);
+        if (isOutput) {
             body.SetParticleColor(connectionPoint->currentItemType);
-        } else if (flag5) {
-            body.SetParticleColor(flag3 ? connectionPoint->currentItemType : FluidPrototypeId.None);
+        } else if (isInput) {
+            body.SetParticleColor(isFedInput ? connectionPoint->currentItemType : FluidPrototypeId.None);
         }
-        PipePassThroughBehaviour.setParticlePlaying(body.outputParticles, flag2);
-        PipePassThroughBehaviour.setParticlePlaying(body.inputParticles, flag5);
+        PipePassThroughBehaviour.setParticlePlaying(body.outputParticles, isOutput);
+        PipePassThroughBehaviour.setParticlePlaying(body.inputParticles, isInput);
     }
 
     private static void setParticlePlaying(ParticleSystem ps, bool shouldPlay) {

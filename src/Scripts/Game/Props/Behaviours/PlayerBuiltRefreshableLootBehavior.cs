@@ -12,14 +12,14 @@ public class PlayerBuiltRefreshableLootBehavior : RefreshableLootBehavior {
         if (!requestedTags.HasFlag(TooltipRequestTags.Normal)) {
             return result;
         }
-        int num = (*this.propHandle.p).data.refreshable.maxAmount * (*this.propHandle.p).data.refreshable.amountPerPull;
-        string text = InventoryItemPrototypes.instance[(*this.propHandle.p).data.refreshable.givenItem].name;
-        VisualElement visualElement = new Label {
-            text = $"Yields {num} {text} when full",
+        int fullYield = (*this.propHandle.p).data.refreshable.maxAmount * (*this.propHandle.p).data.refreshable.amountPerPull;
+        string itemName = InventoryItemPrototypes.instance[(*this.propHandle.p).data.refreshable.givenItem].name;
+        VisualElement yieldLabel = new Label {
+            text = $"Yields {fullYield} {itemName} when full",
             name = "yield"
         };
-        visualElement.AddToClassList("hudtext");
-        this._propTooltip.extraContent.Add(visualElement);
+        yieldLabel.AddToClassList("hudtext");
+        this._propTooltip.extraContent.Add(yieldLabel);
         return result;
     }
 }

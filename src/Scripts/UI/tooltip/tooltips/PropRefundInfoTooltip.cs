@@ -66,7 +66,7 @@ public class PropRefundInfoTooltip : TooltipElement
         string neededHeader = null,
         string itemsHeader = null)
     {
-        const string StateEmpty = "OK";
+        const string StateOk = "OK";
         const string StateMissing = "MISSING";
 
         var tooltip = new PropRefundInfoTooltip();
@@ -100,7 +100,7 @@ public class PropRefundInfoTooltip : TooltipElement
             var needElement = new ItemNeedElement();
             needElement.AddToClassList("refund-item-need");
             needElement.SetItem(neededItem, 1);
-            needElement.SetStatus(haveCount > 0 ? StateEmpty : StateMissing, haveCount > 0);
+            needElement.SetStatus(haveCount > 0 ? StateOk : StateMissing, haveCount > 0);
             tooltip.Add(needElement);
         }
 
