@@ -60,7 +60,7 @@ public struct ConnectionPoint
         NodePrototype ownerNodeProto = ownerPropProto.nodes[ownerNodePtr->indexInOwner];
         ConnectionPointPrototype proto = ownerNodeProto.connections[indexInOwner];
         Quaternion rotation = Quaternion.Euler((Vector3)ownerPropPtr->eulerRotation);
-        return (Vector3)(ownerPropPtr->position + rotation * (Vector3)proto.positionRelativeToProp);
+        return (Vector3)(ownerPropPtr->position + rotation * proto.positionRelativeToProp);
     }
 
     public unsafe Vector3 getForwardsDirection(World world)
@@ -72,7 +72,7 @@ public struct ConnectionPoint
         PropPrototype ownerPropProto = PropPrototypes.instance[ownerPropPtr->prototypeId];
         NodePrototype ownerNodeProto = ownerPropProto.nodes[ownerNodePtr->indexInOwner];
         ConnectionPointPrototype proto = ownerNodeProto.connections[indexInOwner];
-        return Quaternion.Euler((Vector3)ownerPropPtr->eulerRotation) * (Vector3)proto.directionRelativeToProp;
+        return Quaternion.Euler((Vector3)ownerPropPtr->eulerRotation) * proto.directionRelativeToProp;
     }
 
     public ConnectionPointBody body()

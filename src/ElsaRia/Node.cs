@@ -39,7 +39,7 @@ public unsafe partial struct Node
 
     public NodeHandle getHandleToSelf()
     {
-        return NodeAllocator.convertHandle(ConnectionPointAllocator.fabricateHandleFromHeader(slabHeader));
+        return NodeAllocator.convertHandle(NodeAllocator.fabricateHandleFromHeader(slabHeader));
     }
 
     public NodeBody body()

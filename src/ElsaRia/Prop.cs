@@ -50,6 +50,6 @@ public unsafe struct Prop
 
     public PropHandle getHandleToSelf()
     {
-        return PropAllocator.convertHandle(ConnectionPointAllocator.fabricateHandleFromHeader(slabHeader));
+        return PropAllocator.convertHandle(PropAllocator.fabricateHandleFromHeader(slabHeader));
     }
 }

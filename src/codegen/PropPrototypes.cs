@@ -694,7 +694,7 @@ public class PropPrototypes
                 .build()
         };
 
-        int n = Enum.GetValues(typeof(PropPrototypeId)).Cast<PropPrototypeId>().Select(x => (int)(byte)x).Max();
+        int n = Enum.GetValues(typeof(PropPrototypeId)).Cast<PropPrototypeId>().Select(x => (int)x).Max();
         prototypes = new PropPrototype[n + 1];
         foreach (var prototype in all)
         {
