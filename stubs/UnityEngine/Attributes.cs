@@ -43,7 +43,7 @@ namespace AOT
     }
 }
 
-// Namespaces the game imports without using a type from them (outside-api.md §1.12).
+// Namespaces the game imports without using a type from them.
 namespace UnityEngine.InputSystem { internal static class NamespacePlaceholder { } }
 namespace UnityEngine.EventSystems { internal static class NamespacePlaceholder { } }
 namespace UnityEngine.UI { internal static class NamespacePlaceholder { } }

@@ -10,7 +10,7 @@ namespace UnityEngine
         internal ulong value;
         internal EntityId(ulong v) { value = v; }
         public static ulong ToULong(EntityId id) => id.value;
-        public ulong ToULong() => value;   // instance form: §9.3 (Scripts/PlatformBehaviour.cs)
+        public ulong ToULong() => value;   // the instance form, as Scripts/PlatformBehaviour.cs calls it
         public bool Equals(EntityId o) => value == o.value;
         public override bool Equals(object o) => o is EntityId e && e.value == value;
         public override int GetHashCode() => value.GetHashCode();

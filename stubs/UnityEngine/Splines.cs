@@ -64,7 +64,7 @@ namespace UnityEngine.Splines
         { Position = position; TangentIn = tangentIn; TangentOut = tangentOut; Rotation = rotation; }
     }
 
-    // Not in stock com.unity.splines (outside-api.md §9.4): the project's patched package has it.
+    // Not in stock com.unity.splines: the project's patched package has it.
     public enum UpVectorCalcType { Default, TowardsNextKnot }
 
     public class Spline

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.UIElements
 {
-    // Only the (name, params classes) overloads: with Unity's extra (name, className) pair, Q<T>("x", null) is ambiguous (gaps §9.2).
+    // Only the (name, params classes) overloads: with Unity's extra (name, className) pair, Q<T>("x", null) is ambiguous.
     public static class UQueryExtensions
     {
         public static T Q<T>(this VisualElement e, string name = null, params string[] classes) where T : VisualElement
