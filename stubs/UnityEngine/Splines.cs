@@ -107,8 +107,8 @@ namespace UnityEngine.Splines
                 BezierKnot a = knots[c], b = knots[(c + 1) % n];
                 Quaternion ra = a.Rotation, rb = b.Rotation;
                 p[c * 4] = transform.point(a.Position);
-                p[c * 4 + 1] = transform.point((Vector3)a.Position + ra * (Vector3)a.TangentOut);
-                p[c * 4 + 2] = transform.point((Vector3)b.Position + rb * (Vector3)b.TangentIn);
+                p[c * 4 + 1] = transform.point(a.Position + ra * a.TangentOut);
+                p[c * 4 + 2] = transform.point(b.Position + rb * b.TangentIn);
                 p[c * 4 + 3] = transform.point(b.Position);
                 ups[c * 2] = transform.vector(ra * Vector3.up).normalized;
                 ups[c * 2 + 1] = transform.vector(rb * Vector3.up).normalized;
@@ -146,7 +146,7 @@ namespace UnityEngine.Splines
     {
         public static bool Evaluate(this NativeSpline spline, float t, out float3 position, out float3 tangent, out float3 upVector)
         {
-            if (spline.Count == 0) { position = default; tangent = default; upVector = (float3)Vector3.up; return false; }
+            if (spline.Count == 0) { position = default; tangent = default; upVector = Vector3.up; return false; }
             spline.locate(t, out int c, out float u);
             position = spline.point(c, u);
             tangent = spline.tangent(c, u);
@@ -175,7 +175,7 @@ namespace UnityEngine.Splines
                     for (int k = 0; k < sides; k++)
                     {
                         float a = 2 * MathF.PI * k / sides;
-                        verts.Add((Vector3)pos + rot * new Vector3(MathF.Cos(a) * radius, MathF.Sin(a) * radius, 0));
+                        verts.Add(pos + rot * new Vector3(MathF.Cos(a) * radius, MathF.Sin(a) * radius, 0));
                     }
                 }
                 for (int i = 0; i < segs; i++)
