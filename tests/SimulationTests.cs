@@ -56,7 +56,7 @@ public unsafe class SimulationTests
 
         consolidator->data.itemMaker.storedCount = consolidator->data.itemMaker.maxStored;
         run(3000);
-        Assert.Equal(100, consolidator->data.itemMaker.storedCount);
+        Assert.Equal(Constants.consolidatorStorage, consolidator->data.itemMaker.storedCount);
         Assert.Equal(ulong.MaxValue, consolidator->data.itemMaker.nextMakeTick);
     }
 
