@@ -158,7 +158,7 @@ public class ToolTests
         var world = fresh(mode<PipeInteraction>());
         var end = prop<CompressorBehavior>(PropPrototypeId.Compressor, near(0, -1, 2)).GetComponentInChildren<ConnectionPointBody>();
         // The connection's interaction collider, as the prop's art carries it
-        var grip = new GameObject("Grip") { layer = 8 }; // Constants.LAYER_PIPE_END
+        var grip = new GameObject("Grip") { layer = 8 }; // the pipe-end layer, whose mask is Constants.LAYER_PIPE_END
         grip.SetActive(false);
         grip.transform.SetParent(end.transform, false);
         grip.AddComponent<BoxCollider>();
