@@ -49,19 +49,19 @@ public class DecontamScreen : ScreenController
 			{
 				Painter2D painter2D = ctx.painter2D;
 				Vector2 center = new Vector2(width / 2f, height / 2f);
-				float num = 12f;
-				float num2 = Mathf.Min(width, height) / 2f - num;
-				painter2D.lineWidth = num;
+				float lineWidth = 12f;
+				float radius = Mathf.Min(width, height) / 2f - lineWidth;
+				painter2D.lineWidth = lineWidth;
 				painter2D.lineCap = LineCap.Round;
 				painter2D.strokeColor = new Color(0f, 0.25f, 0f);
 				painter2D.BeginPath();
-				painter2D.Arc(center, num2, Angle.Degrees(0f), Angle.Degrees(360f), ArcDirection.Clockwise);
+				painter2D.Arc(center, radius, Angle.Degrees(0f), Angle.Degrees(360f), ArcDirection.Clockwise);
 				painter2D.Stroke();
 				if (_progress > 0.001f)
 				{
 					painter2D.strokeColor = new Color(0.678f, 1f, 0f);
 					painter2D.BeginPath();
-					painter2D.Arc(center, num2, Angle.Degrees(-90f), Angle.Degrees(-90f + 360f * _progress), ArcDirection.Clockwise);
+					painter2D.Arc(center, radius, Angle.Degrees(-90f), Angle.Degrees(-90f + 360f * _progress), ArcDirection.Clockwise);
 					painter2D.Stroke();
 				}
 			}
@@ -98,12 +98,12 @@ public class DecontamScreen : ScreenController
 	protected override void BuildScreen(string screenName = "")
 	{
 		base.BuildScreen("decontamination.status");
-		VisualElement visualElement = doc.rootVisualElement.Q<VisualElement>("content");
-		visualElement.AddToClassList("decontam-content");
-		BuildIdleView(visualElement);
-		BuildProgressView(visualElement);
-		BuildFailedView(visualElement);
-		BuildSuccessView(visualElement);
+		VisualElement content = doc.rootVisualElement.Q<VisualElement>("content");
+		content.AddToClassList("decontam-content");
+		BuildIdleView(content);
+		BuildProgressView(content);
+		BuildFailedView(content);
+		BuildSuccessView(content);
 		leftClickEnabled = true;
 		leftClickVerb = "Begin";
 	}
@@ -113,11 +113,11 @@ public class DecontamScreen : ScreenController
 		idleView = new VisualElement();
 		idleView.AddToClassList("decontam-view");
 		content.Add(idleView);
-		VisualElement visualElement = new VisualElement();
-		visualElement.AddToClassList("decontam-status-list");
-		idleView.Add(visualElement);
-		AddStatusItem(visualElement, "Decontamination sensor operational");
-		AddStatusItem(visualElement, "Ship lockdown active");
+		VisualElement statusList = new VisualElement();
+		statusList.AddToClassList("decontam-status-list");
+		idleView.Add(statusList);
+		AddStatusItem(statusList, "Decontamination sensor operational");
+		AddStatusItem(statusList, "Ship lockdown active");
 		idleView.Add(new Label
 		{
 			text = "Begin Decontamination"
@@ -126,12 +126,12 @@ public class DecontamScreen : ScreenController
 
 	private void AddStatusItem(VisualElement parent, string text)
 	{
-		VisualElement visualElement = new VisualElement();
-		visualElement.AddToClassList("decontam-status-item");
-		parent.Add(visualElement);
-		VisualElement child = new VisualElement().AddClass("decontam-status-dot");
-		visualElement.Add(child);
-		visualElement.Add(new Label
+		VisualElement item = new VisualElement();
+		item.AddToClassList("decontam-status-item");
+		parent.Add(item);
+		VisualElement dot = new VisualElement().AddClass("decontam-status-dot");
+		item.Add(dot);
+		item.Add(new Label
 		{
 			text = text
 		}.AddClass("decontam-status-label"));
@@ -244,7 +244,7 @@ public class DecontamScreen : ScreenController
 		leftClickEnabled = false;
 	}
 
-	private void FinishDecontam()
+	private void FailDecontam()
 	{
 		state = State.Failed;
 		if (steamParticles != null)
@@ -279,13 +279,13 @@ public class DecontamScreen : ScreenController
 				return;
 			}
 			timer += Time.deltaTime;
-			float num = Mathf.Clamp01(timer / decontaminationTime);
-			progressRing.progress = num;
-			Label children = progressRing.Q<Label>("decontam-percent-label");
-			children.text = $"{Mathf.RoundToInt(num * 100f)}%";
+			float progress = Mathf.Clamp01(timer / decontaminationTime);
+			progressRing.progress = progress;
+			Label percentLabel = progressRing.Q<Label>("decontam-percent-label");
+			percentLabel.text = $"{Mathf.RoundToInt(progress * 100f)}%";
 			if (timer >= decontaminationTime)
 			{
-				FinishDecontam();
+				FailDecontam();
 			}
 		}
 	}

@@ -242,7 +242,7 @@ public unsafe class SimulationTests
         World loaded = TestGame.newWorld();
         Assert.ThrowsAny<Exception>(() => loaded.load(bytes));
         loaded = TestGame.newWorld();
-        loaded.load(bytes, allowMigratoin: true);
+        loaded.load(bytes, allowMigration: true);
         loaded.update();
         Assert.Equal(PipeType.Large, loaded.get(loaded.get(loaded.get(handle)->getNode(0))->getConnectionPoint(0))->pipeType);
         Assert.True(PropLogic.slotCrafterNodesSatisfied(loaded, loaded.get(handle)));

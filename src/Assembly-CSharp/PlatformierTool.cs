@@ -351,8 +351,8 @@ public class PlatformInteraction : InteractionMode
 	{
 		float yOffset = 0;
 
-		float NormalUser = Mathf.Abs(attachSurface.normal.y);
-		yOffset = Mathf.Lerp(1.0f, 0.1f, NormalUser);
+		float absNormalY = Mathf.Abs(attachSurface.normal.y);
+		yOffset = Mathf.Lerp(1.0f, 0.1f, absNormalY);
 
 		return attachSurface.position + attachSurface.normal * yOffset;
 	}

@@ -129,9 +129,7 @@ public class MoveObjectInteraction : InteractionMode
         {
             return null;
         }
-        IAmMovable movable = hit.transform.GetComponent<IAmMovable>();
-
-        return movable;
+        return hit.transform.GetComponent<IAmMovable>();
     }
 
     /// <summary>
@@ -276,8 +274,8 @@ public class MoveObjectInteraction : InteractionMode
                         _sourceStackIdentifier = new PropNetworkIdentifier(p);
                         _stackGrabPrototype = p->prototypeId;
                         // how many items the player clicked the count would be (grab one item if player grabbed high in stack)
-                        int clicked = ((IAmStackGrabZone)movableObject).GetGrabIndex();
-                        _stackGrabAmount = (byte)Mathf.Clamp(p->data.stackable.stackSize - clicked + 1, 1, p->data.stackable.stackSize);
+                        int grabIndex = ((IAmStackGrabZone)movableObject).GetGrabIndex();
+                        _stackGrabAmount = (byte)Mathf.Clamp(p->data.stackable.stackSize - grabIndex + 1, 1, p->data.stackable.stackSize);
 
                         _isStackGrab = true;
                         selectedSomething = true;
@@ -361,11 +359,11 @@ public class MoveObjectInteraction : InteractionMode
             if (targetStack != null)
             {
                 Prop* targetProp = PiperMain.p.game.world.tryGet(targetStack.propHandle);
-                int remaining = targetProp != null ? targetProp->data.stackable.stackSize : 0;
+                int targetStackSize = targetProp != null ? targetProp->data.stackable.stackSize : 0;
                 _activeHologram.SetActive(true);
                 _activeHologram.transform.position = targetStack.transform.position;
                 _activeHologram.transform.rotation = targetStack.transform.rotation;
-                _activeHologramStack.SetVisibleRange(remaining, _stackGrabAmount);
+                _activeHologramStack.SetVisibleRange(targetStackSize, _stackGrabAmount);
                 _activeHologramProp.SetState(true);
 
                 gameHud.ChangeLeftClickPrompt("Stack", true, "");

@@ -65,8 +65,8 @@ public partial class GNSNetworkBackend
         {
             if (!GameNetworkingSockets.GameNetworkingSocketsNative.GameNetworkingSockets_Init(IntPtr.Zero, errMsg))
             {
-                string str = Marshal.PtrToStringAnsi(errMsg);
-                throw new Exception("GameNetworkingSockets_Init failed: " + str);
+                string message = Marshal.PtrToStringAnsi(errMsg);
+                throw new Exception("GameNetworkingSockets_Init failed: " + message);
             }
         }
         finally
@@ -82,16 +82,16 @@ public partial class GNSNetworkBackend
         GameNetworkingSockets.GameNetworkingSocketsNative.SteamAPI_ISteamNetworkingUtils_SetGlobalCallback_SteamNetConnectionStatusChanged(utils, statusChangedDelegate);
 
         // Increase from default of 524288 to 100MB
-        int kRedundantTransmitSize = 1024 * 1024 * 100;
+        int kBufferSize = 1024 * 1024 * 100;
 
         int kTransmitRate = 256 * 1024;
 
         // Allow saves to transfer quickly..
-        setGlobalConfigInt(GameNetworkingSockets.ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendBufferSize, kRedundantTransmitSize);
+        setGlobalConfigInt(GameNetworkingSockets.ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendBufferSize, kBufferSize);
         setGlobalConfigInt(GameNetworkingSockets.ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendRateMin, kTransmitRate);
         setGlobalConfigInt(GameNetworkingSockets.ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendRateMax, kTransmitRate);
 
-        setGlobalConfigInt(GameNetworkingSockets.ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_RecvBufferSize, kRedundantTransmitSize);
+        setGlobalConfigInt(GameNetworkingSockets.ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_RecvBufferSize, kBufferSize);
         setGlobalConfigInt(GameNetworkingSockets.ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_RecvBufferMessages, 10000);
     }
 

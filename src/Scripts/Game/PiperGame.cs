@@ -514,7 +514,7 @@ public class PiperGame : MonoBehaviour
             Debug.Log("Loading save file " + loadPath);
             var bytes = File.ReadAllBytes(loadPath);
             world.resetSyncerOnNextLoad = true;
-            world.load(bytes, allowMigratoin: migrate);
+            world.load(bytes, allowMigration: migrate);
             SystemSync.removeDuplicateProps(world);
 
             if (migrate)

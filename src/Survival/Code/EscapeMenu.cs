@@ -320,9 +320,9 @@ public class EscapeMenu : MonoBehaviour
 
         this.container.Q<Button>("host").style.display = isSingleplayer ? DisplayStyle.Flex : DisplayStyle.None;
         this.container.Q<Button>("stophosting").style.display = isHosting ? DisplayStyle.Flex : DisplayStyle.None;
-        bool isInMultiplayer = isSingleplayer || isHosting;
-        this.container.Q<Button>("load").style.display = isInMultiplayer ? DisplayStyle.Flex : DisplayStyle.None;
-        if (!isInMultiplayer && activePanel == loadGamePanel)
+        bool canLoad = isSingleplayer || isHosting;
+        this.container.Q<Button>("load").style.display = canLoad ? DisplayStyle.Flex : DisplayStyle.None;
+        if (!canLoad && activePanel == loadGamePanel)
         {
             ClosePanel();
         }

@@ -392,14 +392,14 @@ public unsafe class World
     }
 
     /// <summary>
-    /// Replaces the whole state with a save (or a server snapshot). With allowMigratoin, a save of the previous
+    /// Replaces the whole state with a save (or a server snapshot). With allowMigration, a save of the previous
     /// version gets its nodes and connections rebuilt from the current prototypes, and a current one gets the
     /// props whose prototype has changed shape rebuilt.
     /// </summary>
-    public void load(byte[] bytes, bool allowMigratoin = false)
+    public void load(byte[] bytes, bool allowMigration = false)
     {
         SUtil.ReleaseAssert(TryReadSaveVersion(bytes, out int version, out int dataOffset), "not a save file");
-        bool rebuildAll = allowMigratoin && version == Constants.migratableSaveVersion;
+        bool rebuildAll = allowMigration && version == Constants.migratableSaveVersion;
         SUtil.ReleaseAssert(version == Constants.saveVersion || rebuildAll, $"can't load a save of version {version}");
 
         int dataSize = BitConverter.ToInt32(bytes, 4);
@@ -432,7 +432,7 @@ public unsafe class World
 
         if (rebuildAll)
             SaveMigration.RebuildAllNodesAndConnections(this);
-        else if (allowMigratoin)
+        else if (allowMigration)
             SaveMigration.MigrateDriftedProps(this);
 
         data.researchData.setAllUnlockedCheat(data.goalData.debugTechCheat);

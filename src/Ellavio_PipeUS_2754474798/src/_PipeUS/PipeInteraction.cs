@@ -690,7 +690,7 @@ public partial class PipeInteraction : InteractionMode
         ConnectionPoint* ignoreFromCP, ConnectionPoint* ignoreToCP,
         ConnectionPoint* ignoreFromPrevCP = null)
     {
-        const int mask = -20482;
+        const int mask = Constants.LAYER_NORMAL_COLLISION;
         Vector3 dir = to - from;
         float dist = dir.magnitude;
         if (dist < 0.001f) return true;
@@ -825,7 +825,7 @@ public partial class PipeInteraction : InteractionMode
 
     private unsafe ConnectionPointBody CheckPipeEndUnderCursor()
     {
-        const int mask = -20482;
+        const int mask = Constants.LAYER_NORMAL_COLLISION;
         var playerObject = PiperMain.p.game.playerObject;
         for (int i = 0; i < playerObject.raycastHitsCount; i++)
         {
@@ -840,14 +840,14 @@ public partial class PipeInteraction : InteractionMode
                 var intermediatePipeBehaviour = playerObject.raycastHits[i].collider.GetComponentInParent<IntermediatePipeSphereBehaviour>();
                 if (intermediatePipeBehaviour == null) break;
 
-                var body = intermediatePipeBehaviour.propHandle.p;
-                var inducedNode = PiperMain.p.game.world.get(body->getNode(0));
-                var otherSide = PiperMain.p.game.world.get(inducedNode->getConnectionPoint(0));
+                var prop = intermediatePipeBehaviour.propHandle.p;
+                var inducedNode = PiperMain.p.game.world.get(prop->getNode(0));
+                var side0 = PiperMain.p.game.world.get(inducedNode->getConnectionPoint(0));
                 var side1 = PiperMain.p.game.world.get(inducedNode->getConnectionPoint(1));
 
-                if (otherSide->connectedTo == ConnectionPointHandle.Null)
+                if (side0->connectedTo == ConnectionPointHandle.Null)
                 {
-                    return otherSide->body();
+                    return side0->body();
                 }
                 if (side1->connectedTo == ConnectionPointHandle.Null)
                 {
@@ -864,7 +864,7 @@ public partial class PipeInteraction : InteractionMode
 
     private unsafe PipeHit CheckPipeUnderCursor()
     {
-        const int mask = -20482;
+        const int mask = Constants.LAYER_NORMAL_COLLISION;
         var world = PiperMain.p.game.world;
         var playerObject = PiperMain.p.game.playerObject;
         PipeHit ret = new PipeHit();
@@ -886,12 +886,12 @@ public partial class PipeInteraction : InteractionMode
                 ret.pipe = pipeBody;
 
 
-                var normal = playerObject.raycastHits[i].point;
+                var hitPoint = playerObject.raycastHits[i].point;
                 var aPos = world.get(pipeBody.connection.a)->getPosition(world);
                 var bPos = world.get(pipeBody.connection.b)->getPosition(world);
                 
-                var aDst = Vector3.Distance(normal, aPos);
-                var bDst = Vector3.Distance(normal, bPos);
+                var aDst = Vector3.Distance(hitPoint, aPos);
+                var bDst = Vector3.Distance(hitPoint, bPos);
 
                 if (aDst > bDst)
                 {

@@ -47,10 +47,10 @@ public class WireframeBatch : System.IDisposable
             f0 = new Vector4(posA.x, posA.y, posA.z, 0);
             f1 = new Vector4(posB.x, posB.y, posB.z, widthInPx);
             f2 = new Vector4(posC.x, posC.y, posC.z, 0);
-            bool sa = selectAB; uint ssign = sign ? (uint)1 : (uint)0, side = 1;
+            uint signBit = sign ? (uint)1 : (uint)0, side = 1;
 
-            uint bsel = (sa ? (uint)1 : (uint)0) << 2, wsign = ssign << 1;
-            uint colorAndFlag = (uint)(side | wsign | bsel | 0);
+            uint selectABFlag = (selectAB ? (uint)1 : (uint)0) << 2, signFlag = signBit << 1;
+            uint colorAndFlag = side | signFlag | selectABFlag | 0;
 
             u0 = ((uint)(color.r * 255) << 24) | ((uint)(color.g * 255) << 16) | ((uint)(color.b * 255) << 8) | colorAndFlag;
         }

@@ -190,11 +190,11 @@ public class DecrypterBehavior : PropBehaviour, IAmMovable
         // Upgrades
         var upgradeSlots = PropPrototypes.instance[PropPrototypeId.Decrypter].upgradeSlots;
 
-        int i2 = 0;
+        int slotIndex = 0;
         foreach (var upgradeSlot in upgradeSlots)
         {
-            _upgradeElements[i2].SetActive(prop->getUpgraded(upgradeSlot.group));
-            i2++;
+            _upgradeElements[slotIndex].SetActive(prop->getUpgraded(upgradeSlot.group));
+            slotIndex++;
         }
     }
 

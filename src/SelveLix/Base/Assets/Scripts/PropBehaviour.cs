@@ -224,7 +224,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
     }
     
     public static unsafe void addFluidOnlyNeedTooltip(PropHandle propHandle, TooltipElement tooltip, bool includeHeader = true) {
-        var World = PiperMain.p.game.world;
+        var world = PiperMain.p.game.world;
         var p = propHandle.p;
         
         if (includeHeader)
@@ -240,7 +240,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 
         for (var i = 0; i < p->nodeCount; i++)
         {
-            var node = World.get(p->getNode(i));
+            var node = world.get(p->getNode(i));
                 
             // Ignore nodes that are hidden (e.g is behind an animation)
             if (!nodeIsVisible(node))
@@ -250,7 +250,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
                             
             for (var pointIdx = 0; pointIdx < node->connectionPointCount; pointIdx++)
             {
-                var point = World.get(node->getConnectionPoint(pointIdx));
+                var point = world.get(node->getConnectionPoint(pointIdx));
                 var conType = point->connectionType;
                                 
                 // We include input points always. We assume that an input is satisfied when it has a connection to a pipe with a fluid of the necessary fluid type.
@@ -259,12 +259,12 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
                     var type = point->staticItemType;
                                     
                     if (type != FluidPrototypeId.None) {
-                        var hasPassthrough = PropLogic.nodeHasPassthroughPair(World, node, type);
+                        var hasPassthrough = PropLogic.nodeHasPassthroughPair(world, node, type);
                         var inputConnected = point->connectedTo != null;
                         bool correctType = false;
                         var msgText = "Not Connected";
                         if (inputConnected) {
-                            correctType = World.get(point->connectedTo)->currentItemType == type;
+                            correctType = world.get(point->connectedTo)->currentItemType == type;
                             msgText = correctType ? "Connected" : "Wrong Fluid";
                         }
 
@@ -285,7 +285,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
         var showOutputs = false;
         for (var i = 0; i < p->nodeCount && !showOutputs; i++)
         {
-            var node = World.get(p->getNode(i));
+            var node = world.get(p->getNode(i));
                 
             // Ignore nodes that are hidden (e.g is behind an animation)
             if (!nodeIsVisible(node)) {
@@ -294,11 +294,11 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
                             
             for (var pointIdx = 0; pointIdx < node->connectionPointCount; pointIdx++)
             {
-                var point = World.get(node->getConnectionPoint(pointIdx));
+                var point = world.get(node->getConnectionPoint(pointIdx));
                 var conType = point->connectionType;
                                 
                 if ((conType == ConnectionPointType.Output) && (point->staticItemType != FluidPrototypeId.None)
-                    && !PropLogic.nodeHasPassthroughPair(World, node, point->staticItemType))
+                    && !PropLogic.nodeHasPassthroughPair(world, node, point->staticItemType))
                 {
                     showOutputs = true;
                     break;
@@ -323,7 +323,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 
             for (var i = 0; i < p->nodeCount; i++)
             {                
-                var node = World.get(p->getNode(i));
+                var node = world.get(p->getNode(i));
 
                 // Ignore nodes that are hidden (e.g is behind an animation)
                 if (!nodeIsVisible(node))
@@ -333,16 +333,16 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 
                 for (var pointIdx = 0; pointIdx < node->connectionPointCount; pointIdx++)
                 {
-                    var point = World.get(node->getConnectionPoint(pointIdx));
+                    var point = world.get(node->getConnectionPoint(pointIdx));
                     var conType = point->connectionType;
 
                     if (conType == ConnectionPointType.Output)
                     {
                         var type = point->staticItemType;
 
-                        if (type != FluidPrototypeId.None && !PropLogic.nodeHasPassthroughPair(World, node, type))
+                        if (type != FluidPrototypeId.None && !PropLogic.nodeHasPassthroughPair(world, node, type))
                         {
-                            var satisfied = PropLogic.outputPointSatisfied(World, point);
+                            var satisfied = PropLogic.outputPointSatisfied(world, point);
                             var status = new ConnectionPointStatusElement();
                             status.AddToClassList("tooltip-output-item");
                             
@@ -360,16 +360,16 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
     }
 
     static unsafe bool isNodeSatisfied(Node* node) {
-        var World = PiperMain.p.game.world;
+        var world = PiperMain.p.game.world;
         for (var pointIdx = 0; pointIdx < node->connectionPointCount; pointIdx++) {
-            var point = World.get(node->getConnectionPoint(pointIdx));
+            var point = world.get(node->getConnectionPoint(pointIdx));
             
             if (point->connectionType == ConnectionPointType.Input && point->staticItemType != FluidPrototypeId.None) {
                 if (point->connectedTo == null) {
                     return false;
                 }
 
-                if (World.get(point->connectedTo)->currentItemType != point->staticItemType) {
+                if (world.get(point->connectedTo)->currentItemType != point->staticItemType) {
                     return false;
                 }
             }
@@ -380,7 +380,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 
 
     public static unsafe void updateFluidOnlyNeedTooltip(PropHandle propHandle, TooltipElement tooltip) {
-        var World = PiperMain.p.game.world;
+        var world = PiperMain.p.game.world;
         var p = propHandle.p;
         
         // ---------- INPUTS ----------
@@ -390,7 +390,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 
         for (var i = 0; i < p->nodeCount; i++)
         {
-            var node = World.get(p->getNode(i));
+            var node = world.get(p->getNode(i));
             if (!nodeIsVisible(node))
             {
                 continue;
@@ -398,7 +398,7 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
             
             for (var pointIdx = 0; pointIdx < node->connectionPointCount; pointIdx++)
             {
-                var point = World.get(node->getConnectionPoint(pointIdx));
+                var point = world.get(node->getConnectionPoint(pointIdx));
                 var conType = point->connectionType;
                                 
                 if (conType == ConnectionPointType.Input)
@@ -406,13 +406,13 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
                     var type = point->staticItemType;
                     
                     if (type != FluidPrototypeId.None) {
-                        var hasPassthrough = PropLogic.nodeHasPassthroughPair(World, node, type);
+                        var hasPassthrough = PropLogic.nodeHasPassthroughPair(world, node, type);
                         
                         bool correctType = false;
                         var msgText = "Not Connected";
                         var inputConnected = point->connectedTo != null;
                         if (inputConnected) {
-                            var currentType = World.get(point->connectedTo)->currentItemType;
+                            var currentType = world.get(point->connectedTo)->currentItemType;
                             if (currentType == FluidPrototypeId.None) {
                                 msgText = "Pipe Empty";
                             } else {
@@ -438,18 +438,18 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
             idx = 0;
             
             for (var i = 0; i < p->nodeCount; i++) {
-                var node = World.get(p->getNode(i));
+                var node = world.get(p->getNode(i));
 
                 if (!nodeIsVisible(node))
                     continue;
                 
                 for (var pointIdx = 0; pointIdx < node->connectionPointCount; pointIdx++) {
-                    var point = World.get(node->getConnectionPoint(pointIdx));
+                    var point = world.get(node->getConnectionPoint(pointIdx));
                     var conType = point->connectionType;
                                     
-                    if (conType == ConnectionPointType.Output && point->staticItemType != FluidPrototypeId.None && !PropLogic.nodeHasPassthroughPair(World, node, point->staticItemType))
+                    if (conType == ConnectionPointType.Output && point->staticItemType != FluidPrototypeId.None && !PropLogic.nodeHasPassthroughPair(world, node, point->staticItemType))
                     {
-                        var satisfied = PropLogic.outputPointSatisfied(World, point);
+                        var satisfied = PropLogic.outputPointSatisfied(world, point);
                         if (idx < outputs.Count) {
                             outputs[idx].msg = satisfied ? "Active" : "Inactive";
                             outputs[idx].SetCorrectness(satisfied);

@@ -227,7 +227,6 @@ public class WelcomeScreen : ScreenController
 
     private void UpdateTabVerb()
     {
-        int nextIndex = (currentTab + 1) % TabNames.Length;
         leftClickVerb = "Change View";
     }
 

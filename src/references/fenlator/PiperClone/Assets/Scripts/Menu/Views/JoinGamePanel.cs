@@ -221,8 +221,8 @@ public class JoinGamePanel : MenuViewPanel
         if (!SteamUtils.GetImageSize(avatarHandle, out uint width, out uint height))
             return null;
 
-        int byteCount = (int)(width * 4);
-        var rawData = new byte[byteCount * (int)height];
+        int bytesPerRow = (int)(width * 4);
+        var rawData = new byte[bytesPerRow * (int)height];
         if (!SteamUtils.GetImageRGBA(avatarHandle, rawData, rawData.Length))
             return null;
 
@@ -230,8 +230,8 @@ public class JoinGamePanel : MenuViewPanel
         var flipped = new byte[rawData.Length];
         for (int row = 0; row < (int)height; row++)
         {
-            System.Array.Copy(rawData, row * byteCount,
-                flipped, ((int)height - 1 - row) * byteCount, byteCount);
+            System.Array.Copy(rawData, row * bytesPerRow,
+                flipped, ((int)height - 1 - row) * bytesPerRow, bytesPerRow);
         }
 
         var tex = new Texture2D((int)width, (int)height, TextureFormat.RGBA32, false);
