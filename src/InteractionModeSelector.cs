@@ -147,11 +147,11 @@ public class InteractionModeSelector : MonoBehaviour
       allModes[currentModeIndex].ModeUpdate();
   }
 
-  public void SkipToMode(int mode)
+  public void SkipToMode(int modeIndex)
   {
     if (currentModeIndex != -1) allModes[currentModeIndex].DeactivateMode();
 
-    var requestedMode = allModes[mode];
+    var requestedMode = allModes[modeIndex];
 
     if (this.currentModeIndex != -1 && !requestedMode.IsUnlocked())
     {
@@ -162,10 +162,10 @@ public class InteractionModeSelector : MonoBehaviour
 
     if (requestedMode.visibleOnToolbar)
     {
-      this.toolbar.SelectByIndex(mode);
+      this.toolbar.SelectByIndex(modeIndex);
     }
 
-    currentModeIndex = mode % allModes.Count;
+    currentModeIndex = modeIndex % allModes.Count;
   }
 
   public void SkipToMode(InteractionMode mode)

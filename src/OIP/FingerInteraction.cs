@@ -6,7 +6,7 @@ public class FingerInteraction : InteractionMode
     public LayerMask interactionLayerMask;
     public LayerMask blockingLayerMask;
 
-    private float time = 0.0f;
+    private float holdTime = 0.0f;
     private IInteractable _holdTarget = null;
 
     public override ResearchId requiredResearch => ResearchId.Base;
@@ -29,16 +29,16 @@ public class FingerInteraction : InteractionMode
     protected void UpdateInteractionUI() 
     {
         if (_highlighted != null && _highlighted.GetComponent<IInteractable>() != null && !_highlighted.GetComponent<IInteractable>().IsBeingInteractedWith()) {
-            IInteractable t = _highlighted.GetComponent<IInteractable>();
-            if (t != null && t.IsHighlightable(this))
+            IInteractable interactable = _highlighted.GetComponent<IInteractable>();
+            if (interactable != null && interactable.IsHighlightable(this))
             {
                 string leftText;
                 bool leftEnabled;
                 string leftReason;
-                t.GetPrimaryVerb(out leftText, out leftEnabled, out leftReason);
-                bool showHoldBar = t.interactionTime() > 0f;
+                interactable.GetPrimaryVerb(out leftText, out leftEnabled, out leftReason);
+                bool showHoldBar = interactable.interactionTime() > 0f;
                 gameHud.ChangeLeftClickPrompt(leftText, leftEnabled, leftReason, showHoldBar);
-                gameHud.SetCrosshairStyle(t.GetCrosshairStyle());
+                gameHud.SetCrosshairStyle(interactable.GetCrosshairStyle());
                 return;
             }
         }
@@ -63,7 +63,7 @@ public class FingerInteraction : InteractionMode
             _holdTarget.ResetVisuals();
             _holdTarget = null;
         }
-        time = 0.0f;
+        holdTime = 0.0f;
         gameHud.ClearCrosshairProgress();
         base.DeactivateMode();
         ChangeHighlight(null);
@@ -88,24 +88,24 @@ public class FingerInteraction : InteractionMode
                 _holdTarget.ResetVisuals();
                 gameHud.ClearCrosshairProgress();
                 _holdTarget = null;
-                time = 0.0f;
+                holdTime = 0.0f;
                 cancelInteract = true;
             }
         }
 
         if (_highlighted != null)
         {
-            IInteractable i = _highlighted.GetComponent<IInteractable>();
-            if (i != null)
+            IInteractable interactable = _highlighted.GetComponent<IInteractable>();
+            if (interactable != null)
             {
-                if (i.interactionTime() == 0f)
+                if (interactable.interactionTime() == 0f)
                 {
                     // Instant interact — left-click fires immediately
-                    if (i.IsInteractable(this))
+                    if (interactable.IsInteractable(this))
                     {
                         if (InputFixed.GetMouseButtonDown(0))
                         {
-                            i.EndVisuals();
+                            interactable.EndVisuals();
                             InteractWithHighlighted();
                             ChangeHighlight(null);
                             return false;
@@ -117,26 +117,26 @@ public class FingerInteraction : InteractionMode
                     // Hold-to-interact — left-click-hold
                     if (_holdTarget == null && !cancelInteract
                         && InputFixed.GetMouseButtonDown(0)
-                        && i.IsInteractable(this))
+                        && interactable.IsInteractable(this))
                     {
-                        _holdTarget = i;
-                        time = 0f;
-                        i.StartVisuals();
+                        _holdTarget = interactable;
+                        holdTime = 0f;
+                        interactable.StartVisuals();
                     }
 
-                    if (_holdTarget == i)
+                    if (_holdTarget == interactable)
                     {
-                        time += Time.deltaTime;
-                        gameHud.SetCrosshairProgress(time / _holdTarget.interactionTime());
-                        i.UpdateVisuals();
-                        if (time > i.interactionTime())
+                        holdTime += Time.deltaTime;
+                        gameHud.SetCrosshairProgress(holdTime / _holdTarget.interactionTime());
+                        interactable.UpdateVisuals();
+                        if (holdTime > interactable.interactionTime())
                         {
-                            i.EndVisuals();
+                            interactable.EndVisuals();
                             gameHud.ClearCrosshairProgress();
                             InteractWithHighlighted();
                             ChangeHighlight(null);
                             _holdTarget = null;
-                            time = 0f;
+                            holdTime = 0f;
                             return false;
                         }
                     }
@@ -156,10 +156,10 @@ public class FingerInteraction : InteractionMode
         if (c.raycastHitsCount > 0 && c.raycastHits[0].distance <= interactDistance)
         {
             RaycastHit hit = c.raycastHits[0];
-            IInteractable i = hit.collider.GetComponent<IInteractable>();
-            if (i != null && i.IsHighlightable(this))
+            IInteractable interactable = hit.collider.GetComponent<IInteractable>();
+            if (interactable != null && interactable.IsHighlightable(this))
             {
-                if (_highlighted == null || _highlighted != i.GetGameObject()) ChangeHighlight(i.GetGameObject());
+                if (_highlighted == null || _highlighted != interactable.GetGameObject()) ChangeHighlight(interactable.GetGameObject());
             }
             else if (_highlighted != null)
             {

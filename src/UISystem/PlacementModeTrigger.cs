@@ -48,7 +48,7 @@ public class PlacementModeTrigger : MonoBehaviour, IInteractable, TooltipProvide
 
     public void Interact(InteractionMode interactionMode)
     {
-        ObjectPlacerBase fack;
+        ObjectPlacerBase placer;
         if (useDistanceBased)
         {
             DistanceBasedOPI distanceBased = FindObjectOfType<DistanceBasedOPI>();
@@ -57,22 +57,22 @@ public class PlacementModeTrigger : MonoBehaviour, IInteractable, TooltipProvide
                 Debug.LogError("PlacementModeTrigger: useDistanceBased is true but no DistanceBasedOPI found in scene. Add the component and register it in InteractionModeSelector.allModes.");
                 return;
             }
-            fack = distanceBased;
+            placer = distanceBased;
         }
         else
         {
-            fack = FindObjectOfType<ObjectPlacerInteraction>();
+            placer = FindObjectOfType<ObjectPlacerInteraction>();
         }
 
-        fack.cameFromSuperTool = true;
-        fack.currentlyPlacing = whatToPlace;
+        placer.cameFromSuperTool = true;
+        placer.currentlyPlacing = whatToPlace;
         
         InteractionModeSelector ims = FindObjectOfType<InteractionModeSelector>();
-        if (!ims.allModes.Contains(fack)) {
-            Debug.LogError("PlacementModeTrigger: " + fack.GetType().Name + " is not in InteractionModeSelector.allModes. Add it to the list in the inspector.");
+        if (!ims.allModes.Contains(placer)) {
+            Debug.LogError("PlacementModeTrigger: " + placer.GetType().Name + " is not in InteractionModeSelector.allModes. Add it to the list in the inspector.");
             return;
         }
-        ims.SkipToMode(fack);
+        ims.SkipToMode(placer);
     }
 
     public bool IsInteractable(InteractionMode interactionMode)
@@ -136,8 +136,8 @@ public class PlacementModeTrigger : MonoBehaviour, IInteractable, TooltipProvide
 
         if (colorTween != null) colorTween.Kill(false);
 
-        Light renderer = GetComponentInChildren<Light>();
-        colorTween = renderer.DOColor(color, 1f);
+        Light light = GetComponentInChildren<Light>();
+        colorTween = light.DOColor(color, 1f);
     }
 
     public List<VisualElement> createTooltips(TooltipRequestTags requestedTags) {

@@ -58,9 +58,9 @@ public partial class Client
         else if (PacketSerializer.tryFromBytes(buffer, length, PacketType.ServerToClient, out ServerToClientPacket packet))
         {
             // unreliable: an older one arriving late is dropped
-            if (packet.packetIndex > lastPlayerToServerPacketIndex)
+            if (packet.packetIndex > lastServerToClientPacketIndex)
             {
-                lastPlayerToServerPacketIndex = packet.packetIndex;
+                lastServerToClientPacketIndex = packet.packetIndex;
                 lock (mutex)
                 {
                     lastPlayerDataList = packet.players;

@@ -20,7 +20,7 @@ public partial class Client : NetworkManager
     List<BoxStruct<InputAction>> lagCompensationTempActions = new List<BoxStruct<InputAction>>();
     int lastActionAppliedForLagCompensationIndex = 0;
 
-    byte[] authSecret = new byte[32];
+    byte[] authSecret = new byte[Constants.MULTIPLAYER_AUTH_KEY_LENGTH];
 
     // These are saved across reconnects under the assumption that they were just queued up
     List<BoxStruct<InputAction>> actionsNotYetReceivedByServer = new List<BoxStruct<InputAction>>();
@@ -29,7 +29,7 @@ public partial class Client : NetworkManager
     ClientToServerPacket[] clientPacket = new ClientToServerPacket[1];
     int lastActionReceivedByServerIndex = 0;
     int lastActionProcessedByServerIndex = 0;
-    ulong lastPlayerToServerPacketIndex = 0;
+    ulong lastServerToClientPacketIndex = 0;
     BasicPlayerDataList lastPlayerDataList;
 
     ReassemblyBuffer reassemblyBuffer = new ReassemblyBuffer();
@@ -74,7 +74,7 @@ public partial class Client : NetworkManager
             // Fix base64 as url
             authSecretB64 = authSecretB64.Replace('_', '/');
             authSecret = System.Convert.FromBase64String(authSecretB64);
-            SUtil.ReleaseAssert(authSecret.Length == 32);
+            SUtil.ReleaseAssert(authSecret.Length == Constants.MULTIPLAYER_AUTH_KEY_LENGTH);
 
             Steamworks.CSteamID steamID = new Steamworks.CSteamID(ulong.Parse(parts[0]));
             Steamworks.SteamNetworkingIdentity identity = new();
@@ -111,23 +111,23 @@ public partial class Client : NetworkManager
 
     void handleReceive(World world)
     {
-        ReassemblyBuffer.ReassembledPacketData wp = null;
+        ReassemblyBuffer.ReassembledPacketData worldPacket = null;
         BasicPlayerDataList myPlayerDataList;
         int myLastActionReceivedByServerIndex, myLastActionProcessedByServerIndex;
         lock (mutex)
         {
-            wp = lastWorldPacket;
+            worldPacket = lastWorldPacket;
             lastWorldPacket = null;
             myPlayerDataList = lastPlayerDataList;
             myLastActionReceivedByServerIndex = lastActionReceivedByServerIndex;
             myLastActionProcessedByServerIndex = lastActionProcessedByServerIndex;
         }
 
-        if (wp != null && wp.packetIndex != lastWorldPacketLoaded)
+        if (worldPacket != null && worldPacket.packetIndex != lastWorldPacketLoaded)
         {
-            world.load(wp.data);
+            world.load(worldPacket.data);
             loadAllocatorStateIfNeeded(world);
-            lastWorldPacketLoaded = wp.packetIndex;
+            lastWorldPacketLoaded = worldPacket.packetIndex;
             lastLoadedServerTick = world.data.currentTick;
             this.lastActionAppliedForLagCompensationIndex = 0;
         }
@@ -160,7 +160,7 @@ public partial class Client : NetworkManager
             }
         }
 
-        for (int j = 0; j < 32; j++)
+        for (int j = 0; j < BasicPlayerDataList.COUNT; j++)
         {
             BasicPlayerData pd = myPlayerDataList.get(j);
             int playerIndex = world.data.players.indexOf(pd.id);
@@ -185,10 +185,10 @@ public partial class Client : NetworkManager
         {
             clientPacket[0] = new();
             clientPacket[0].packetType = PacketType.ClientToServer;
-            clientPacket[0].lastWorldPacketIndex = lastWorldPacketLoaded != uint.MaxValue ? (uint)lastWorldPacketLoaded : 0;
+            clientPacket[0].lastWorldPacketIndex = lastWorldPacketLoaded != uint.MaxValue ? lastWorldPacketLoaded : 0;
             clientPacket[0].clientCurrentTick = lastLoadedServerTick;
             clientPacket[0].playerData = new PlayerData(PiperMain.p.game.playerId, PiperMain.p.game.playerName, PiperMain.p.game.playerObject);
-            for (int i = 0; i < Math.Min(actionsNotYetReceivedByServer.Count, 15); i++)
+            for (int i = 0; i < Math.Min(actionsNotYetReceivedByServer.Count, ClientToServerPacket.MAX_ACTIONS); i++)
             {
                 clientPacket[0][i] = actionsNotYetReceivedByServer[i].v;
             }

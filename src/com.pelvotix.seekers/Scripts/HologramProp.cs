@@ -29,16 +29,16 @@ public class HologramProp : MonoBehaviour
 		
 		OnBeforeComponentsDestroyed(instance);
 		
-		MonoBehaviour[] componentsInChildren = instance.GetComponentsInChildren<MonoBehaviour>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		MonoBehaviour[] behaviours = instance.GetComponentsInChildren<MonoBehaviour>();
+		for (int i = 0; i < behaviours.Length; i++)
 		{
-			DestroyImmediate(componentsInChildren[i]);
+			DestroyImmediate(behaviours[i]);
 		}
 		
-		Animator component = instance.GetComponent<Animator>();
-		if (component != null)
+		Animator animator = instance.GetComponent<Animator>();
+		if (animator != null)
 		{
-			DestroyImmediate(component);
+			DestroyImmediate(animator);
 		}
 		
 		instance.transform.SetParent(transform);
@@ -48,35 +48,35 @@ public class HologramProp : MonoBehaviour
 		lastHologram = instance;
 		lastHologram.transform.localPosition = Vector3.zero;
 		lastHologram.transform.localRotation = Quaternion.identity;
-		MeshRenderer[] resrc = lastHologram.GetComponentsInChildren<MeshRenderer>();
-		List<MeshRenderer> tmp = new List<MeshRenderer>();
-		for (int j = 0; j < resrc.Length; j++)
+		MeshRenderer[] renderers = lastHologram.GetComponentsInChildren<MeshRenderer>();
+		List<MeshRenderer> hologramRenderers = new List<MeshRenderer>();
+		for (int j = 0; j < renderers.Length; j++)
 		{
-			if (resrc[j].gameObject.name == "Arrow")
+			if (renderers[j].gameObject.name == "Arrow")
 			{
-				List<Material> temparr = new List<Material>();
-				resrc[j].GetMaterials(temparr);
+				List<Material> arrowMaterials = new List<Material>();
+				renderers[j].GetMaterials(arrowMaterials);
 				
-				for (int ia = 0; ia < temparr.Count; ia++)
+				for (int materialIndex = 0; materialIndex < arrowMaterials.Count; materialIndex++)
 				{
-					temparr[ia] = arrowMaterial;
+					arrowMaterials[materialIndex] = arrowMaterial;
 				}
 				
-				resrc[j].SetMaterials(temparr);
+				renderers[j].SetMaterials(arrowMaterials);
 			}
 			else
 			{
-				tmp.Add(resrc[j]);
+				hologramRenderers.Add(renderers[j]);
 			}
 		}
-		myRenderers = tmp.ToArray();
+		myRenderers = hologramRenderers.ToArray();
 		state = true;
 		UpdateMaterials(true);
 		
-		Collider[] componentsInChildren2 = instance.GetComponentsInChildren<Collider>();
-		for (int k = 0; k < componentsInChildren2.Length; k++)
+		Collider[] colliders = instance.GetComponentsInChildren<Collider>();
+		for (int k = 0; k < colliders.Length; k++)
 		{
-			Destroy(componentsInChildren2[k]);
+			Destroy(colliders[k]);
 		}
 		
 		for (int k = 0; k < myRenderers.Length; k++)
@@ -177,15 +177,15 @@ public class HologramProp : MonoBehaviour
 	{
 		for (int index = 0; index < myRenderers.Length; index++)
 		{
-			List<Material> tempArr = new List<Material>();
-			myRenderers[index].GetMaterials(tempArr);
+			List<Material> materials = new List<Material>();
+			myRenderers[index].GetMaterials(materials);
 			
-			for (int mat = 0; mat < tempArr.Count; mat++)
+			for (int materialIndex = 0; materialIndex < materials.Count; materialIndex++)
 			{
-				tempArr[mat] = greenState ? correctMaterial : wrongMaterial;
+				materials[materialIndex] = greenState ? correctMaterial : wrongMaterial;
 			}
 			
-			myRenderers[index].SetMaterials(tempArr);
+			myRenderers[index].SetMaterials(materials);
 		}
 	}
 }

@@ -77,7 +77,7 @@ public class TooltipManagerElement : VisualElement
             ClearAll();
         previousOverrideTooltips = null;
         TooltipProvider tipProvider = getTooltipProviderUnderCrosshair();
-        TooltipRequestTags tags = currentMode == null ? TooltipRequestTags.CurrentState : (TooltipRequestTags)currentMode.RequestedTooltipTags;
+        TooltipRequestTags tags = currentMode == null ? TooltipRequestTags.CurrentState : currentMode.RequestedTooltipTags;
 
         bool targetChanged = tipProvider != previousTooltipProvider;
         bool walking = PiperMain.p.game.playerObject.IsWalking;
@@ -154,7 +154,7 @@ public class TooltipManagerElement : VisualElement
 
         RaycastHit hit = playerObject.raycastHits[0];
 
-        if ((1 << hit.collider.gameObject.layer) == 64)
+        if ((1 << hit.collider.gameObject.layer) == Constants.LAYER_TERRAIN)
             return null;
 
         return hit.collider.GetComponent<TooltipProvider>();

@@ -19,16 +19,16 @@ public class WorkshopTooltip : TooltipElement
     {
         PropPrototype propPrototype = PropPrototypes.instance[craftedId];
         
-        VisualElement visualElement = new VisualElement();
-        visualElement.AddToClassList("workshop-heading-row");
-        Label label = new Label
+        VisualElement headingRow = new VisualElement();
+        headingRow.AddToClassList("workshop-heading-row");
+        Label heading = new Label
         {
             name = "heading",
             text = propPrototype.name
         };
-        label.AddToClassList("hudtext-large");
-        visualElement.Add(label);
-        Add(visualElement);
+        heading.AddToClassList("hudtext-large");
+        headingRow.Add(heading);
+        Add(headingRow);
         
         _errorLabel = new Label
         {
@@ -40,12 +40,12 @@ public class WorkshopTooltip : TooltipElement
         
         if (null != propPrototype.description)
         {
-            Label label3 = new Label
+            Label description = new Label
             {
                 name = "description",
                 text = propPrototype.description
             };
-            Add(label3);
+            Add(description);
         }
 
         if (0 < propPrototype.craftCost)
@@ -73,8 +73,7 @@ public class WorkshopTooltip : TooltipElement
         bool canAfford = heldOfCostItem >= proto.craftCost;
         _costNeed?.SetStatus(canAfford ? $"Have {heldOfCostItem}" : $"{heldOfCostItem}/{proto.craftCost}", canAfford);
 
-        string[] stateClasses = StateClasses;
-        foreach (string className in stateClasses)
+        foreach (string className in StateClasses)
         {
             RemoveFromClassList(className);
         }
