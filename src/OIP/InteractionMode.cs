@@ -113,8 +113,8 @@ public abstract class InteractionMode : MonoBehaviour
 
         if (_highlighted != null)
         {
-            IGetHighlighted newHighlight2 = _highlighted.GetComponent<IGetHighlighted>();
-            newHighlight2?.HighlightOn();
+            IGetHighlighted newHighlightable = _highlighted.GetComponent<IGetHighlighted>();
+            newHighlightable?.HighlightOn();
         }
     }
 }

@@ -33,13 +33,13 @@ public class SoundEffectManager
     /// </summary>
     public SoundEffectManager()
     {
-        hm("Back", -20f);
-        hm("Delete", -15f);
-        hm("Ping", -18f);
-        hm("PlacePipe", 0f);
+        preload("Back", -20f);
+        preload("Delete", -15f);
+        preload("Ping", -18f);
+        preload("PlacePipe", 0f);
         for(int i = 0; i < 10; i++)
         {
-            hm("footstep0" + i, -25f);
+            preload("footstep0" + i, -25f);
         }
     }
     /// <summary>
@@ -101,7 +101,7 @@ public class SoundEffectManager
     /// <summary>
     /// Shortcut function to wrap loading a SoundEffect into the Dictionary.
     /// </summary>
-    private void hm(string name, float volumeAdjustDb)
+    private void preload(string name, float volumeAdjustDb)
     {
         soundEffects[name] = SoundEffect.load(name, volumeAdjustDb);
     }

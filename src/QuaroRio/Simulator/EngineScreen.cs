@@ -30,19 +30,19 @@ public class EngineScreen : ScreenController
 	protected override void BuildScreen(string screenName = "")
 	{
 		base.BuildScreen("engine.status");
-		VisualElement visualElement = doc.rootVisualElement.Q<VisualElement>("content");
-		visualElement.Add(new Label
+		VisualElement content = doc.rootVisualElement.Q<VisualElement>("content");
+		content.Add(new Label
 		{
 			name = "accelWarning",
 			text = "* UNDER ACCELERATION *"
 		}.AddClass("blink"));
 		accelRateReadout = new StatReadoutElement("Acceleration", "4,999,999,999");
-		visualElement.Add(accelRateReadout);
-		startDistance = RelativisticVoyage.MetresToLightYears(RelativisticVoyage.GetDistanceAtTime(RelativisticVoyage.LightYearsToMetres(163.0), 0.0, RelativisticVoyage.GravityToMs2(0.005), 149896229.0, 3405997728.0));
-		startSpeed = RelativisticVoyage.GetSpeedAtTime(RelativisticVoyage.LightYearsToMetres(163.0), 0.0, RelativisticVoyage.GravityToMs2(0.005), 149896229.0, 3405997728.0).SpeedFraction;
-		RelativisticVoyage.Calculate(RelativisticVoyage.LightYearsToMetres(163.0 - startDistance), 299792458.0 * startSpeed, RelativisticVoyage.GravityToMs2(0.005), 149896229.0);
+		content.Add(accelRateReadout);
+		startDistance = RelativisticVoyage.MetresToLightYears(RelativisticVoyage.GetDistanceAtTime(RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance), 0.0, RelativisticVoyage.GravityToMs2(Constants.minAcceleration), 149896229.0, Constants.timeAlreadyUnderway));
+		startSpeed = RelativisticVoyage.GetSpeedAtTime(RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance), 0.0, RelativisticVoyage.GravityToMs2(Constants.minAcceleration), 149896229.0, Constants.timeAlreadyUnderway).SpeedFraction;
+		RelativisticVoyage.Calculate(RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance), 299792458.0 * startSpeed, RelativisticVoyage.GravityToMs2(Constants.minAcceleration), 149896229.0);
 		cruiseETAReadout = new StatReadoutElement("Time until cruise", "4,999,999,999");
-		visualElement.Add(cruiseETAReadout);
+		content.Add(cruiseETAReadout);
 		blinkTween = DOTween.To((float x) =>
 		{
 			alpha = x;
@@ -53,14 +53,14 @@ public class EngineScreen : ScreenController
 	protected override void UpdateScreen()
 	{
 		base.UpdateScreen();
-		double num = 0.04 * (double)accelBonus + 0.005;
-		double num2 = 0.30000001192092896 * (double)maxSpeedBonus + 0.5;
-		RelativisticVoyage.VoyageResult voyageResult = RelativisticVoyage.Calculate(RelativisticVoyage.LightYearsToMetres(163.0 - startDistance), 299792458.0 * startSpeed, RelativisticVoyage.GravityToMs2(num), 299792458.0 * num2);
-		cruiseETAReadout.Value = Utils.formatSecondsAsTime(voyageResult.AccelDuration - PiperMain.p.game.world.data.currentTick / 60UL);
-		accelRateReadout.Value = RelativisticVoyage.GravityToMs2(num).ToString("F4") + " m/s/s";
+		double gravity = 0.04 * accelBonus + Constants.minAcceleration;
+		double maxSpeedFraction = 0.30000001192092896 * maxSpeedBonus + Constants.minSpeed;
+		RelativisticVoyage.VoyageResult voyageResult = RelativisticVoyage.Calculate(RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance), 299792458.0 * startSpeed, RelativisticVoyage.GravityToMs2(gravity), 299792458.0 * maxSpeedFraction);
+		cruiseETAReadout.Value = Utils.formatSecondsAsTime(voyageResult.AccelDuration - PiperMain.p.game.world.data.currentTick / Constants.TICKS_PER_SECOND);
+		accelRateReadout.Value = RelativisticVoyage.GravityToMs2(gravity).ToString("F4") + " m/s/s";
 		Color lawnGreen = Color.lawnGreen;
 		Color darkGreen = Color.darkGreen;
-		Label label = doc.rootVisualElement.Q<Label>("accelWarning");
-		label.style.color = new StyleColor((alpha < 125f) ? lawnGreen : darkGreen);
+		Label accelWarning = doc.rootVisualElement.Q<Label>("accelWarning");
+		accelWarning.style.color = new StyleColor((alpha < 125f) ? lawnGreen : darkGreen);
 	}
 }

@@ -41,7 +41,7 @@ public class ReplayPlayer : IDisposable
                 NativeFuncs.memcpy((IntPtr)pointer, (IntPtr)pointerB, sizeof(PlayerDataList));
             }
         }
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < PlayerDataList.COUNT; i++)
         {
             PlayerData pd = playerDataList[0].get(i);
             if (pd.id != Constants.spectatorGuid)

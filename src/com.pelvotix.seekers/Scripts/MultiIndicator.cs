@@ -6,8 +6,8 @@ public class MultiIndicator : BaseIndicator
     protected override void SetStateOn(bool skip = false)
     {
         base.SetStateOn(skip);
-        BaseIndicator[] indicatrs = GetComponentsInChildren<BaseIndicator>();
-        foreach (BaseIndicator indicator in indicatrs)
+        BaseIndicator[] indicators = GetComponentsInChildren<BaseIndicator>();
+        foreach (BaseIndicator indicator in indicators)
         {
             if ( indicator != this)
                 indicator.SetState(true, skip);
@@ -17,8 +17,8 @@ public class MultiIndicator : BaseIndicator
     protected override void SetStateOff(bool skip = false)
     {
         base.SetStateOff(skip);
-        BaseIndicator[] indicatrs = GetComponentsInChildren<BaseIndicator>();
-        foreach (BaseIndicator indicator in indicatrs)
+        BaseIndicator[] indicators = GetComponentsInChildren<BaseIndicator>();
+        foreach (BaseIndicator indicator in indicators)
         {
             if ( indicator != this)
                 indicator.SetState(false, skip);

@@ -15,14 +15,14 @@ public class MultiMeshAndColliderEnableIndicator : BaseIndicator
 		foreach (GameObject target in targets)
 		{
 			Collider col = target.GetComponent<Collider>();
-			MeshRenderer mesh = target.GetComponent<MeshRenderer>();
+			MeshRenderer meshRenderer = target.GetComponent<MeshRenderer>();
 			if (col != null)
 			{
 				col.enabled = true;
 			}
-			if (mesh != null)
+			if (meshRenderer != null)
 			{
-				mesh.enabled = true;
+				meshRenderer.enabled = true;
 			}
 		}
 	}
@@ -33,14 +33,14 @@ public class MultiMeshAndColliderEnableIndicator : BaseIndicator
 		foreach (GameObject target in targets)
 		{
 			Collider col = target.GetComponent<Collider>();
-			MeshRenderer mesh = target.GetComponent<MeshRenderer>();
+			MeshRenderer meshRenderer = target.GetComponent<MeshRenderer>();
 			if (col != null)
 			{
 				col.enabled = false;
 			}
-			if (mesh != null)
+			if (meshRenderer != null)
 			{
-				mesh.enabled = false;
+				meshRenderer.enabled = false;
 			}
 		}
 	}

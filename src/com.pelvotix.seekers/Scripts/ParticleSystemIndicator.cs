@@ -32,14 +32,14 @@ public class ParticleSystemIndicator : BaseIndicator
 
 	public void SetBurstAmount(int amount)
 	{
-		var main = _particleSystem.emission;
-		main.SetBurst(0, new ParticleSystem.Burst(0, amount));
+		var emission = _particleSystem.emission;
+		emission.SetBurst(0, new ParticleSystem.Burst(0, amount));
 	}
 
 	public void SetEmissionRate(float amount)
 	{
-		var main = _particleSystem.emission;
-		main.rateOverTime = amount;
+		var emission = _particleSystem.emission;
+		emission.rateOverTime = amount;
 	}
 	
 	public void SetColor(Color color)

@@ -21,7 +21,7 @@ public class FridgeZoneColdEffectDriver : MonoBehaviour
         bool inZone = PropLogic.TryGetFridgeZoneAt(PiperMain.p.game.world, playerPos, out _);
 
         float rate = 0.008333334f;
-        _intensity += Time.deltaTime * (inZone ? rate : -rate * 5f);
+        _intensity += Time.deltaTime * (inZone ? rate : -rate * Constants.coldVignetteRampDownMultiplier);
         _intensity = Mathf.Clamp01(_intensity);
 
         screenEffectsController.SetColdIntensity(_intensity);

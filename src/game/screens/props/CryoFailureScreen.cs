@@ -23,18 +23,18 @@ public class CryoFailureScreen : ScreenController
         var root = doc.rootVisualElement.Q<VisualElement>("content");
 
         startDistance = RelativisticVoyage.MetresToLightYears(RelativisticVoyage.GetDistanceAtTime(
-            RelativisticVoyage.LightYearsToMetres(163.0),
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
             0.0,
-            RelativisticVoyage.GravityToMs2(0.005),
+            RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
             1.49896229e+08,
-            3.405997728e+09
+            Constants.timeAlreadyUnderway
         ));
         startSpeed = RelativisticVoyage.GetSpeedAtTime(
-            RelativisticVoyage.LightYearsToMetres(163.0),
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
             0.0,
-            RelativisticVoyage.GravityToMs2(0.005),
+            RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
             1.49896229e+08,
-            3.405997728e+09
+            Constants.timeAlreadyUnderway
         ).SpeedFraction;
 
         shipTimeReadout = new StatReadoutElement("Remaining ship time", "4,999,999,999");
@@ -49,17 +49,17 @@ public class CryoFailureScreen : ScreenController
     {
         base.UpdateScreen();
 
-        double gravity = 0.04 * accelBonus + 0.005;
-        double maxSpeedFraction = 0.3f * (double)maxSpeedBonus + 0.5;
+        double gravity = 0.04 * accelBonus + Constants.minAcceleration;
+        double maxSpeedFraction = 0.3f * (double)maxSpeedBonus + Constants.minSpeed;
         var voyage = RelativisticVoyage.Calculate(
-            RelativisticVoyage.LightYearsToMetres(163.0 - startDistance),
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
             299792458.0 * startSpeed,
             RelativisticVoyage.GravityToMs2(gravity),
             299792458.0 * maxSpeedFraction
         );
-        var elapsedSeconds = PiperMain.p.game.world.data.currentTick / 60;
-        shipTimeReadout.Value = Utils.formatSecondsAsTime(voyage.ShipElapsedTime - 3.405997728e+09 - elapsedSeconds);
-        double cryoFailureSeconds = 1.4096592000000002e+09 - elapsedSeconds;
+        var elapsedSeconds = PiperMain.p.game.world.data.currentTick / Constants.TICKS_PER_SECOND;
+        shipTimeReadout.Value = Utils.formatSecondsAsTime(voyage.ShipElapsedTime - Constants.timeAlreadyUnderway - elapsedSeconds);
+        double cryoFailureSeconds = Constants.cryoFailureDuration - elapsedSeconds;
         cryoFailureReadout.Value = Utils.formatSecondsAsTime(cryoFailureSeconds);
     }
 }

@@ -30,7 +30,7 @@ public class CryoTimeDisplay : ScreenController
     protected override void UpdateScreen()
     {
         base.UpdateScreen();
-        double cryoLifecycleSeconds = 1.4096592000000002e+09 - PiperMain.p.game.world.data.currentTick / 60;
+        double cryoLifecycleSeconds = Constants.cryoFailureDuration - PiperMain.p.game.world.data.currentTick / Constants.TICKS_PER_SECOND;
         cryoLifeCycleReadout.Value = Utils.formatSecondsAsTime(cryoLifecycleSeconds);
         var color = Color.lawnGreen;
         var darkColor = Color.darkGreen;

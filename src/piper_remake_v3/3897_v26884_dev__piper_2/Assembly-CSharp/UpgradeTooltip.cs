@@ -16,59 +16,58 @@ public class UpgradeTooltip : TooltipElement
 
     public static unsafe UpgradeTooltip Create(PropHandle propHandle, int upgradeIndex)
     {
-        UpgradeTooltip result = default(UpgradeTooltip);
-        result = new UpgradeTooltip();
+        UpgradeTooltip result = new UpgradeTooltip();
         result.AddToClassList("upgrade-info");
         PropPrototype proto = PropPrototypes.instance[propHandle.p->prototypeId];
         UpgradeSlotPrototype slot = proto.upgradeSlots[upgradeIndex];
 
-        VisualElement visualElement = new VisualElement();
-        visualElement.AddToClassList("upgrade-heading-row");
+        VisualElement headingRow = new VisualElement();
+        headingRow.AddToClassList("upgrade-heading-row");
 
-        Label label = new Label { name = "heading", text = (string.IsNullOrEmpty(slot.upgradeName) ? "Upgrade" : slot.upgradeName) };
-        label.AddToClassList("hudtext-large");
-        label.AddToClassList("upgrade-main-name");
-        visualElement.Add(label);
+        Label heading = new Label { name = "heading", text = (string.IsNullOrEmpty(slot.upgradeName) ? "Upgrade" : slot.upgradeName) };
+        heading.AddToClassList("hudtext-large");
+        heading.AddToClassList("upgrade-main-name");
+        headingRow.Add(heading);
 
-        Label label2 = new Label();
-        label2.text = $"UPGRADE FOR {proto.name.ToUpper()}";
-        label2.AddToClassList("tooltip-subtitle");
-        visualElement.Add(label2);
+        Label subtitle = new Label();
+        subtitle.text = $"UPGRADE FOR {proto.name.ToUpper()}";
+        subtitle.AddToClassList("tooltip-subtitle");
+        headingRow.Add(subtitle);
 
-        result.Add(visualElement);
+        result.Add(headingRow);
 
         if (!string.IsNullOrEmpty(slot.desc))
         {
-            Label label3 = new Label { name = "description", text = slot.desc };
-            result.Add(label3);
+            Label description = new Label { name = "description", text = slot.desc };
+            result.Add(description);
         }
 
-        VisualElement visualElement2 = new VisualElement();
-        visualElement2.AddToClassList("tooltip-rule");
-        result.Add(visualElement2);
+        VisualElement rule = new VisualElement();
+        rule.AddToClassList("tooltip-rule");
+        result.Add(rule);
 
-        VisualElement visualElement3 = new VisualElement();
-        visualElement3.AddToClassList("upgrade-needs-section");
+        VisualElement needsSection = new VisualElement();
+        needsSection.AddToClassList("upgrade-needs-section");
 
         if (slot.itemType != InventoryItemPrototypeId.None)
         {
-            Label label4 = new Label();
-            label4.text = "Required";
-            label4.AddToClassList("hudtext");
-            label4.AddToClassList("tooltip-section-header");
-            visualElement3.Add(label4);
+            Label requiredHeader = new Label();
+            requiredHeader.text = "Required";
+            requiredHeader.AddToClassList("hudtext");
+            requiredHeader.AddToClassList("tooltip-section-header");
+            needsSection.Add(requiredHeader);
             result._itemNeedStatus = new ItemNeedElement { name = "upgradeNeed" };
             result._itemNeedStatus.SetItem(slot.itemType, slot.itemQuantity);
             result._itemNeedStatus.SetStatus("Missing", false);
-            visualElement3.Add(result._itemNeedStatus);
+            needsSection.Add(result._itemNeedStatus);
         }
 
-        result.Add(visualElement3);
+        result.Add(needsSection);
 
-        Label label5 = new Label();
-        label5.text = "UPGRADED";
-        label5.AddToClassList("upgrade-unlocked-display");
-        result.Add(label5);
+        Label upgradedLabel = new Label();
+        upgradedLabel.text = "UPGRADED";
+        upgradedLabel.AddToClassList("upgrade-unlocked-display");
+        result.Add(upgradedLabel);
 
         if (slot.researchId != ResearchId.None)
         {
@@ -89,30 +88,29 @@ public class UpgradeTooltip : TooltipElement
 
     private unsafe void UpdateState(PropHandle propHandle, int upgradeIndex)
     {
-        bool num = propHandle.p->getUpgraded(upgradeIndex);
+        bool upgraded = propHandle.p->getUpgraded(upgradeIndex);
         UpgradeSlotPrototype upgradeSlotPrototype = PropPrototypes.instance[propHandle.p->prototypeId].upgradeSlots[upgradeIndex];
 
-        string[] stateClasses = StateClasses;
-        foreach (string className in stateClasses)
+        foreach (string className in StateClasses)
         {
             RemoveFromClassList(className);
         }
 
-        AddToClassList(num ? "upgrade-unlocked" : "upgrade-locked");
+        AddToClassList(upgraded ? "upgrade-unlocked" : "upgrade-locked");
 
-        if (_researchPill != null && upgradeSlotPrototype.researchId != 0)
+        if (_researchPill != null && upgradeSlotPrototype.researchId != ResearchId.None)
         {
             bool unlocked = PiperMain.p.game.world.data.researchData.getUnlocked(upgradeSlotPrototype.researchId);
-            _researchPill.style.display = ((!num && !unlocked) ? DisplayStyle.Flex : DisplayStyle.None);
+            _researchPill.style.display = ((!upgraded && !unlocked) ? DisplayStyle.Flex : DisplayStyle.None);
         }
 
         if (_itemNeedStatus != null && upgradeSlotPrototype.itemType != InventoryItemPrototypeId.None)
         {
             int count = PiperMain.p.game.world.data.inventory.getCount(upgradeSlotPrototype.itemType);
             bool hasEnough = count >= upgradeSlotPrototype.itemQuantity;
-            bool isOk = num || hasEnough;
-            string text = (num ? "Present" : (hasEnough ? $"Have {count}" : $"{count}/{upgradeSlotPrototype.itemQuantity}"));
-            _itemNeedStatus.SetStatus(text, isOk);
+            bool isOk = upgraded || hasEnough;
+            string status = (upgraded ? "Present" : (hasEnough ? $"Have {count}" : $"{count}/{upgradeSlotPrototype.itemQuantity}"));
+            _itemNeedStatus.SetStatus(status, isOk);
         }
     }
 }

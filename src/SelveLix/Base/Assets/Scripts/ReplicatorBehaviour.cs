@@ -54,12 +54,12 @@ public class ReplicatorBehavior : AnimatedMachineBehaviour
         base.Update();
         
         var node = propHandle.p->getNode(0).p;
-        int inCount = 0;
+        int consumingOutputCount = 0;
         for (var i = 0; i < node->connectionPointCount; i++) {
             var point = PiperMain.p.game.world.get(node->getConnectionPoint(i));
-            if (point->connectionType == ConnectionPointType.Output && point->consuming) inCount++;
+            if (point->connectionType == ConnectionPointType.Output && point->consuming) consumingOutputCount++;
         }
 
-        GetComponent<Animator>().SetFloat("workspeed", 0.9f + inCount * 0.25f);
+        GetComponent<Animator>().SetFloat("workspeed", 0.9f + consumingOutputCount * 0.25f);
     }
 }
