@@ -5,7 +5,7 @@ public readonly struct ConnectionPair : IEquatable<ConnectionPair>
     public readonly ConnectionPointHandle a;
     public readonly ConnectionPointHandle b;
 
-    public ConnectionPair(World c, ConnectionPointHandle aHandle, ConnectionPointHandle bHandle)
+    public ConnectionPair(World world, ConnectionPointHandle aHandle, ConnectionPointHandle bHandle)
     {
         if (aHandle.real.v < bHandle.real.v)
         {
