@@ -210,11 +210,9 @@ public partial class PipeInteraction : InteractionMode
                 gameHud.ChangeLeftClickPrompt("Start new pipe", true, "");
                 gameHud.SetCrosshairStyle(CrosshairStyle.PipeStart);
 
-                var conn2 = endBody.getConnectionPoint();
-
                 if (InputFixed.GetMouseButtonDown(0) && !endBody.IsAlreadyConnected())
                 {
-                    buildingFromHandle = new ConnectionPointNetworkIdentifier(world, conn2);
+                    buildingFromHandle = new ConnectionPointNetworkIdentifier(world, conn);
                     PiperMain.p.game.soundEffectManager.playOnce("Ping");
                     return true;
                 }
@@ -580,8 +578,8 @@ public partial class PipeInteraction : InteractionMode
                 || Vector3.Distance(ap.waypoints[ap.waypoints.Count - 1], corner.Value) < minSegLength)
                 continue;
 
-            var beforeCorner2 = GetPrevBefore(ref ap);
-            if (beforeCorner2.HasValue && !IsAngleAcceptable(beforeCorner2.Value, ap.waypoints[ap.waypoints.Count - 1], corner.Value, 110f))
+            var beforeCorner = GetPrevBefore(ref ap);
+            if (beforeCorner.HasValue && !IsAngleAcceptable(beforeCorner.Value, ap.waypoints[ap.waypoints.Count - 1], corner.Value, 110f))
                 continue;
 
             ap.waypoints.Add(corner.Value);
@@ -674,8 +672,8 @@ public partial class PipeInteraction : InteractionMode
         {
             var sCP = (s == 0) ? startCP : null;
             var eCP = (s == lastSeg) ? endCP : null;
-            var prevCP2 = (s == 0) ? prevCP : null;
-            if (!IsSegmentClear(waypoints[s], waypoints[s + 1], pipeRadius, sCP, eCP, prevCP2))
+            var segmentPrevCP = (s == 0) ? prevCP : null;
+            if (!IsSegmentClear(waypoints[s], waypoints[s + 1], pipeRadius, sCP, eCP, segmentPrevCP))
                 return false;
         }
         return true;

@@ -167,14 +167,14 @@ public class RefreshableLootBehavior : PropBehaviour
             return;
         
         var missingCount = prop->data.refreshable.maxAmount - collectedCount;
-        var tickToGrowFully = 1800 * prop->data.refreshable.amountPerPull;
+        var ticksPerItem = 1800 * prop->data.refreshable.amountPerPull;
             
-        var remainingTicksForNext = tickToGrowFully;
-        var remainingTicks = tickToGrowFully * (missingCount);
+        var remainingTicksForNext = ticksPerItem;
+        var remainingTicks = ticksPerItem * (missingCount);
             
         if (prop->data.refreshable.nextRefreshTick < ulong.MaxValue) {
             remainingTicksForNext = (int)(prop->data.refreshable.nextRefreshTick - PiperMain.p.game.world.data.currentTick);
-            remainingTicks = remainingTicksForNext + tickToGrowFully * (missingCount - 1);
+            remainingTicks = remainingTicksForNext + ticksPerItem * (missingCount - 1);
         }
             
         remainingTimeElement.text = $"Full in {Utils.formatSecondsAsTime(remainingTicks / 60)}";
