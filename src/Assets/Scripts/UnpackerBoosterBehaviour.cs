@@ -81,9 +81,9 @@ public class UnpackerBoosterBehaviour : PropBehaviour, IAmMovable
 		connectionPointStatusElement.SetCorrectness(state: false);
 		_propTooltip.Add(connectionPointStatusElement);
 
-		Label label2 = new Label { name = "effort" };
-		label2.AddToClassList("hudtext");
-		_propTooltip.extraContent.Add(label2);
+		Label effortLabel = new Label { name = "effort" };
+		effortLabel.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(effortLabel);
 
 		_fluidListTooltip = BuildFluidListTooltip();
 		list.Add(_fluidListTooltip);
@@ -100,51 +100,51 @@ public class UnpackerBoosterBehaviour : PropBehaviour, IAmMovable
 			return;
 		}
 
-		Prop* ptr = propHandle.p;
-		Node* node = ptr->getNode(0).p;
+		Prop* prop = propHandle.p;
+		Node* node = prop->getNode(0).p;
 		bool satisfied = node->satisfied;
 		_propTooltip.Q<StatusElement>("satisfied")!.status = (satisfied ? "Active" : "Inactive");
 		_propTooltip.Q<StatusElement>("satisfied")!.SetCorrectness(satisfied);
 
-		ConnectionPoint* ptr2 = null;
+		ConnectionPoint* inputPoint = null;
 		for (int i = 0; i < node->connectionPointCount; i++)
 		{
-			ConnectionPoint* ptr3 = PiperMain.p.game.world.get(node->getConnectionPoint(i));
-			if (ptr3->connectionType == ConnectionPointType.Input)
+			ConnectionPoint* connectionPoint = PiperMain.p.game.world.get(node->getConnectionPoint(i));
+			if (connectionPoint->connectionType == ConnectionPointType.Input)
 			{
-				ptr2 = ptr3;
+				inputPoint = connectionPoint;
 				break;
 			}
 		}
 
-		int num = 0;
+		int effort = 0;
 		ConnectionPointStatusElement connectionPointStatusElement = _propTooltip.Q<ConnectionPointStatusElement>(null, "tooltip-omni-input-item");
 		World world = PiperMain.p.game.world;
-		if (ptr2 != null)
+		if (inputPoint != null)
 		{
-			bool flag = ptr2->connectedTo != null;
-			FluidPrototypeId fluidPrototypeId = (flag ? world.get(ptr2->connectedTo)->currentItemType : FluidPrototypeId.None);
-			FluidPrototypeId fluidPrototypeId2 = ((ptr2->staticItemType != FluidPrototypeId.None) ? ptr2->staticItemType : fluidPrototypeId);
-			if (fluidPrototypeId2 != FluidPrototypeId.None)
+			bool connected = inputPoint->connectedTo != null;
+			FluidPrototypeId pipeFluid = (connected ? world.get(inputPoint->connectedTo)->currentItemType : FluidPrototypeId.None);
+			FluidPrototypeId shownFluid = ((inputPoint->staticItemType != FluidPrototypeId.None) ? inputPoint->staticItemType : pipeFluid);
+			if (shownFluid != FluidPrototypeId.None)
 			{
-				connectionPointStatusElement.SetFluid(fluidPrototypeId2);
+				connectionPointStatusElement.SetFluid(shownFluid);
 			}
 			else
 			{
 				connectionPointStatusElement.fluid = "Boost Fluid";
 			}
 
-			if (!flag)
+			if (!connected)
 			{
 				connectionPointStatusElement.msg = "Not Connected";
 				connectionPointStatusElement.SetCorrectness(state: false);
 			}
-			else if (fluidPrototypeId == FluidPrototypeId.None)
+			else if (pipeFluid == FluidPrototypeId.None)
 			{
 				connectionPointStatusElement.msg = "Empty Pipe";
 				connectionPointStatusElement.SetCorrectness(state: false);
 			}
-			else if (!Constants.unpackerBoosterNodeValues.ContainsKey(fluidPrototypeId))
+			else if (!Constants.unpackerBoosterNodeValues.ContainsKey(pipeFluid))
 			{
 				connectionPointStatusElement.msg = "Wrong Fluid";
 				connectionPointStatusElement.SetCorrectness(state: false);
@@ -155,27 +155,27 @@ public class UnpackerBoosterBehaviour : PropBehaviour, IAmMovable
 				connectionPointStatusElement.SetCorrectness(state: true);
 			}
 
-			Constants.unpackerBoosterNodeValues.TryGetValue(fluidPrototypeId2, out var value);
-			num = value.value;
-			if (ptr->getUpgraded(0))
+			Constants.unpackerBoosterNodeValues.TryGetValue(shownFluid, out var value);
+			effort = value.value;
+			if (prop->getUpgraded(0))
 			{
-				num *= 2;
+				effort *= 2;
 			}
 
-			if (ptr->nodeCount > 1 && world.get(ptr->getNode(1))->satisfied)
+			if (prop->nodeCount > 1 && world.get(prop->getNode(1))->satisfied)
 			{
-				num *= 2;
+				effort *= 2;
 			}
 
-			if (ptr->nodeCount > 2 && world.get(ptr->getNode(2))->satisfied)
+			if (prop->nodeCount > 2 && world.get(prop->getNode(2))->satisfied)
 			{
-				num *= 2;
+				effort *= 2;
 			}
 
-			UpdateFluidListTooltip(_fluidListTooltip, ptr2);
+			UpdateFluidListTooltip(_fluidListTooltip, inputPoint);
 		}
 
-		_propTooltip.Q<Label>("effort")!.text = (satisfied ? $"Contributing {num} effort" : $"Would contribute {num} effort");
+		_propTooltip.Q<Label>("effort")!.text = (satisfied ? $"Contributing {effort} effort" : $"Would contribute {effort} effort");
 	}
 
 	public static TooltipElement BuildFluidListTooltip()
@@ -187,22 +187,22 @@ public class UnpackerBoosterBehaviour : PropBehaviour, IAmMovable
 		tooltipElement.Add(label);
 		VisualElement visualElement = new VisualElement();
 		visualElement.AddToClassList("fluid-list-header");
-		Label label2 = new Label { text = "Fluid" };
-		label2.AddToClassList("header-fluid");
-		Label label3 = new Label { text = "Effort" };
-		label3.AddToClassList("header-effort");
-		visualElement.Add(label2);
-		visualElement.Add(label3);
+		Label fluidHeader = new Label { text = "Fluid" };
+		fluidHeader.AddToClassList("header-fluid");
+		Label effortHeader = new Label { text = "Effort" };
+		effortHeader.AddToClassList("header-effort");
+		visualElement.Add(fluidHeader);
+		visualElement.Add(effortHeader);
 		tooltipElement.Add(visualElement);
 		FluidPrototypeId[] unpackerBoosterNodeFluidTypes = Constants.unpackerBoosterNodeFluidTypes;
 		foreach (FluidPrototypeId fluidPrototypeId in unpackerBoosterNodeFluidTypes)
 		{
-			int num = Constants.unpackerBoosterNodeValues[fluidPrototypeId].value;
+			int effort = Constants.unpackerBoosterNodeValues[fluidPrototypeId].value;
 			ConnectionPointStatusElement connectionPointStatusElement = new ConnectionPointStatusElement();
 			connectionPointStatusElement.AddToClassList("tooltip-fluid-item");
 			connectionPointStatusElement.direction = "";
 			connectionPointStatusElement.SetFluid(fluidPrototypeId);
-			connectionPointStatusElement.msg = $"{num}";
+			connectionPointStatusElement.msg = $"{effort}";
 			connectionPointStatusElement.SetNeutral();
 			tooltipElement.Add(connectionPointStatusElement);
 		}
@@ -211,14 +211,14 @@ public class UnpackerBoosterBehaviour : PropBehaviour, IAmMovable
 
 	public unsafe static void UpdateFluidListTooltip(TooltipElement tooltip, ConnectionPoint* inputPoint)
 	{
-		FluidPrototypeId fluidPrototypeId = ((inputPoint->connectedTo != null) ? PiperMain.p.game.world.get(inputPoint->connectedTo)->currentItemType : FluidPrototypeId.None);
-		List<ConnectionPointStatusElement> list = tooltip.Query<ConnectionPointStatusElement>(null, "tooltip-fluid-item").ToList();
-		for (int num = 0; num < Constants.unpackerBoosterNodeFluidTypes.Length; num++)
+		FluidPrototypeId pipeFluid = ((inputPoint->connectedTo != null) ? PiperMain.p.game.world.get(inputPoint->connectedTo)->currentItemType : FluidPrototypeId.None);
+		List<ConnectionPointStatusElement> fluidItems = tooltip.Query<ConnectionPointStatusElement>(null, "tooltip-fluid-item").ToList();
+		for (int i = 0; i < Constants.unpackerBoosterNodeFluidTypes.Length; i++)
 		{
-			FluidPrototypeId fluidPrototypeId2 = Constants.unpackerBoosterNodeFluidTypes[num];
-			bool highlighted = fluidPrototypeId2 == fluidPrototypeId;
-			list[num].SetNeutral();
-			list[num].SetHighlighted(highlighted);
+			FluidPrototypeId listedFluid = Constants.unpackerBoosterNodeFluidTypes[i];
+			bool highlighted = listedFluid == pipeFluid;
+			fluidItems[i].SetNeutral();
+			fluidItems[i].SetHighlighted(highlighted);
 		}
 	}
 }

@@ -34,21 +34,21 @@ public class UnpackerOutletBehaviour : PropBehaviour, IInteractable, IAmMovable
 		content.style.display = DisplayStyle.None;
 		_propTooltip.Add(content);
 
-		Label label = new Label
+		Label storedLabel = new Label
 		{
 			name = "stored"
 		};
-		label.AddToClassList("hudtext");
-		_propTooltip.extraContent.Add(label);
+		storedLabel.AddToClassList("hudtext");
+		_propTooltip.extraContent.Add(storedLabel);
 
 		VisualElement visualElement = new VisualElement();
 		visualElement.AddToClassList("tooltip-rule");
 		_propTooltip.extraContent.Add(visualElement);
 
-		Label label2 = new Label { text = "Upgrades:" };
-		label2.AddToClassList("hudtext");
-		label2.AddToClassList("tooltip-section-header");
-		_propTooltip.extraContent.Add(label2);
+		Label upgradesHeader = new Label { text = "Upgrades:" };
+		upgradesHeader.AddToClassList("hudtext");
+		upgradesHeader.AddToClassList("tooltip-section-header");
+		_propTooltip.extraContent.Add(upgradesHeader);
 
 		_upgradeElements.Clear();
 		List<UpgradeSlotPrototype> upgradeSlots = PropPrototypes.instance[PropPrototypeId.UnpackerOutlet].upgradeSlots;
@@ -76,20 +76,20 @@ public class UnpackerOutletBehaviour : PropBehaviour, IInteractable, IAmMovable
 
 		updateFluidOnlyNeedTooltip(propHandle, _propTooltip);
 
-		Prop* ptr = propHandle.p;
+		Prop* prop = propHandle.p;
 
-		bool correct = ptr->nodeCount == 0 || ptr->getNode(0).p->satisfied;
+		bool correct = prop->nodeCount == 0 || prop->getNode(0).p->satisfied;
 		_propTooltip.Q<Label>("node-disconnected")!.style.display = (correct ? DisplayStyle.None : DisplayStyle.Flex);
 
-		UnpackerOutletExtraData unpackerOutlet = ptr->data.unpackerOutlet;
+		UnpackerOutletExtraData unpackerOutlet = prop->data.unpackerOutlet;
 		_propTooltip.Q<Label>("stored")!.text = $"Stored: {unpackerOutlet.currentStored} / {unpackerOutlet.maxStored}";
 
 		List<UpgradeSlotPrototype> upgradeSlots = PropPrototypes.instance[PropPrototypeId.UnpackerOutlet].upgradeSlots;
-		int num = 0;
+		int upgradeIndex = 0;
 		foreach (UpgradeSlotPrototype upgradeSlotPrototype in upgradeSlots)
 		{
-			_upgradeElements[num].SetActive(ptr->getUpgraded(upgradeSlotPrototype.group));
-			num++;
+			_upgradeElements[upgradeIndex].SetActive(prop->getUpgraded(upgradeSlotPrototype.group));
+			upgradeIndex++;
 		}
 	}
 

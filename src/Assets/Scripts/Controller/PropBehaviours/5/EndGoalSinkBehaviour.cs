@@ -178,13 +178,13 @@ public class EndGoalSinkBehaviour : AnimatedMachineBehaviour, IAmMovable
         else
         {
             var pipe = PiperMain.p.game.world.get(connectionPoint->connectedTo);
-            FluidPrototypeId connected2 = pipe->currentItemType;
-            if (connected2 == FluidPrototypeId.None)
+            FluidPrototypeId pipeFluid = pipe->currentItemType;
+            if (pipeFluid == FluidPrototypeId.None)
             {
                 inputElement.msg = "Empty Pipe";
                 inputElement.SetCorrectness(false);
             }
-            else if (!Constants.goalSinkNodeValues.ContainsKey(connected2))
+            else if (!Constants.goalSinkNodeValues.ContainsKey(pipeFluid))
             {
                 inputElement.msg = "Wrong Fluid";
                 inputElement.SetCorrectness(false);
