@@ -66,36 +66,36 @@ public abstract class ObjectPlacerBase : InteractionMode
 			gameHud.ChangeRightClickPrompt("Cancel", enabled: true, "", isHoldInteraction: false);
 		}
 		PropPrototype propPrototype = PropPrototypes.instance[currentlyPlacing];
-		bool flag = PiperMain.p.game.world.data.inventory.getCount(propPrototype.craftCostItemId) >= propPrototype.craftCost;
+		bool canAfford = PiperMain.p.game.world.data.inventory.getCount(propPrototype.craftCostItemId) >= propPrototype.craftCost;
 		Utils.PlacementInfo attachSurfaceAtCursor = Utils.GetAttachSurfaceAtCursor(maxPlacementDistance);
 		OnPlacementUpdate(attachSurfaceAtCursor);
-		bool flag2 = true;
+		bool placementAllowed = true;
 		string reason = "";
 		if (attachSurfaceAtCursor.valid)
 		{
-			flag2 = IsPlacementAllowed(attachSurfaceAtCursor, out reason);
-			if (flag2 && Utils.CheckPropUnderCursor(Vector3.Distance(Camera.main.transform.position, attachSurfaceAtCursor.position)) != null)
+			placementAllowed = IsPlacementAllowed(attachSurfaceAtCursor, out reason);
+			if (placementAllowed && Utils.CheckPropUnderCursor(Vector3.Distance(Camera.main.transform.position, attachSurfaceAtCursor.position)) != null)
 			{
-				flag2 = false;
+				placementAllowed = false;
 				reason = "Placement blocked";
 			}
-			if (flag2)
+			if (placementAllowed)
 			{
-				Vector3 vector = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
-				Quaternion quaternion = Utils.ComputeHologramRotation(attachSurfaceAtCursor.normal, rotationAmount);
-				List<PlacementBlock> list = PlacementCollision.Check(currentlyPlacing, vector, quaternion);
-				if (list.Count > 0)
+				Vector3 position = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
+				Quaternion rotation = Utils.ComputeHologramRotation(attachSurfaceAtCursor.normal, rotationAmount);
+				List<PlacementBlock> blocks = PlacementCollision.Check(currentlyPlacing, position, rotation);
+				if (blocks.Count > 0)
 				{
-					flag2 = false;
-					reason = PlacementCollision.DescribeBlock(list);
+					placementAllowed = false;
+					reason = PlacementCollision.DescribeBlock(blocks);
 				}
 			}
 		}
-		bool flag3 = attachSurfaceAtCursor.valid && flag && flag2;
-		string subtitle = !flag ? "Can't afford" : (!flag2 ? reason : "");
-		gameHud.ChangeLeftClickPrompt("Place", flag3, subtitle);
-		gameHud.SetCrosshairStyle(flag3 ? CrosshairStyle.PropPlace : CrosshairStyle.PlaceNotAllowed);
-		hologramInstance.GetComponentInChildren<HologramProp>().SetState(flag && flag2);
+		bool canPlace = attachSurfaceAtCursor.valid && canAfford && placementAllowed;
+		string subtitle = !canAfford ? "Can't afford" : (!placementAllowed ? reason : "");
+		gameHud.ChangeLeftClickPrompt("Place", canPlace, subtitle);
+		gameHud.SetCrosshairStyle(canPlace ? CrosshairStyle.PropPlace : CrosshairStyle.PlaceNotAllowed);
+		hologramInstance.GetComponentInChildren<HologramProp>().SetState(canAfford && placementAllowed);
 		if (cameFromSuperTool && InputFixed.GetMouseButtonDown(1))
 		{
 			Object.FindObjectOfType<InteractionModeSelector>().SkipToMode(0);
@@ -108,12 +108,12 @@ public abstract class ObjectPlacerBase : InteractionMode
 			return false;
 		}
 		gameHud.ChangeScrollWheelPrompt("Rotate", enabled: true, "");
-		rotationAmount += InputFixed.mouseScrollDelta.y * 6f;
+		rotationAmount += InputFixed.mouseScrollDelta.y * rotateSpeed;
 		hologramInstance.SetActive(value: true);
 		hologramInstance.transform.position = attachSurfaceAtCursor.position + attachSurfaceAtCursor.normal * 0.01f;
 		hologramInstance.transform.rotation = Utils.ComputeHologramRotation(attachSurfaceAtCursor.normal, rotationAmount);
 		hologramInstance.transform.localScale = Vector3.one;
-		if (!flag2)
+		if (!placementAllowed)
 		{
 			return false;
 		}
