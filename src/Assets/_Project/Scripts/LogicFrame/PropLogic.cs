@@ -20,9 +20,9 @@ public static class PropLogic
         switch (prop->prototypeId)
         {
             case PropPrototypeId.PipePassThrough:
-                var p0 = prop->getNode(0);
-                var p1 = prop->getNode(1);
-                NodeLogic.connect(world, world.get(p0)->getConnectionPoint(1), world.get(p1)->getConnectionPoint(1));
+                var node0 = prop->getNode(0);
+                var node1 = prop->getNode(1);
+                NodeLogic.connect(world, world.get(node0)->getConnectionPoint(1), world.get(node1)->getConnectionPoint(1));
                 break;
             case PropPrototypeId.ToolRack:
             case PropPrototypeId.OverheadLocker:
@@ -56,11 +56,11 @@ public static class PropLogic
                 break;
             case PropPrototypeId.Consolidator:
                 prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
-                prop->data.itemMaker.maxStored = prop->getUpgraded(0) ? 300 : 100;
+                prop->data.itemMaker.maxStored = prop->getUpgraded(0) ? 300 : Constants.consolidatorStorage;
                 break;
             case PropPrototypeId.Sublimator:
                 prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
-                prop->data.itemMaker.maxStored = 5;
+                prop->data.itemMaker.maxStored = Constants.sublimatorMaxStored;
                 break;
             case PropPrototypeId.Fabricator:
             case PropPrototypeId.Keysmith:
@@ -87,7 +87,7 @@ public static class PropLogic
                 prop->data.unpackerPlatform.nextUnpackTick = world.data.currentTick;
                 prop->data.unpackerPlatform.cycleRunning = false;
                 prop->data.unpackerPlatform.lastEffort = 0;
-                prop->data.unpackerPlatform.lastCycleLength = 54000;
+                prop->data.unpackerPlatform.lastCycleLength = Constants.UNPACKER_CYCLE_LENGTH_MAX;
                 prop->data.unpackerPlatform.resourcesStored = 0;
                 break;
             case PropPrototypeId.UnpackerOutlet:
@@ -327,8 +327,8 @@ public static class PropLogic
         if (owningProp != null && owningProp->prototypeId == PropPrototypeId.ResearchNode)
             return true;
 
-        bool hasInputPoints = false;
-        bool hasConsumingInput = false;
+        bool hasOutputPoints = false;
+        bool hasConsumingOutput = false;
 
         for (int i = 0; i < owningNode->connectionPointCount; i++)
         {
@@ -336,24 +336,24 @@ public static class PropLogic
             var connectionPoint = world.get(handle);
             if (connectionPoint->connectionType == ConnectionPointType.Output)
             {
-                hasInputPoints = true;
+                hasOutputPoints = true;
                 if (connectionPoint->consuming)
-                    hasConsumingInput = true;
+                    hasConsumingOutput = true;
             }
         }
 
-        return hasConsumingInput || !hasInputPoints;
+        return hasConsumingOutput || !hasOutputPoints;
     }
 
     public static unsafe bool outputPointSatisfied(World world, ConnectionPoint* point)
     {
         var owningNode = world.get(point->owner);
         var owningProp = world.tryGet(owningNode->owner);
-        bool isSphere = owningProp != null && owningProp->prototypeId == PropPrototypeId.SourceSpark;
+        bool isSpark = owningProp != null && owningProp->prototypeId == PropPrototypeId.SourceSpark;
         bool isMulti = owningProp != null && owningProp->prototypeId == PropPrototypeId.SourceMulti;
         bool isMultiOps = owningProp != null && owningProp->prototypeId == PropPrototypeId.SourceMultiOperations;
 
-        if (isSphere || isMultiOps)
+        if (isSpark || isMultiOps)
         {
             // sourceSpark / sourceMultiOperations: upgradeable outputs, each node port satisfied only
             // when that specific upgrade slot is filled — no automatic base fluid on other ports.
@@ -451,10 +451,10 @@ public static class PropLogic
                 break;
             default:
                 var collectablePartData = Constants.multiPartCollectableMap[prop->prototypeId][index];
-                bool unlocked2 = PiperMain.p.game.world.data.researchData.getUnlocked(collectablePartData.requiredResearchId);
-                bool hasItem2 = collectablePartData.neededItem == InventoryItemPrototypeId.None || PiperMain.p.game.world.data.inventory.getCount(collectablePartData.neededItem) > 0;
+                bool partUnlocked = PiperMain.p.game.world.data.researchData.getUnlocked(collectablePartData.requiredResearchId);
+                bool hasPartItem = collectablePartData.neededItem == InventoryItemPrototypeId.None || PiperMain.p.game.world.data.inventory.getCount(collectablePartData.neededItem) > 0;
 
-                if (unlocked2 && hasItem2)
+                if (partUnlocked && hasPartItem)
                 {
                     prop->data.multiPart.setCollected(index, true);
 
@@ -547,7 +547,7 @@ public static class PropLogic
             {
                 case PropPrototypeId.Consolidator:
                     tryCollectItems(world, prop);
-                    prop->data.itemMaker.maxStored = 100;
+                    prop->data.itemMaker.maxStored = Constants.consolidatorStorage;
                     prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
                     break;
                 case PropPrototypeId.OverheadLocker:
@@ -701,7 +701,7 @@ public static class PropLogic
     public static unsafe int getSlotCrafterCraftTime(World world, Prop* prop, SlotCrafterRecipe recipe)
     {
         if (prop->prototypeId == PropPrototypeId.SocketStation && prop->nodeCount > 1 && world.get(prop->getNode(1))->satisfied)
-            return (int)(recipe.craftTime * 0.5f);
+            return (int)(recipe.craftTime * Constants.socketStationBoostSpeedMod);
         return recipe.craftTime;
     }
 
@@ -824,20 +824,20 @@ public static class PropLogic
                 {
                     var ctx = SystemSync.buildAllocatorContext(world, Constants.SPECTATOR_PLAYER_INDEX);
                     var handle = world.props.allocate(ctx);
-                    var proto = world.get(handle);
+                    var source = world.get(handle);
                     var refreshableEuler = (Vector3)(prop->eulerRotation + new Vec3f(-90.0f, 0.0f, 0.0f));
-                    proto->prototypeId = PropPrototypeId.SourceSmall;
-                    proto->position = prop->position;
-                    proto->eulerRotation = (Vec3f)refreshableEuler;
-                    setupProp(world, proto, ctx);
+                    source->prototypeId = PropPrototypeId.SourceSmall;
+                    source->position = prop->position;
+                    source->eulerRotation = (Vec3f)refreshableEuler;
+                    setupProp(world, source, ctx);
                 }
                 return true;
             case PropPrototypeId.AreaFluidSocketAether:
             case PropPrototypeId.AreaFluidSocketSpark:
             case PropPrototypeId.AreaFluidSocketFixFoamSmall:
             {
-                var p2 = PropPrototypes.instance[prop->prototypeId];
-                world.data.inventory.adjustCount(p2.craftCostItemId, p2.craftCost);
+                var socketPrototype = PropPrototypes.instance[prop->prototypeId];
+                world.data.inventory.adjustCount(socketPrototype.craftCostItemId, socketPrototype.craftCost);
                 return true;
             }
             case PropPrototypeId.BoxCrate:
@@ -875,7 +875,7 @@ public static class PropLogic
 
     public static float GetNextSubstrateCompletion(World world)
     {
-        return (float)world.data.goalData.researchPointsProduced / 1000f;
+        return world.data.goalData.researchPointsProduced / 1000f;
     }
 
     public static unsafe void deleteProp(World world, Prop* prop)
@@ -966,8 +966,8 @@ public static class PropLogic
                 if (!Constants.unpackerBoosterNodeValues.TryGetValue(boostFluid, out var nodeVal))
                     break; // unknown fluid type on booster — skip
 
-                int port0val = nodeVal.value;  // base contribution
-                if (prop->getUpgraded(0)) port0val *= 2; // speed upgrade doubles base
+                int baseEffort = nodeVal.value;  // base contribution
+                if (prop->getUpgraded(0)) baseEffort *= 2; // speed upgrade doubles base
                 // nodes 1 and 2 each double the contribution if satisfied
                 int bonusMultiplier = 1;
                 if (prop->nodeCount > 1 && world.get(prop->getNode(1))->satisfied)
@@ -975,7 +975,7 @@ public static class PropLogic
                 if (prop->nodeCount > 2 && world.get(prop->getNode(2))->satisfied)
                     bonusMultiplier *= 2;
 
-                total += port0val * bonusMultiplier;
+                total += baseEffort * bonusMultiplier;
                 break;
             }
         }
@@ -991,8 +991,8 @@ public static class PropLogic
     {
         // 54000 s at zero effort, approaching 7200 s as effort grows
         // Formula: base + range * p / (effort + p) where base = 7200 s, range = 46800 s, p = 2400
-        float align = 46800f;
-        return 7200 + (int)(align * 2400f / (effort + 2400));
+        float range = 46800f;
+        return Constants.UNPACKER_CYCLE_LENGTH_MIN + (int)(range * Constants.UNPACKER_EFFORT_TO_REACH_50_PERCENT / (effort + Constants.UNPACKER_EFFORT_TO_REACH_50_PERCENT));
     }
 
     // One tick of an Unpacker Platform (it runs only with its Activation Core, upgrade 3). A cycle starts when a free
@@ -1082,10 +1082,10 @@ public static class PropLogic
             }
             if (inputCP == null) continue;
 
-            if (!Constants.decrypterNodeValues.TryGetValue(inputCP->staticItemType, out var val)) continue;
-            int v = val.value;
-            if (decrypter->getUpgraded(0)) v *= 2; // Upgrade slot 0 doubles the decrypter contribution
-            total += v;
+            if (!Constants.decrypterNodeValues.TryGetValue(inputCP->staticItemType, out var nodeValue)) continue;
+            int effort = nodeValue.value;
+            if (decrypter->getUpgraded(0)) effort *= 2; // Upgrade slot 0 doubles the decrypter contribution
+            total += effort;
         }
 
         return total;
@@ -1225,7 +1225,7 @@ public static class PropLogic
 
     public static unsafe int GetFridgeZoneCapacity(World world, PropHandle zoneHandle)
     {
-        int cap = 2;
+        int cap = Constants.fridgeZoneBaseCapacity;
         var zone = world.tryGet(zoneHandle);
         if (zone != null) cap += zone->data.fridgeZone.capacityBonus;
         // Each cold booster assigned to this zone whose node is satisfied adds +3
@@ -1235,7 +1235,7 @@ public static class PropLogic
             var booster = world.tryGet(kv.Key);
             if (booster != null && booster->prototypeId == PropPrototypeId.ColdBooster
                 && world.get(booster->getNode(0))->satisfied)
-                cap += 3;
+                cap += Constants.fridgeZoneColdBoosterCapacityBonus;
         }
         return cap;
     }
