@@ -130,10 +130,10 @@ public static class SmoothCornerSplineTool
         Vector3 bc = c - b;
         float ba_dist = ba.magnitude;
         float bc_dist = bc.magnitude;
-        float min_dist = (float)Math.Min(ba_dist, bc_dist) / 4f;
+        float min_dist = Math.Min(ba_dist, bc_dist) / 4f;
 
-        float off = (float)Math.Min(state.off, min_dist);
-        float cpOff = (float)Math.Min(state.cpOff, min_dist);
+        float off = Math.Min(state.off, min_dist);
+        float cpOff = Math.Min(state.cpOff, min_dist);
         float inCpOff = cpOff;
         float outCpOff = cpOff / 2f;
         ba /= ba_dist;

@@ -19,9 +19,8 @@ public class CollectableItemBehavior : PropBehaviour, IInteractable
 	public unsafe virtual void GetPrimaryVerb(out string text, out bool actionEnabled, out string errorMessage)
 	{
 		text = "Take " + InventoryItemPrototypes.instance[propHandle.ptr->data.collectable.givenItem].name; 
-		string errorMessage2 = ErrorMessage();
-		actionEnabled = errorMessage2 == "";
-		errorMessage = errorMessage2;
+		errorMessage = ErrorMessage();
+		actionEnabled = errorMessage == "";
 	}
 
 	public unsafe string ErrorMessage() {

@@ -20,7 +20,6 @@ public class PlaceablePipeMidpoint : PlaceableNodeBody {
         SphereCollider sphereCollider = GetComponent<SphereCollider>();
         var parentTransform = sphereCollider.transform;
         var sphereWorldPosition = parentTransform.TransformPoint(sphereCollider.center);
-        var hitColliders = Physics.OverlapSphere(sphereWorldPosition, sphereCollider.radius);
-        return hitColliders;
+        return Physics.OverlapSphere(sphereWorldPosition, sphereCollider.radius);
     }
 }

@@ -51,8 +51,8 @@ public class SystemSync
             Vector3[] allPositions = new Vector3[lineRenderer.positionCount];
             lineRenderer.GetPositions(allPositions);
 
-            ConnectionPointHandle firstPos = ConnectionPointHandle.Null;
-            ConnectionPointHandle lastPos = ConnectionPointHandle.Null;
+            ConnectionPointHandle fromPoint = ConnectionPointHandle.Null;
+            ConnectionPointHandle toPoint = ConnectionPointHandle.Null;
 
             for (int i = 0; i < world.connectionPoints.slabs.size; ++i)
             {
@@ -62,14 +62,14 @@ public class SystemSync
                     Vec3f pos = (Vec3f)cp->getPosition(world);
                     if (((Vec3f)(lineRenderer.transform.position + allPositions[0]) - pos).magnitude < 0.1f)
                     {
-                        firstPos = cp->getHandleToSelf();
+                        fromPoint = cp->getHandleToSelf();
                     }
                 }
             }
 
-            if (firstPos == ConnectionPointHandle.Null)
+            if (fromPoint == ConnectionPointHandle.Null)
             {
-                firstPos = newSphere(world, (Vec3f)(lineRenderer.transform.position + allPositions[0]), preplacedImporter.pipeType, allocator)->getNode(0).p->getConnectionPoint(0);
+                fromPoint = newSphere(world, (Vec3f)(lineRenderer.transform.position + allPositions[0]), preplacedImporter.pipeType, allocator)->getNode(0).p->getConnectionPoint(0);
             }
 
             if (lineRenderer.positionCount > 2)
@@ -77,15 +77,15 @@ public class SystemSync
                 for (int i = 1; i < lineRenderer.positionCount - 1; ++i)
                 {
                     Prop* newProp = newSphere(world, (Vec3f)(lineRenderer.transform.position + allPositions[i]), preplacedImporter.pipeType, allocator);
-                    lastPos = newProp->getNode(0).p->getConnectionPoint(0);
-                    NodeLogic.connect(world, firstPos, lastPos);
+                    toPoint = newProp->getNode(0).p->getConnectionPoint(0);
+                    NodeLogic.connect(world, fromPoint, toPoint);
 
-                    firstPos = newProp->getNode(0).p->getConnectionPoint(1);
+                    fromPoint = newProp->getNode(0).p->getConnectionPoint(1);
                 }
             }
 
-            lastPos = newSphere(world, (Vec3f)(lineRenderer.transform.position + allPositions[lineRenderer.positionCount - 1]), preplacedImporter.pipeType, allocator)->getNode(0).p->getConnectionPoint(0);
-            NodeLogic.connect(world, firstPos, lastPos);
+            toPoint = newSphere(world, (Vec3f)(lineRenderer.transform.position + allPositions[lineRenderer.positionCount - 1]), preplacedImporter.pipeType, allocator)->getNode(0).p->getConnectionPoint(0);
+            NodeLogic.connect(world, fromPoint, toPoint);
 
             GameObject.Destroy(preplacedImporter.gameObject);
         }
@@ -434,10 +434,10 @@ public class SystemSync
         var maxNodeGen = 0u;
         for (int i = 0; i < world.nodes.slabs.size; ++i)
         {
-            Node* prop = world.nodes.slabs.get(i);
-            if (prop->slabHeader.allocated && prop->slabHeader.playerIndex == playerIndex)
+            Node* node = world.nodes.slabs.get(i);
+            if (node->slabHeader.allocated && node->slabHeader.playerIndex == playerIndex)
             {
-                maxNodeGen = Math.Max(maxNodeGen, prop->slabHeader.perPlayerGeneration);
+                maxNodeGen = Math.Max(maxNodeGen, node->slabHeader.perPlayerGeneration);
             }
         }
         allocator.data.nextNodeId = maxNodeGen + 1;
@@ -494,8 +494,8 @@ public class SystemSync
         {
             if (!refundableCache.TryGetValue(id, out var cached))
             {
-                var ps = Resources.Load<GameObject>("PropPrefabs/" + id.ToString());
-                cached = ps != null && ps.TryGetComponent<PropBehaviour>(out var pb) && pb.IsRefundable;
+                var prefab = Resources.Load<GameObject>("PropPrefabs/" + id.ToString());
+                cached = prefab != null && prefab.TryGetComponent<PropBehaviour>(out var behaviour) && behaviour.IsRefundable;
                 refundableCache[id] = cached;
             }
             return cached;
@@ -518,21 +518,21 @@ public class SystemSync
 
             if (isPrototypeRefundable(protoId))
             {
-                var protoProps = PropPrototypes.instance[protoId];
+                var prototype = PropPrototypes.instance[protoId];
 
-                for (int pi = 0; pi < protoProps.upgradeSlots.Count; pi++)
-                    PropLogic.trySetUpgradeSlot(world, prop, pi, false);
+                for (int slotIndex = 0; slotIndex < prototype.upgradeSlots.Count; slotIndex++)
+                    PropLogic.trySetUpgradeSlot(world, prop, slotIndex, false);
 
                 if (Constants.slotCrafterRecipes.ContainsKey(protoId))
                 {
-                    for (int pi = 0; pi < prop->data.slotCrafter.slotCount; pi++)
+                    for (int slotIndex = 0; slotIndex < prop->data.slotCrafter.slotCount; slotIndex++)
                     {
-                        PropLogic.tryCollectSlotCrafterOutput(world, prop, pi);
-                        PropLogic.trySetSlotCrafterInput(world, prop, pi, false);
+                        PropLogic.tryCollectSlotCrafterOutput(world, prop, slotIndex);
+                        PropLogic.trySetSlotCrafterInput(world, prop, slotIndex, false);
                     }
                 }
 
-                world.data.inventory.adjustCount(protoProps.craftCostItemId, protoProps.craftCost);
+                world.data.inventory.adjustCount(prototype.craftCostItemId, prototype.craftCost);
             }
 
             PropLogic.deleteProp(world, prop);

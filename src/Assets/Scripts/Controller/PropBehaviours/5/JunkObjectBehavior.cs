@@ -26,8 +26,7 @@ public class JunkObjectBehavior : PropBehaviour, IDisintegrate
     public unsafe bool CanBeDisintegrated(InteractionMode interactionMode)
     {
         InventoryItemPrototypeId neededItem = propHandle.p->data.junk.neededItem;
-        bool playerHasItem = neededItem == InventoryItemPrototypeId.None || PiperMain.p.game.world.data.inventory.getCount(neededItem) > 0;
-        return playerHasItem;
+        return neededItem == InventoryItemPrototypeId.None || PiperMain.p.game.world.data.inventory.getCount(neededItem) > 0;
     }
 
     public unsafe InventoryItemPrototypeId GetCost(InteractionMode interactionMode)
