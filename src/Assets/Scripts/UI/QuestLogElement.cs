@@ -13,7 +13,7 @@ public class QuestLogElement : VisualElement
     private Sequence _tween;
 
     Label heading;
-    bool visable;
+    bool onScreen;
 
     int questItemsIndex = 0;
     private List<QuestItemElement> questItems = new List<QuestItemElement>();
@@ -255,9 +255,9 @@ public class QuestLogElement : VisualElement
         _tween?.Kill();
         _tween = DOTween.Sequence();
 
-        visable = !visable;
+        onScreen = !onScreen;
 
-        if (visable)
+        if (onScreen)
         {
             _tween.AppendCallback(SetOnScreen);
             foreach (var child in hierarchy.Children())
@@ -326,12 +326,12 @@ public class QuestLogElement : VisualElement
 
         shouldShowSubstrateProgress = true;
 
-        if (questExplore())
+        if (questSecondSubstrate())
         {
             return;
         }
 
-        if (questExplore2())
+        if (questCrackMaintenanceServer())
         {
             return;
         }
@@ -436,7 +436,7 @@ public class QuestLogElement : VisualElement
         return true;
     }
 
-    private bool questExplore()
+    private bool questSecondSubstrate()
     {
         if (world.data.goalData.mainQuestStage > 3)
         {
@@ -462,7 +462,7 @@ public class QuestLogElement : VisualElement
         return true;
     }
 
-    private bool questExplore2()
+    private bool questCrackMaintenanceServer()
     {
         if (world.data.goalData.mainQuestStage > 4)
         {
@@ -568,7 +568,7 @@ public class QuestLogElement : VisualElement
 
     private unsafe int HabHatchesOpened()
     {
-        var atLeastOneHatchOpenedCount = 0;
+        var openedCount = 0;
         for (int i = 0; i < world.props.slabs.size; i++)
         {
             var prop = world.props.slabs.get(i);
@@ -581,7 +581,7 @@ public class QuestLogElement : VisualElement
                 {
                     if (prop->data.multiPart.getCollected(0))
                     {
-                        ++atLeastOneHatchOpenedCount;
+                        ++openedCount;
                     }
                 }
 
@@ -589,13 +589,13 @@ public class QuestLogElement : VisualElement
                 {
                     if (prop->data.multiPart.getCollected(1))
                     {
-                        ++atLeastOneHatchOpenedCount;
+                        ++openedCount;
                     }
                 }
             }
         }
 
-        return atLeastOneHatchOpenedCount;
+        return openedCount;
     }
 
     private unsafe bool ShowerBypassed()
@@ -631,8 +631,8 @@ public class QuestLogElement : VisualElement
                 {
                     for (int j = 0; j < 4; j++)
                     {
-                        var e = world.get(prop->getNode(j));
-                        if (e->satisfied)
+                        var node = world.get(prop->getNode(j));
+                        if (node->satisfied)
                         {
                             count++;
                         }
@@ -788,8 +788,8 @@ public class QuestLogElement : VisualElement
             var prop = world.props.slabs.get(i);
             if (prop->slabHeader.allocated && prop->prototypeId == PropPrototypeId.EndGoalSink)
             {
-                var e = world.get(prop->getNode(0));
-                if (e->satisfied)
+                var node = world.get(prop->getNode(0));
+                if (node->satisfied)
                 {
                     satisfiedOverclockers++;
                 }
