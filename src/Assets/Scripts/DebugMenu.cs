@@ -25,8 +25,7 @@ public class DebugMenu : MonoBehaviour
     private float cutsceneStepSeconds = 0.5f;
     public void Setup()
     {
-        VisualElement ui_root = GetComponent<UIDocument>().rootVisualElement;
-        uiRoot = ui_root;
+        uiRoot = GetComponent<UIDocument>().rootVisualElement;
 
         uiRoot.styleSheets.Add(styleSheet);
 
@@ -259,10 +258,10 @@ public class DebugMenu : MonoBehaviour
         });
         leftContainer.Add(place_aether_button);
 
-        Button place_aether_ring_button = new Button();
-        place_aether_ring_button.name = "debugHud";
-        place_aether_ring_button.text = "Debug HUD: " + (FindObjectOfType<GameHud>().debugHudPanel is { visible: true } ? "ON" : "OFF");
-        place_aether_ring_button.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) => {
+        Button debugHudButton = new Button();
+        debugHudButton.name = "debugHud";
+        debugHudButton.text = "Debug HUD: " + (FindObjectOfType<GameHud>().debugHudPanel is { visible: true } ? "ON" : "OFF");
+        debugHudButton.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) => {
             var panel = FindObjectOfType<GameHud>().debugHudPanel;
             if (panel == null)
             {
@@ -271,9 +270,9 @@ public class DebugMenu : MonoBehaviour
             panel.visible = !panel.visible;
             PiperMain.p.settings.debugHudPanelOpen = panel.visible;
             PiperMain.p.settings.save();
-            place_aether_ring_button.text = "Debug HUD: " + (panel.visible ? "ON" : "OFF");
+            debugHudButton.text = "Debug HUD: " + (panel.visible ? "ON" : "OFF");
         });
-        leftContainer.Add(place_aether_ring_button);
+        leftContainer.Add(debugHudButton);
 
         Button place_spark_button = new Button();
         place_spark_button.name = "placeSpark";
@@ -517,10 +516,10 @@ public class DebugMenu : MonoBehaviour
 
             save.Add(new Label() { text = file.Name });
 
-            for (int numberBtn = 0; numberBtn < 8; numberBtn++)
+            for (int camera = 0; camera < 8; camera++)
             {
-                var btn = new Button { text = numberBtn.ToString() };
-                int idx = numberBtn;
+                var btn = new Button { text = camera.ToString() };
+                int cameraToUse = camera;
                 btn.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) =>
                 {
                     string[] scenes = null;
@@ -529,7 +528,7 @@ public class DebugMenu : MonoBehaviour
                         scenes = new string[0];
                     }
                     PiperMain.p.replayToUse = file.Name;
-                    PiperMain.p.goToReplay(replaySceneName, scenes, idx, replaySpeed, startRecordingOnLoad);
+                    PiperMain.p.goToReplay(replaySceneName, scenes, cameraToUse, replaySpeed, startRecordingOnLoad);
                 });
                 save.Add(btn);
             }
@@ -558,17 +557,17 @@ public class DebugMenu : MonoBehaviour
 
             save.Add(new Label() { text = file.Name });
 
-            for (int numberBtn = 0; numberBtn < 8; numberBtn++)
+            for (int camera = 0; camera < 8; camera++)
             {
-                var btn = new Button { text = numberBtn.ToString() };
-                int idx = numberBtn;
+                var btn = new Button { text = camera.ToString() };
+                int cameraToUse = camera;
                 btn.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) =>
                 {
                     PiperMain.p.goToLoadGame(
                         file.Name,
                         cutscene: true,
                         cutsceneStepSeconds: this.cutsceneStepSeconds,
-                        cameraToUse: idx,
+                        cameraToUse: cameraToUse,
                         recordCamera: startRecordingOnLoad
                     );
                 });

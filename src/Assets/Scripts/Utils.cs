@@ -297,22 +297,22 @@ public static class Utils
         var player = PiperMain.p.game.playerObject;
         var info = new PlacementInfo();
         
-        int hitsInd = -1;
+        int hitIndex = -1;
         for (int i = 0; i < player.raycastHitsCount; i++)
         {
             if (player.raycastHits[i].collider.GetComponent<PlacementTargetProvider>() != null)
             {
-                hitsInd = i;
+                hitIndex = i;
                 break;
             }
         }
 
-        if (hitsInd == -1)
+        if (hitIndex == -1)
         {
             return info;
         }
         
-        var hit = player.raycastHits[hitsInd];
+        var hit = player.raycastHits[hitIndex];
 
         if (hit.distance > maxDist)
         {
@@ -394,36 +394,36 @@ public static class Utils
     public static string formatSecondsAsTime(double seconds)
     {
         string text = "";
-        double workInt = seconds;
-        if (workInt > 3600 * 24 * 365)
+        double remainingSeconds = seconds;
+        if (remainingSeconds > 3600 * 24 * 365)
         {
-            double years = Math.Floor(workInt / (3600 * 24 * 365));
-            workInt -= years * 60 * 60 * 24 * 365;
+            double years = Math.Floor(remainingSeconds / (3600 * 24 * 365));
+            remainingSeconds -= years * 60 * 60 * 24 * 365;
             text += $"{years}y ";
         } 
 
-        if (workInt > 3600 * 24)
+        if (remainingSeconds > 3600 * 24)
         {
-            double days = Math.Floor(workInt / (3600 * 24));
-            workInt -= days * 60 * 60 * 24;
+            double days = Math.Floor(remainingSeconds / (3600 * 24));
+            remainingSeconds -= days * 60 * 60 * 24;
             text += $"{days}d ";
         } 
 
-        if (workInt > 3600)
+        if (remainingSeconds > 3600)
         {
-            double hours = Math.Floor(workInt / 3600);
-            workInt -= hours * 60 * 60;
+            double hours = Math.Floor(remainingSeconds / 3600);
+            remainingSeconds -= hours * 60 * 60;
             text += $"{hours}h ";
         }
 
-        if (workInt > 60)
+        if (remainingSeconds > 60)
         {
-            double minutes = Math.Floor(workInt / 60);
-            workInt -= minutes * 60;
+            double minutes = Math.Floor(remainingSeconds / 60);
+            remainingSeconds -= minutes * 60;
             text += $"{minutes}m ";
         }
 
-        text += $"{Math.Floor(workInt)}s";
+        text += $"{Math.Floor(remainingSeconds)}s";
         return text;
     }
 
@@ -435,27 +435,27 @@ public static class Utils
         }
 
         string text = "";
-        double workInt = seconds;
+        double remainingSeconds = seconds;
 
-        if (workInt > 3600 * 24 * 365)
+        if (remainingSeconds > 3600 * 24 * 365)
         {
-            double years = Math.Floor(workInt / (3600 * 24 * 365));
-            workInt -= years * 60 * 60 * 24 * 365;
+            double years = Math.Floor(remainingSeconds / (3600 * 24 * 365));
+            remainingSeconds -= years * 60 * 60 * 24 * 365;
             text += $"{years}y ";
         }
 
-        if (workInt > 3600 * 24)
+        if (remainingSeconds > 3600 * 24)
         {
-            double days = Math.Floor(workInt / (3600 * 24));
-            workInt -= days * 60 * 60 * 24;
+            double days = Math.Floor(remainingSeconds / (3600 * 24));
+            remainingSeconds -= days * 60 * 60 * 24;
             text += $"{days}d ";
         }
 
-        double hours = Math.Floor(workInt / 3600);
-        workInt -= hours * 60 * 60;
+        double hours = Math.Floor(remainingSeconds / 3600);
+        remainingSeconds -= hours * 60 * 60;
         text += $"{hours}h ";
 
-        double minutes = Math.Floor(workInt / 60);
+        double minutes = Math.Floor(remainingSeconds / 60);
         text += $"{minutes}m";
         return text;
     }
