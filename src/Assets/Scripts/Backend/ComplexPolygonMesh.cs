@@ -9,30 +9,30 @@ public class ComplexPolygonMesh
     public void loadFromObjString(string objString)
     {
         var split = objString.Split(separator: '\n');
-        foreach (var s in split)
+        foreach (var line in split)
         {
-            if (s.StartsWith('v'))
+            if (line.StartsWith('v'))
             {
-                var v = s.Split(' ');
-                vertices.Add(new Vector3(float.Parse(v[1]),float.Parse(v[2]), float.Parse(v[3])));
+                var fields = line.Split(' ');
+                vertices.Add(new Vector3(float.Parse(fields[1]),float.Parse(fields[2]), float.Parse(fields[3])));
             }
-            else if (s.StartsWith('f'))
+            else if (line.StartsWith('f'))
             {
-                var l = new List<short>();
-                faces.Add(l);
-                var v = s.Split(' ');
-                for (int i = 1; i < v.Length; i++)
+                var face = new List<short>();
+                faces.Add(face);
+                var fields = line.Split(' ');
+                for (int i = 1; i < fields.Length; i++)
                 {
-                    l.Add((short)(int.Parse(v[i])-1));
+                    face.Add((short)(int.Parse(fields[i])-1));
                 }
             }
         }
 
         for (int i = 0; i < this.vertices.Count; i++)
         {
-            var v = vertices[i];
-            v.z = -v.z;
-            this.vertices[i] = v;
+            var vertex = vertices[i];
+            vertex.z = -vertex.z;
+            this.vertices[i] = vertex;
         }
     }
 }

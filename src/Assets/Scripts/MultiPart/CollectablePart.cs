@@ -95,19 +95,19 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
     /// <summary>
     /// Returns indexes of this part and its collectable children that are not yet collected
     /// </summary>
-    public unsafe List<int> GetCollectedIndexes() {
+    public unsafe List<int> GetIndexesToCollect() {
         Prop* prop = owner.GetComponent<MultiPartCollectable>().propHandle.p;
-        var l = new List<int>();
+        var indexes = new List<int>();
         if (prop->data.multiPart.getCollected(partIndex))
-            return l;
-        l.Add(partIndex);
+            return indexes;
+        indexes.Add(partIndex);
         foreach (var child in childParts) {
             if (child.CanBeCollected()) {
-                var collectedIndexes = child.GetCollectedIndexes();
-                l = l.Concat(collectedIndexes).ToList();
+                var childIndexes = child.GetIndexesToCollect();
+                indexes = indexes.Concat(childIndexes).ToList();
             }
         }
-        return l;
+        return indexes;
     }
 
     public void GetPrimaryVerb(

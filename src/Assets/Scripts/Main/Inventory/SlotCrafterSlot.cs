@@ -210,9 +210,9 @@ public class SlotCrafterSlot : MachinePart, IInteractable, IGetHighlighted, Tool
     {
         base.updateVisualization();
         var prop = owner.GetComponent<SlotCrafterBehavior>().propHandle.p;
-        var m = prop->data.slotCrafter;
-        bool inputCursorEnabled = m.getInput(_editorOnlySlotIndex);
-        bool outputCursorEnabled = m.getOutput(_editorOnlySlotIndex);
+        var slotCrafter = prop->data.slotCrafter;
+        bool inputCursorEnabled = slotCrafter.getInput(_editorOnlySlotIndex);
+        bool outputCursorEnabled = slotCrafter.getOutput(_editorOnlySlotIndex);
         transform.Find("Output").gameObject.SetActive(outputCursorEnabled);
         transform.Find("Input").gameObject.SetActive(inputCursorEnabled);
     }

@@ -27,7 +27,7 @@ public class MultiPartCollectable : PropBehaviour {
 
     public void CollectPart(CollectablePart part) {
         if (this.CanCollectPart(part) == "") {
-            foreach (int partIndex in part.GetCollectedIndexes()) {
+            foreach (int partIndex in part.GetIndexesToCollect()) {
                 PiperMain.p.game.inputActionManager.add(new CollectPartData {
                     prop = new PropNetworkIdentifier(this),
                     partIndex = partIndex
