@@ -48,31 +48,31 @@ public class HologramPlacementModeTrigger : MonoBehaviour, IInteractable, Toolti
 
     public void Interact(InteractionMode interactionMode)
     {
-        ObjectPlacerBase opi;
+        ObjectPlacerBase placer;
         if (useDistanceBased)
         {
-            var type = FindObjectOfType<DistanceBasedOPI>();
-            if (type == null)
+            var distanceBasedPlacer = FindObjectOfType<DistanceBasedOPI>();
+            if (distanceBasedPlacer == null)
             {
                 Debug.LogError("HologramPlacementModeTrigger: useDistanceBased is true but no DistanceBasedOPI found in scene. Add the component and register it in InteractionModeSelector.allModes.");
                 return;
             }
-            opi = type;
+            placer = distanceBasedPlacer;
         }
         else
         {
-            opi = FindObjectOfType<ObjectPlacerInteraction>();
+            placer = FindObjectOfType<ObjectPlacerInteraction>();
         }
-        opi.cameFromSuperTool = true;
-        opi.currentlyPlacing = whatToPlace;
+        placer.cameFromSuperTool = true;
+        placer.currentlyPlacing = whatToPlace;
 
         var selector = FindObjectOfType<InteractionModeSelector>();
-        if (!selector.allModes.Contains(opi))
+        if (!selector.allModes.Contains(placer))
         {
-            Debug.LogError($"HologramPlacementModeTrigger: {opi.GetType().Name} is not in InteractionModeSelector.allModes. Add it to the list in the inspector.");
+            Debug.LogError($"HologramPlacementModeTrigger: {placer.GetType().Name} is not in InteractionModeSelector.allModes. Add it to the list in the inspector.");
             return;
         }
-        selector.SkipToMode(opi);
+        selector.SkipToMode(placer);
     }
 
     public bool IsInteractable(InteractionMode interactionMode)

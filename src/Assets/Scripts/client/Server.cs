@@ -82,8 +82,8 @@ public partial class Server : NetworkManager
         {
             foreach (var c in clients)
             {
-                ulong ci = c.lastReceivedPacket.clientCurrentTick;
-                ulong behind = (ulong)(serverTick > ci ? (long)(serverTick - ci) : 0L);
+                ulong clientTick = c.lastReceivedPacket.clientCurrentTick;
+                ulong behind = serverTick > clientTick ? serverTick - clientTick : 0UL;
                 result.Add(new ClientLagInfo { name = c.lastReceivedPacket.playerData.getName(), ticksBehind = behind });
             }
         }
@@ -219,8 +219,8 @@ public partial class Server : NetworkManager
             NetworkingBackend.acceptConnection(data.connection);
 
             // add it to the poll group appropriate to its backend
-            var pg = bOnSteam ? steamPollGroup : gnsPollGroup;
-            NetworkingBackend.setConnectionPollGroup(data.connection, pg);
+            var pollGroup = bOnSteam ? steamPollGroup : gnsPollGroup;
+            NetworkingBackend.setConnectionPollGroup(data.connection, pollGroup);
 
             // Configure the new connection's lanes, same shape for both backends.
             NetworkingBackend.configureConnectionLanes(data.connection, 2,

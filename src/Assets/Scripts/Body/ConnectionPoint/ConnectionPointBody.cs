@@ -127,36 +127,36 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
         }
     }
 
-    public void SetMaterial(FluidPrototypeId iType)
+    public void SetMaterial(FluidPrototypeId fluidType)
     {
         if (fluidRenderer == null)
         {
             return;
         }
         
-        var val = (Vector4)FluidPrototypes.instance[iType].color;
-        val.x *= 2;
-        val.y *= 2;
-        val.z *= 2;
-        val.w = 1;
+        var color = (Vector4)FluidPrototypes.instance[fluidType].color;
+        color.x *= 2;
+        color.y *= 2;
+        color.z *= 2;
+        color.w = 1;
 
         fluidRenderer.GetPropertyBlock(contentsBlock, fluidMatIndex);
         contentsBlock.SetFloat("_ScrollSpeed", 0);
-        contentsBlock.SetVector("_EmissionColor", val);
+        contentsBlock.SetVector("_EmissionColor", color);
         fluidRenderer.SetPropertyBlock(contentsBlock, fluidMatIndex);
     }
 
-    public void SetParticleColor(FluidPrototypeId iType)
+    public void SetParticleColor(FluidPrototypeId fluidType)
     {
         var outputParticlesMain = this.outputParticles.main;
         var oColor = outputParticlesMain.startColor;
         var inputParticlesMain = this.inputParticles.main;
         var iColor = inputParticlesMain.startColor;
 
-        var val = (Vector4)FluidPrototypes.instance[iType].color;
+        var color = (Vector4)FluidPrototypes.instance[fluidType].color;
 
-        iColor.color = val;
-        oColor.color = val;
+        iColor.color = color;
+        oColor.color = color;
 
         outputParticlesMain.startColor = oColor;
         inputParticlesMain.startColor = iColor;
@@ -188,7 +188,7 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
         var extendedTooltip = isWinCondition || isMatchBooster || isUnpackerBooster || isDecrypterInput;
 
         _cpTooltip = ConnectionPointTooltip.Create(cpPointer->getHandleToSelf(), extendedTooltip, isWinCondition, isDecrypterInput);
-        var list = new List<VisualElement> { (VisualElement)_cpTooltip };
+        var list = new List<VisualElement> { _cpTooltip };
 
         _fluidListTooltip = null;
         if (isWinCondition)

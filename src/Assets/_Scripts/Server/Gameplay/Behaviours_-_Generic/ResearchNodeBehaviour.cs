@@ -105,13 +105,13 @@ public class ResearchNodeBehaviour : AnimatedMachineBehaviour
         researchIdLabel.AddToClassList("hudtext");
         _propTooltip.extraContent.Add(researchIdLabel);
         
-        var researchDescKvp = "";
-        if (Constants.researchDescriptions.TryGetValue(prop->data.researchNode.researchId, out var value))
-            researchDescKvp = value.description;
+        var researchDescription = "";
+        if (Constants.researchDescriptions.TryGetValue(prop->data.researchNode.researchId, out var researchInfo))
+            researchDescription = researchInfo.description;
 
-        var lab = new Label { text = researchDescKvp };
-        lab.AddToClassList("hudtext");
-        _propTooltip.extraContent.Add(lab);
+        var descriptionLabel = new Label { text = researchDescription };
+        descriptionLabel.AddToClassList("hudtext");
+        _propTooltip.extraContent.Add(descriptionLabel);
         return elements;
     }
 
