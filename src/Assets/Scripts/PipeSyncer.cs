@@ -22,7 +22,7 @@ public class PipeSyncer {
 	}
 	
 	Dictionary<PipeType, PipeSplineBehaviour> pipeSplinePrefabs = new Dictionary<PipeType, PipeSplineBehaviour>();
-	Dictionary<PipeType, GameObjectPool<PipeSplineBehaviour>> pipeSplineObjecPools = new Dictionary<PipeType, GameObjectPool<PipeSplineBehaviour>>();
+	Dictionary<PipeType, GameObjectPool<PipeSplineBehaviour>> pipeSplineObjectPools = new Dictionary<PipeType, GameObjectPool<PipeSplineBehaviour>>();
 	Dictionary<PipeLine, PipeSplineBehaviour> livePipeSplines = new Dictionary<PipeLine, PipeSplineBehaviour>();
 	
 	World world;
@@ -37,7 +37,7 @@ public class PipeSyncer {
 			
 			pipeSplinePrefabs[pt] = Resources.Load<GameObject>($"PipeSplinePrefab{pt}").GetComponent<PipeSplineBehaviour>();
 			SUtil.ReleaseAssert(pipeSplinePrefabs[pt] != null, "");
-			pipeSplineObjecPools[pt] = new GameObjectPool<PipeSplineBehaviour>();
+			pipeSplineObjectPools[pt] = new GameObjectPool<PipeSplineBehaviour>();
 		}
 	}
 
@@ -100,7 +100,7 @@ public class PipeSyncer {
 		if (!world.pipeLines.Contains(liveObject.pipeLine)) { return false; }
 			    	
 		// Is it out of sight, out of distance
-		if (!isWithinDistanceLimit(liveObject.pipeLine, 100)) { return false; }
+		if (!isWithinDistanceLimit(liveObject.pipeLine, SystemSync.FADEOUT_DISTANCE)) { return false; }
 			
 		return true;
 	}
@@ -114,8 +114,8 @@ public class PipeSyncer {
 		List<PipeKey> toRemove = null;
 		foreach (KeyValuePair<PipeKey, PipeBody> kvp in livePipeBodies) {
 			if (!isStillAlive(kvp.Value)) {
-				PipeBody isLive = kvp.Value;
-				pipeBodyObjectPools[kvp.Key.pipeType].destroy(isLive);
+				PipeBody deadBody = kvp.Value;
+				pipeBodyObjectPools[kvp.Key.pipeType].destroy(deadBody);
 				(toRemove ??= new List<PipeKey>()).Add(kvp.Key);
 			}
 		}
@@ -143,7 +143,7 @@ public class PipeSyncer {
 			float dB = (posB - player).sqrMagnitude;
 			float distSq = Math.Min(dA, dB);
 			
-			if (distSq > 90f*90f) { continue; }
+			if (distSq > SystemSync.FADEIN_DISTANCE * SystemSync.FADEIN_DISTANCE) { continue; }
 
 			var pipeKey = new PipeKey {
 				connection = pair,
@@ -157,7 +157,7 @@ public class PipeSyncer {
 				livePipeBodies[pipeKey] = alreadyExisting;
 				alreadyExisting.transform.SetParent(PiperMain.p.game.liveListObject.transform);
 
-				bool isNewPlacement = !isInitialSync && distSq < 50 * 50;
+				bool isNewPlacement = !isInitialSync && distSq < SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE * SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE;
 				alreadyExisting.setup(pair, isNewPlacement);
 			}
 			
@@ -171,7 +171,7 @@ public class PipeSyncer {
 		List<PipeLine> toRemove = null;
 		foreach (KeyValuePair<PipeLine, PipeSplineBehaviour> kvp in livePipeSplines) {
 			if (!isStillAlive(kvp.Value)) {
-				PipeSplineBehaviour isLive = kvp.Value;
+				PipeSplineBehaviour deadSpline = kvp.Value;
 
 				List<ConnectionPointHandle> removedPoints = kvp.Key.points;
 				for (int i = 0; i < removedPoints.Count - 1; i++) {
@@ -183,7 +183,7 @@ public class PipeSyncer {
 					recentlyLiveEdges.Add((removedPoints[0], removedPoints[removedPoints.Count - 1]));
 				}
 
-				pipeSplineObjecPools[kvp.Key.pipeType].destroy(isLive);
+				pipeSplineObjectPools[kvp.Key.pipeType].destroy(deadSpline);
 				(toRemove ??= new List<PipeLine>()).Add(kvp.Key);
 			}
 		}
@@ -200,17 +200,16 @@ public class PipeSyncer {
 			if (isHiddenBridgeLine(pl)) { continue; }
 			
 			// Out of sight
-			if (!isWithinDistanceLimit(pl, 90f)) { continue; }
+			if (!isWithinDistanceLimit(pl, SystemSync.FADEIN_DISTANCE)) { continue; }
 
 			// Existing?
-			PipeLine plCopy = pl;
 			PipeSplineBehaviour alreadyExisting = null;
-			if (!livePipeSplines.TryGetValue(plCopy, out alreadyExisting)) {
-				alreadyExisting = pipeSplineObjecPools[plCopy.pipeType].instantiate(pipeSplinePrefabs[plCopy.pipeType]);
-				livePipeSplines[plCopy] = alreadyExisting;
+			if (!livePipeSplines.TryGetValue(pl, out alreadyExisting)) {
+				alreadyExisting = pipeSplineObjectPools[pl.pipeType].instantiate(pipeSplinePrefabs[pl.pipeType]);
+				livePipeSplines[pl] = alreadyExisting;
 				alreadyExisting.transform.SetParent(PiperMain.p.game.liveListObject.transform);
 
-				bool isNewPlacement = !isInitialSync && isWithinDistanceLimit(pl, 50f);
+				bool isNewPlacement = !isInitialSync && isWithinDistanceLimit(pl, SystemSync.COUNT_AS_NEW_PLACEMENT_DISTANCE);
 				PipeSplineBehaviour.NewPointRange? newPointRange = !isNewPlacement ? null : ComputeNewPointRange(pl, recentlyLiveEdges);
 
 				alreadyExisting.setup(pl, newPointRange);
