@@ -64,10 +64,10 @@ public class TeleportPadBehavior : PropBehaviour, IInteractable
 		if (!matSet)
 		{
 			matSet = true;
-			var ms = GetComponentsInChildren<MeshRenderer>();
-			foreach (var m in ms)
+			var renderers = GetComponentsInChildren<MeshRenderer>();
+			foreach (var meshRenderer in renderers)
 			{
-				m.material = groupMaterials[prop->data.telepad.group];
+				meshRenderer.material = groupMaterials[prop->data.telepad.group];
 			}
 		}
 		satisfied = PiperMain.p.game.world.get(prop->getNode(0))->satisfied;

@@ -25,12 +25,12 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
 		var prop = PiperMain.p.game.world.tryGet(propHandle, PropPrototypeId.Consolidator);
 		if(prop == null) { return; }
 
-		int hasInput = 0;
+		int satisfiedNodeCount = 0;
 		for(int i = 0; i < prop->nodeCount; ++i)
 		{
 			if(PiperMain.p.game.world.get(prop->getNode(i))->satisfied)
 			{
-				++hasInput;
+				++satisfiedNodeCount;
 			}
 		}
 
@@ -39,7 +39,7 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
 		outputSlot.SetAmount(prop->data.itemMaker.storedCount);
 		outputSlot.maxAmount = outputCount;
 
-		if(workingIndicator != null) { workingIndicator.SetState(hasInput > 0, false); }
+		if(workingIndicator != null) { workingIndicator.SetState(satisfiedNodeCount > 0, false); }
     }
 	public override void resetVisualisation(bool isNewlyPlacedByPlayer) {
 		base.resetVisualisation(isNewlyPlacedByPlayer);
@@ -106,16 +106,16 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
 			int waitingForCurrent = (int)(prop->data.itemMaker.nextMakeTick - world.data.currentTick);
 			int baseTicks = (int)(1800 / connections * 0.8f);
 			if(prop->getUpgraded(0)) {
-				baseTicks = (int)(baseTicks * 0.8f);
+				baseTicks = (int)(baseTicks * Constants.consolidatorSpeedUpgradeMod);
 			}
 			int left = baseTicks * (needed - 1) + waitingForCurrent;
 			timeMessage = prop->data.itemMaker.storedCount == prop->data.itemMaker.maxStored ? "Output Full" : "Time until full: " + Utils.formatSecondsAsTime((ulong)(long)left / 60ul);
 		}
 		_propTooltip.Q<Label>("full").text = timeMessage;
-		var nextHacker = _propTooltip.Q<Label>("next");
-		nextHacker.style.display = willBeMore ? DisplayStyle.Flex : DisplayStyle.None;
+		var nextLabel = _propTooltip.Q<Label>("next");
+		nextLabel.style.display = willBeMore ? DisplayStyle.Flex : DisplayStyle.None;
 
 		if(!willBeMore){ return; }
-		nextHacker.text = "Time until next: " + Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / 60);
+		nextLabel.text = "Time until next: " + Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / 60);
     }
 }

@@ -22,14 +22,12 @@ public class SourceSocketPart : MachinePart, IInteractable, IGetHighlighted
 
     public string ErrorMessage()
     {
-        var retA = "";
-
         if (PiperMain.p.game.world.data.inventory.getCount(InventoryItemPrototypeId.Socket) == 0)
         {
             return $"Need 1x {InventoryItemPrototypeId.Socket}";
         }
 
-        return retA;
+        return "";
     }
 
     public void Interact(InteractionMode interactionMode)

@@ -20,8 +20,8 @@ public class StackInputSlot : MachinePart, IInteractable
         for (int i = 0; i < transform.childCount; i++)
         {
             Transform itemCountIndicator = transform.GetChild(i);
-            int indValue = Int32.Parse(itemCountIndicator.gameObject.name);
-            stackIndicators.Add(indValue, itemCountIndicator.GetComponent<BaseStepIndicator>());
+            int stackSize = Int32.Parse(itemCountIndicator.gameObject.name);
+            stackIndicators.Add(stackSize, itemCountIndicator.GetComponent<BaseStepIndicator>());
         }
     }
 
@@ -82,9 +82,9 @@ public class StackInputSlot : MachinePart, IInteractable
         maxAmount = newMax;
 
         // Hide all indicators
-        foreach (KeyValuePair<int, BaseStepIndicator> el in this.stackIndicators)
+        foreach (KeyValuePair<int, BaseStepIndicator> entry in this.stackIndicators)
         {
-            el.Value.gameObject.SetActive(false);
+            entry.Value.gameObject.SetActive(false);
         }
 
         BaseStepIndicator target = null;

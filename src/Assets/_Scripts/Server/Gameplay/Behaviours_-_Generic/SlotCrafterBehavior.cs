@@ -149,9 +149,9 @@ public class SlotCrafterBehavior : AnimatedMachineBehaviour
 
         addActiveStatusTooltip(_propTooltip);
 
-        var header = new VisualElement();
-        header.AddToClassList("tooltip-rule");
-        _propTooltip.extraContent.Add(header);
+        var rule = new VisualElement();
+        rule.AddToClassList("tooltip-rule");
+        _propTooltip.extraContent.Add(rule);
 
         // Crafting item
         var currentCraftingHeader = new Label { text = "Currently crafting:" };
@@ -175,9 +175,9 @@ public class SlotCrafterBehavior : AnimatedMachineBehaviour
         _upgradeElements.Clear();
         if (upgradeSlots.Count > 0)
         {
-            var header2 = new VisualElement();
-            header2.AddToClassList("tooltip-rule");
-            _propTooltip.extraContent.Add(header2);
+            var upgradesRule = new VisualElement();
+            upgradesRule.AddToClassList("tooltip-rule");
+            _propTooltip.extraContent.Add(upgradesRule);
             var upgradesHeader = new Label { text = "Upgrades:" };
             upgradesHeader.AddToClassList("hudtext");
             upgradesHeader.AddToClassList("tooltip-section-header");
