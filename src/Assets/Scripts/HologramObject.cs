@@ -9,9 +9,9 @@ public class HologramObject : MonoBehaviour
 
     bool state = true;
 
-    public void HologramVisibility(bool visable)
+    public void HologramVisibility(bool visible)
     {
-        gameObject.SetActive(visable);
+        gameObject.SetActive(visible);
     }
 
 

@@ -107,9 +107,7 @@ public class PipeSplineBehaviour : MonoBehaviour {
 
 		 List<BezierKnot> newKnots = SmoothCornerSplineTool.generate(controlPoints, cornerOffset, cornerCpOffset, isClosed);
 
-		 var closed = isClosed;
-		 
-		 var spline = new NativeSpline(newKnots, null, closed, Unity.Mathematics.float4x4.identity, true, Allocator.Temp);
+		 var spline = new NativeSpline(newKnots, null, isClosed, Unity.Mathematics.float4x4.identity, true, Allocator.Temp);
 
 		 void addRing(float t, GameObject prefab) {
 			 var ring = GameObject.Instantiate<GameObject>(prefab, this.transform);

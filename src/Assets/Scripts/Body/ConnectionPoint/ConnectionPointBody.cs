@@ -58,11 +58,11 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
         return getConnectionPoint()->connectedTo != null;
     }
 
-    public void SetArrowVisability(bool visable)
+    public void SetArrowVisability(bool visible)
     {
         if (hologramArrow == null)
             return;
-        hologramArrow.gameObject.SetActive(visable);
+        hologramArrow.gameObject.SetActive(visible);
     }
 
 

@@ -15,7 +15,7 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
 
     public ParticleSystem addSystem;
 
-    bool allowedVisable;
+    bool allowedVisible;
 
     public void GetPrimaryVerb(out string text, out bool actionEnabled, out string errorMessage)
     {
@@ -130,7 +130,7 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
 
     public unsafe void UpdateVisuals()
     {
-        gameObject.SetActive((allowedVisable && !(*owner.GetComponent<PropBehaviour>().propHandle.p).getUpgraded(upgradeIndex)));
+        gameObject.SetActive((allowedVisible && !(*owner.GetComponent<PropBehaviour>().propHandle.p).getUpgraded(upgradeIndex)));
         if (addSystem == null)
         {
             return;
@@ -160,7 +160,7 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
 
     public void SetAllowVisibility(bool state)
     {
-        this.allowedVisable = state;
+        this.allowedVisible = state;
         UpdateVisuals();
     }
 
