@@ -116,11 +116,11 @@ public partial class Server : NetworkManager
                     continue;
                 }
                 updatePlayerData(world, client.lastReceivedPacket.playerData);
-                for (int i = 0; i < 15; i++)
+                for (int i = 0; i < ClientToServerPacket.MAX_ACTIONS; i++)
                 {
                     // could be empty at the end if there were fewer actions than the buffer size
                     var action = client.lastReceivedPacket[i];
-                    if ((byte)action.type == (byte)InputActionType.Nil)
+                    if (action.type == InputActionType.Nil)
                     {
                         // break at the first empty entry we find
                         break;
