@@ -15,9 +15,9 @@ public class BioVatBehaviour : AnimatedMachineBehaviour, IAmMovable
 	{
 		base.updateVisualisation();
 		fluidBoostAdder.SetAllowVisibility(!propHandle.ptr->getUpgraded(0));
-		foreach(var o in upgradeObjects)
+		foreach(var upgradeObject in upgradeObjects)
 		{
-			o.SetActive(propHandle.ptr->getUpgraded(0));
+			upgradeObject.SetActive(propHandle.ptr->getUpgraded(0));
 		}
 	}
 
@@ -32,9 +32,9 @@ public class BioVatBehaviour : AnimatedMachineBehaviour, IAmMovable
 				fluidBoostAdder = upgrade;
 			}
 		}
-		foreach(var o in upgradeObjects)
+		foreach(var upgradeObject in upgradeObjects)
 		{
-			o.SetActive(propHandle.ptr->getUpgraded(0));
+			upgradeObject.SetActive(propHandle.ptr->getUpgraded(0));
 		}
 	}
 

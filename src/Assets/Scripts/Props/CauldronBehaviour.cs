@@ -25,9 +25,9 @@ public class CauldronBehaviour : AnimatedMachineBehaviour, IAmMovable
 	{
 		base.updateVisualisation();
 		fluidBoostAdder.SetAllowVisibility(!propHandle.ptr->getUpgraded(0));
-		foreach(var o in upgradeObjects)
+		foreach(var upgradeObject in upgradeObjects)
 		{
-			o.SetActive(propHandle.ptr->getUpgraded(0));
+			upgradeObject.SetActive(propHandle.ptr->getUpgraded(0));
 		}
 	}
 
@@ -42,9 +42,9 @@ public class CauldronBehaviour : AnimatedMachineBehaviour, IAmMovable
 				fluidBoostAdder = upgrade;
 			}
 		}
-		foreach(var o in upgradeObjects)
+		foreach(var upgradeObject in upgradeObjects)
 		{
-			o.SetActive(propHandle.ptr->getUpgraded(0));
+			upgradeObject.SetActive(propHandle.ptr->getUpgraded(0));
 		}
 	}
 

@@ -19,7 +19,7 @@ public class SlotCrafterSlot : MachinePart, IInteractable, IGetHighlighted, Tool
         bool outputFull = slot.getOutput(_editorOnlySlotIndex);
 
         SlotCrafterRecipe recipe = SlotCrafterBehavior.GetCurrentRecipe(prop);
-        bool isCurrentInputEmpty = !recipe.HasInput;
+        bool needsNoInput = !recipe.HasInput;
 
         errorMessage = "";
 
@@ -28,7 +28,7 @@ public class SlotCrafterSlot : MachinePart, IInteractable, IGetHighlighted, Tool
             text = SingleItemVerb("Take", recipe.outputId, recipe.outputAmount);
             actionEnabled = true;
         }
-        else if (inputFull && isCurrentInputEmpty)
+        else if (inputFull && needsNoInput)
         {
             text = "Crafting";
             actionEnabled = false;
@@ -46,7 +46,7 @@ public class SlotCrafterSlot : MachinePart, IInteractable, IGetHighlighted, Tool
 
             actionEnabled = true;
         }
-        else if (isCurrentInputEmpty)
+        else if (needsNoInput)
         {
             text = "Start";
             actionEnabled = true;

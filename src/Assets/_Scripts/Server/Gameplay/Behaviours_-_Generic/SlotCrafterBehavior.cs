@@ -31,8 +31,8 @@ public class SlotCrafterBehavior : AnimatedMachineBehaviour
 
         for (int i = 0; i < recipesRoot.childCount; i++)
         {
-            var tempTransform = recipesRoot.GetChild(i);
-            tempTransform.gameObject.SetActive(tempTransform.name == recipe.outputId.ToString());
+            var recipeObject = recipesRoot.GetChild(i);
+            recipeObject.gameObject.SetActive(recipeObject.name == recipe.outputId.ToString());
         }
     }
 

@@ -28,9 +28,9 @@ public class SocketStationBehavior : SlotCrafterBehavior, IAmMovable
         base.updateVisualisation();
         fluidBoostAdder.SetAllowVisibility(!propHandle.p->getUpgraded(0));
 
-        foreach (var item in upgradeObjects)
+        foreach (var upgradeObject in upgradeObjects)
         {
-            item.SetActive(propHandle.p->getUpgraded(0));
+            upgradeObject.SetActive(propHandle.p->getUpgraded(0));
         }
     }
 
@@ -40,16 +40,16 @@ public class SocketStationBehavior : SlotCrafterBehavior, IAmMovable
 
         var addParts = GetComponentsInChildren<UpgradeAddPart>(true);
 
-        foreach (var item in addParts)
+        foreach (var addPart in addParts)
         {
-            item.SetAllowVisibility(!propHandle.p->getUpgraded(item.upgradeIndex));
-            if (item.upgradeIndex == 0)
-                fluidBoostAdder = item;
+            addPart.SetAllowVisibility(!propHandle.p->getUpgraded(addPart.upgradeIndex));
+            if (addPart.upgradeIndex == 0)
+                fluidBoostAdder = addPart;
         }
 
-        foreach (var item in upgradeObjects)
+        foreach (var upgradeObject in upgradeObjects)
         {
-            item.SetActive(propHandle.p->getUpgraded(0));
+            upgradeObject.SetActive(propHandle.p->getUpgraded(0));
         }
     }
 }

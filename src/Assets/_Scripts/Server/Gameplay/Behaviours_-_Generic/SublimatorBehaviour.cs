@@ -40,7 +40,7 @@ public class SublimatorBehaviour : AnimatedMachineBehaviour, IAmMovable
     {
         base.resetVisualisation(isNewlyPlacedByPlayer);
 
-        outputSlot.maxAmount = 5;
+        outputSlot.maxAmount = Constants.sublimatorMaxStored;
 
         workingIndicator?.SetState(false, true);
     }
