@@ -60,16 +60,16 @@ public class AccessServerProgressListElement : VisualElement
         _sectorLevels.Clear();
         for (int i = 0; i < world.props.slabs.size; i++)
         {
-            var p = world.props.slabs.get(i);
-            if (!p->slabHeader.allocated || p->prototypeId != PropPrototypeId.AccessServer || !p->getUpgraded(0))
+            var server = world.props.slabs.get(i);
+            if (!server->slabHeader.allocated || server->prototypeId != PropPrototypeId.AccessServer || !server->getUpgraded(0))
             {
                 continue;
             }
 
-            var sector = p->data.accessServer.sector;
+            var sector = server->data.accessServer.sector;
             var currentLevel = world.getSectorAccessLevel(sector);
             var canLevelUp = currentLevel > world.getHighestOpenedDoorAccessLevel(sector);
-            _rows[sector].UpdateRow(currentLevel, p->data.accessServer.nextLevelUpTick, p->data.accessServer.lastEffort, world.data.currentTick, canLevelUp);
+            _rows[sector].UpdateRow(currentLevel, server->data.accessServer.nextLevelUpTick, server->data.accessServer.lastEffort, world.data.currentTick, canLevelUp);
             _sectorLevels[sector] = currentLevel;
         }
     }

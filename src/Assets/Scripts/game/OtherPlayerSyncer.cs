@@ -25,7 +25,7 @@ public class OtherPlayerSyncer
 
     public void sync()
     {
-        for (int i = 0; i < 32; i++)
+        for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
         {
             PlayerData playerData = world.data.players.get(i);
             if (playerData.id.Equals(NetUid.Empty)) continue;
@@ -68,7 +68,7 @@ public class OtherPlayerSyncer
         for (int j = livePlayers.Count - 1; j >= 0; j--)
         {
             bool stillPresent = false;
-            for (int i = 0; i < 32; i++)
+            for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
             {
                 if (world.data.players.get(i).id.Equals(livePlayers[j].playerId))
                 {

@@ -55,7 +55,7 @@ public abstract class PipeBase : MonoBehaviour
         pipeMesh.position = from;
         pipeMesh.LookAt(to);
         float distance = Vector3.Distance(from, to);
-        Vector3 posture = pipeMesh.localScale;
-        pipeMesh.localScale = new Vector3(posture.x, posture.y, distance);
+        Vector3 scale = pipeMesh.localScale;
+        pipeMesh.localScale = new Vector3(scale.x, scale.y, distance);
     }
 }

@@ -76,9 +76,9 @@ public class ScreenController : MonoBehaviour
         doc.rootVisualElement.Add(header);
 
         header.Add(new Label { text = $"ship OS v3.541125" });
-        Label beesArePeople = new Label { name = "shipdate", text = "date string" };
-        beesArePeople.AddToClassList("right-justify");
-        header.Add(beesArePeople);
+        Label shipDateLabel = new Label { name = "shipdate", text = "date string" };
+        shipDateLabel.AddToClassList("right-justify");
+        header.Add(shipDateLabel);
     }
 
     protected void BuildFooter(string screenName=""  )
@@ -96,7 +96,7 @@ public class ScreenController : MonoBehaviour
 
 	protected virtual void UpdateScreen()
     {
-        currentTime = shipLaunchTime + 3405997728d + PiperMain.p.game.world.data.currentTick/60 ;
+        currentTime = shipLaunchTime + Constants.timeAlreadyUnderway + PiperMain.p.game.world.data.currentTick/60 ;
         // display this.
         System.DateTimeOffset dateTime = System.DateTimeOffset.FromUnixTimeSeconds((long)currentTime);
         string dateTimeString = dateTime.ToString("hh:mm dd/MM/yyyy");
