@@ -32,15 +32,15 @@ public class HologramObject : MonoBehaviour
     void UpdateMaterials(bool greenState)
     {
         myRenderers = GetComponentsInChildren<MeshRenderer>();
-        foreach (MeshRenderer r in myRenderers)
+        foreach (MeshRenderer meshRenderer in myRenderers)
         {
             List<Material> materials = new List<Material>();
-            r.GetMaterials(materials);
+            meshRenderer.GetMaterials(materials);
             for (int i = 0; i < materials.Count; i++)
             {
                 materials[i] = greenState ? correctMaterial : wrongMaterial;
             }
-            r.SetMaterials(materials);
+            meshRenderer.SetMaterials(materials);
         }
     }
 

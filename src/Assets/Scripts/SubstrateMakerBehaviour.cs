@@ -34,12 +34,12 @@ public class SubstrateMakerBehaviour : PropBehaviour, IInteractable
 
 	private static bool WillGrantShards(World world)
 	{
-		return world.data.goalData.substratesClaimed >= 7;
+		return world.data.goalData.substratesClaimed >= Constants.FINAL_SUBSTRATE;
 	}
 
 	private static bool HasRevealed(World world)
 	{
-		return world.data.goalData.substratesClaimed > 7;
+		return world.data.goalData.substratesClaimed > Constants.FINAL_SUBSTRATE;
 	}
 
 	private bool appliedFinalVisuals = false;
@@ -51,9 +51,9 @@ public class SubstrateMakerBehaviour : PropBehaviour, IInteractable
 
 		if (crystalMeshRenderer != null)
 		{
-			Material mat = crystalMeshRenderer.material;
-			mat.SetColor("_ItemColor", FinalItemColor);
-			mat.SetColor("_EdgeColor", FinalEdgeColor);
+			Material crystalMaterial = crystalMeshRenderer.material;
+			crystalMaterial.SetColor("_ItemColor", FinalItemColor);
+			crystalMaterial.SetColor("_EdgeColor", FinalEdgeColor);
 		}
 
 		if (doneLight != null)

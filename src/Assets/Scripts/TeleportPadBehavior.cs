@@ -14,7 +14,7 @@ public class TeleportPadBehavior : PropBehaviour, IInteractable
 
 	public Material[] groupMaterials;
 
-	private bool matSet = false;
+	private bool materialSet = false;
 
 	public TeleportPadBehavior() : base(PropPrototypeId.TeleportPad) { }
 
@@ -61,9 +61,9 @@ public class TeleportPadBehavior : PropBehaviour, IInteractable
 		base.Update();
 
 		var prop = propHandle.p;
-		if (!matSet)
+		if (!materialSet)
 		{
-			matSet = true;
+			materialSet = true;
 			var renderers = GetComponentsInChildren<MeshRenderer>();
 			foreach (var meshRenderer in renderers)
 			{

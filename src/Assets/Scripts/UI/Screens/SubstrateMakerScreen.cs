@@ -110,7 +110,7 @@ public class SubstrateMakerScreen : ScreenController
         bool substrateReady = PropLogic.getAvailableSubstrates(world) > 0;
 
         // Swap to the final palette once more than 7 substrates have been claimed.
-        if (!appliedFinalStyles && world.data.goalData.substratesClaimed > 7 && finalStyles != null)
+        if (!appliedFinalStyles && world.data.goalData.substratesClaimed > Constants.FINAL_SUBSTRATE && finalStyles != null)
         {
             appliedFinalStyles = true;
             doc.rootVisualElement.styleSheets.Add(finalStyles);
