@@ -29,8 +29,8 @@ public static class CanPlacePipe
     public static unsafe CanPlacePipeResult Check(ConnectionPoint* from, Vector3 to, Vector3 playerPos, float interactDistance, float maxLength)
     {
         var world = PiperMain.p.game.world;
-        float minSIze = Constants.pipeTypeRadii[from->pipeType] * 2.01f;//physics overlap gets funky around radii
-        var result = CheckCommon(from->getPosition(world), to,playerPos, interactDistance, maxLength, minSIze);
+        float minLength = Constants.pipeTypeRadii[from->pipeType] * 2.01f;//physics overlap gets funky around radii
+        var result = CheckCommon(from->getPosition(world), to,playerPos, interactDistance, maxLength, minLength);
         if (!result.canPlace)
         {
             return result;
@@ -122,8 +122,8 @@ public static class CanPlacePipe
     public static unsafe CanPlacePipeResult Check(ConnectionPoint* from, ConnectionPoint* to, Vector3 playerPos, float interactDistance, float maxLength)
     {
         var world = PiperMain.p.game.world;
-        float minSIze = Constants.pipeTypeRadii[from->pipeType] * 2.01f;//physics overlap gets funky around radii
-        var result = CheckCommon(from->getPosition(world), to->getPosition(world), playerPos, interactDistance, maxLength, minSIze);
+        float minLength = Constants.pipeTypeRadii[from->pipeType] * 2.01f;//physics overlap gets funky around radii
+        var result = CheckCommon(from->getPosition(world), to->getPosition(world), playerPos, interactDistance, maxLength, minLength);
         if (!result.canPlace)
         {
             return result;
@@ -262,10 +262,10 @@ public static class CanPlacePipe
 
     private static unsafe RaycastHit[] castPath(ConnectionPoint* from, Vector3 to)
     {
-        var fromConst = from->getPosition(PiperMain.p.game.world);
+        var fromPosition = from->getPosition(PiperMain.p.game.world);
         var radius = Constants.pipeTypeRadii[from->pipeType];
-        var maxDistance = Vector3.Distance(fromConst, to);
-        var direction = Vector3.Normalize(to - fromConst);
-        return Physics.SphereCastAll(fromConst, radius * 0.5f, direction, maxDistance, -20482);
+        var maxDistance = Vector3.Distance(fromPosition, to);
+        var direction = Vector3.Normalize(to - fromPosition);
+        return Physics.SphereCastAll(fromPosition, radius * 0.5f, direction, maxDistance, Constants.LAYER_NORMAL_COLLISION);
     }
 }
