@@ -48,14 +48,14 @@ public static class SmoothCornerSplineTool
         }
         if(closed && points.Count >= 3)
         {
-            int l = points.Count;
-            seedFrame(points[0] - points[l-1], ref state);
+            int count = points.Count;
+            seedFrame(points[0] - points[count-1], ref state);
 
-            for(int i = 0; i < l; i++)
+            for(int i = 0; i < count; i++)
             {
-                Vector3 prev = points[(i - 1 + l) % l];
+                Vector3 prev = points[(i - 1 + count) % count];
                 Vector3 cur = points[i];
-                Vector3 next = points[(i + 1) % l];
+                Vector3 next = points[(i + 1) % count];
                 addCornerPoints(prev, cur, next, ref state);
             }
             return state.knots;
@@ -87,16 +87,16 @@ public static class SmoothCornerSplineTool
     }
     static void seedFrame(Vector3 tangent, ref State state)
     {
-        Vector3 arb;
+        Vector3 arbitraryAxis;
         if(Math.Abs(tangent.x) > Math.Abs(tangent.y))
         {
-            arb = new Vector3(0f, 1f, 0f);
+            arbitraryAxis = new Vector3(0f, 1f, 0f);
         }
         else
         {
-            arb = new Vector3(1f, 0f, 0f);
+            arbitraryAxis = new Vector3(1f, 0f, 0f);
         }
-        state.prevUp = Vector3.Cross(tangent, arb).normalized;
+        state.prevUp = Vector3.Cross(tangent, arbitraryAxis).normalized;
         state.prevTangent = tangent;
     }
     /// <summary>

@@ -49,8 +49,7 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
     {
         if (other == this)
             return false;
-        bool alreadyConnected = IsAlreadyConnected();
-        return !alreadyConnected;
+        return !IsAlreadyConnected();
     }
     
     public unsafe bool IsAlreadyConnected()
@@ -194,23 +193,23 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
         if (isWinCondition)
         {
             _fluidListTooltip = EndGoalSinkBehaviour.BuildFluidListTooltip();
-            list.Add((VisualElement)_fluidListTooltip);
+            list.Add(_fluidListTooltip);
         }
         else if (isUnpackerBooster)
         {
             _fluidListTooltip = UnpackerBoosterBehaviour.BuildFluidListTooltip();
-            list.Add((VisualElement)_fluidListTooltip);
+            list.Add(_fluidListTooltip);
         }
         else if (isDecrypterInput)
         {
             _fluidListTooltip = DecrypterBehavior.BuildFluidListTooltip();
-            list.Add((VisualElement)_fluidListTooltip);
+            list.Add(_fluidListTooltip);
         }
         else if (!extendedTooltip && prop->prototypeId != PropPrototypeId.HabPanel3
             && cpPointer->connectionType == ConnectionPointType.Input
             && cpPointer->staticItemType != FluidPrototypeId.None)
         {
-            list.Add((VisualElement)FluidInfoTooltip.Create(cpPointer->staticItemType));
+            list.Add(FluidInfoTooltip.Create(cpPointer->staticItemType));
         }
 
         return list;
