@@ -81,7 +81,7 @@ public class SectorRowElement : IconStatusRowElement
             else
             {
                 ulong ticksLeft = nextLevelUpTick > currentTick ? nextLevelUpTick - currentTick : 0;
-                double secondsLeft = ticksLeft / (double)60;
+                double secondsLeft = ticksLeft / (double)Constants.TICKS_PER_SECOND;
                 valueLabel.text = Utils.formatSecondsAsTimeCompact(secondsLeft);
             }
         }

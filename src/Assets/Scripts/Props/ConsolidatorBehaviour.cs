@@ -109,13 +109,13 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable
 				baseTicks = (int)(baseTicks * Constants.consolidatorSpeedUpgradeMod);
 			}
 			int left = baseTicks * (needed - 1) + waitingForCurrent;
-			timeMessage = prop->data.itemMaker.storedCount == prop->data.itemMaker.maxStored ? "Output Full" : "Time until full: " + Utils.formatSecondsAsTime((ulong)(long)left / 60ul);
+			timeMessage = prop->data.itemMaker.storedCount == prop->data.itemMaker.maxStored ? "Output Full" : "Time until full: " + Utils.formatSecondsAsTime((ulong)left / Constants.TICKS_PER_SECOND);
 		}
 		_propTooltip.Q<Label>("full").text = timeMessage;
 		var nextLabel = _propTooltip.Q<Label>("next");
 		nextLabel.style.display = willBeMore ? DisplayStyle.Flex : DisplayStyle.None;
 
 		if(!willBeMore){ return; }
-		nextLabel.text = "Time until next: " + Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / 60);
+		nextLabel.text = "Time until next: " + Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / Constants.TICKS_PER_SECOND);
     }
 }

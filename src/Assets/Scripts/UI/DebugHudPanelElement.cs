@@ -65,14 +65,14 @@ public class DebugHudPanelElement : VisualElement {
             syncRowCount(clients.Count);
             for (int i = 0; i < clients.Count; i++) {
                 var label = (Label)netSection[i];
-                float seconds = (float)clients[i].ticksBehind / 60f;
+                float seconds = (float)clients[i].ticksBehind / Constants.TICKS_PER_SECOND;
                 label.text = $"{clients[i].name}: {seconds:F2}s behind ({clients[i].ticksBehind,4} ticks)";
             }
         } else if (networkManager is Client client) {
             titleLabel.text = "net";
             syncRowCount(1);
             var ticks = client.getTicksBehind();
-            float seconds = (float)ticks / 60f;
+            float seconds = (float)ticks / Constants.TICKS_PER_SECOND;
             ((Label)netSection[0]).text = $"behind server: {seconds:F2}s ({ticks,4} ticks)";
         } else {
             titleLabel.text = "";

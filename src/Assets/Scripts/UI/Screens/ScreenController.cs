@@ -96,7 +96,7 @@ public class ScreenController : MonoBehaviour
 
 	protected virtual void UpdateScreen()
     {
-        currentTime = shipLaunchTime + Constants.timeAlreadyUnderway + PiperMain.p.game.world.data.currentTick/60 ;
+        currentTime = shipLaunchTime + Constants.timeAlreadyUnderway + PiperMain.p.game.world.data.currentTick/Constants.TICKS_PER_SECOND ;
         // display this.
         System.DateTimeOffset dateTime = System.DateTimeOffset.FromUnixTimeSeconds((long)currentTime);
         string dateTimeString = dateTime.ToString("hh:mm dd/MM/yyyy");

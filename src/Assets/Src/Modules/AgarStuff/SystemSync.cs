@@ -402,7 +402,7 @@ public class SystemSync
                 {
                     AccessServerBehavior preplacedServer = preplacedProp.GetComponent<AccessServerBehavior>();
                     newProp->data.accessServer.sector = preplacedServer._editorOnlySector;
-                    newProp->data.accessServer.nextLevelUpTick = world.data.currentTick + 2 * 60;
+                    newProp->data.accessServer.nextLevelUpTick = world.data.currentTick + 2 * Constants.TICKS_PER_SECOND;
                     newProp->data.accessServer.lastCycleLength = 0;
                     newProp->data.accessServer.lastEffort = 0;
                     break;

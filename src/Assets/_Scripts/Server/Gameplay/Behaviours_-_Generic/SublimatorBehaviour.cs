@@ -110,7 +110,7 @@ public class SublimatorBehaviour : AnimatedMachineBehaviour, IAmMovable
         var showMakeLabel = nodesSatisfied && prop->data.itemMaker.storedCount < prop->data.itemMaker.maxStored;
         nextMakeLabel.style.display = showMakeLabel ? DisplayStyle.Flex : DisplayStyle.None;
         if (showMakeLabel)
-            nextMakeLabel.text = $"Time until next: {Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / 60ul)}";
+            nextMakeLabel.text = $"Time until next: {Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / Constants.TICKS_PER_SECOND)}";
 
         updateFluidOnlyNeedTooltip(propHandle, _propTooltip);
     }
