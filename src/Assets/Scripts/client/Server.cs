@@ -41,7 +41,7 @@ public partial class Server : NetworkManager
 
     ulong serverToClientPacketIndex = 1;
 
-    byte[] authSecret = new byte[32];
+    byte[] authSecret = new byte[Constants.MULTIPLAYER_AUTH_KEY_LENGTH];
 
     public Server()
     {
