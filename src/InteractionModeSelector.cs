@@ -149,14 +149,14 @@ public class InteractionModeSelector : MonoBehaviour
 
   public void SkipToMode(int modeIndex)
   {
-    if (currentModeIndex != -1) allModes[currentModeIndex].DeactivateMode();
-
     var requestedMode = allModes[modeIndex];
 
     if (this.currentModeIndex != -1 && !requestedMode.IsUnlocked())
     {
       return;
     }
+
+    if (currentModeIndex != -1) allModes[currentModeIndex].DeactivateMode();
 
     requestedMode.ActivateMode();
 

@@ -125,6 +125,9 @@ public class ToolTests
         tick(null, 0, KeyCode.Alpha4);
         Assert.IsType<MoveObjectInteraction>(selector.CurrentMode);
         Assert.DoesNotContain("icon-light-mode", screen());
+        selector.SkipToMode(mode<LightPlacerInteraction>());
+        Assert.True(selector.CurrentMode.enabled);
+        Assert.Contains("#mode-label \"Move Machine mode\"", screen());
 
         // V toggles pipe vision, and back to the first mode
         tick(null, 0, KeyCode.V);
